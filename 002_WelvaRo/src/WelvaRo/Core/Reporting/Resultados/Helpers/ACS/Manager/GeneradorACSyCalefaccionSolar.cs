@@ -1,0 +1,145 @@
+using OBRAVAN.Reporting.Resultados;
+using EpNet.Results;
+using EpNet;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager
+{
+    /// <summary>
+    /// Splits solar collector output between ACS and heating for each ACS loop, and sends any
+    /// building-wide remainder to "Resto Calefaccion".
+    /// </summary>
+    internal class GeneradorACSyCalefaccionSolar
+        {
+            public void GenerarProduccionSolar(PlantLoops plantloops, IdfReader idf, EsoReader eso)
+            {
+                // Recopilar los datos de produccion de equipos solares
+                var colectoresPlacaPlanaAguaACS = eso["SolarWater:Facility"].GetFirstMonthly(); // ACS
+
+                // With no facility-level solar meter, no solar split is made.
+                if(colectoresPlacaPlanaAguaACS == null)
+                {
+                    return;
+                }
+
+                foreach (var aclloop in plantloops.ACSPlantLoops)
+                {
+                    // Recopilar los sumideros de calor del loop. Por una parte la demanda de ACS y por otra la demanda de calefaccion, pues si el suministro es excedentario se utilizará
+                    // para calefacción
+                    EpNet.Results.ResultSet solarAcloop = null;
+                    foreach (var equipment in aclloop.SupplyEquipment)
+                    {
+                            if (equipment.Type.Equals("SolarCollector:FlatPlate:Water", System.StringComparison.OrdinalIgnoreCase))
+                            {
+                                solarAcloop += eso["Solar Collector Heat Transfer Energy"].GetFirstMonthly(c => c.Equals(equipment.Name, System.StringComparison.OrdinalIgnoreCase));
+                            }
+                    }
+
+                    if (solarAcloop == null)
+                        continue;
+
+                    ResultSet demandaACSloop = null;
+                    bool hayCarga = false;
+                    foreach (var equipment in aclloop.DemandEquipment)
+                    {
+                        if (equipment.Type.Equals("WaterUse:Connections", System.StringComparison.OrdinalIgnoreCase))
+                        {
+                            demandaACSloop += eso["Water Use Connections Plant Hot Water Energy"].GetFirstMonthly(c => c.Equals(equipment.Name, System.StringComparison.OrdinalIgnoreCase));
+                        }
+                        else
+                        {
+                            // Any non-WaterUse demand equipment counts as a heating load that can
+                            // take surplus solar.
+                            hayCarga = true;
+                        }
+                    }
+
+                    if (demandaACSloop == null)
+                        continue;
+
+                    var sumideroResto = solarAcloop - demandaACSloop;
+
+                    List<double> acsloop = new();
+                    List<double> acspreciado = new();
+                    // The non-short-circuit & evaluates both sides; surplus goes to heating only
+                    // when its annual total is positive and the loop has a heating load.
+                    if (sumideroResto.Total() > 0 & hayCarga)// generación que rebasa consumo de acs, se tiene carga de calefacción
+                    {
+                        for (int i = 0; i < 12; i++)
+                        {
+                            // In a surplus month ACS uses its full demand and heating gets the
+                            // excess; e.g. solar 120 against demand 100 gives ACS 100 and heating
+                            // 20.
+                            if (sumideroResto[i] > 0)
+                            {
+                                acsloop.Add(sumideroResto[i]);
+                                acspreciado.Add(demandaACSloop[i]);
+                            }
+                            else// se consume lo generado en ACS
+                            {
+                                acsloop.Add(0);// si no hipotetico sobrante
+                                if (solarAcloop[i] > 0)
+                                {
+                                    acspreciado.Add(solarAcloop[i]);
+                                }
+                                else
+                                {
+                                    acspreciado.Add(0);
+                                }
+                            }
+                        }
+                    }
+                    else// no hay sobrante a calefacción
+                    {
+                        for (int i = 0; i < 12; i++)
+                        {
+                            acsloop.Add(0);
+                            if (solarAcloop[i] > 0)
+                            {
+                                acspreciado.Add(solarAcloop[i]);
+                            }
+                            else
+                            {
+                                acspreciado.Add(0);
+                            }
+                        }
+                    }
+
+                var solarcalefaccionloop = solarAcloop.Clone().SetReportType("CalefaccionSolar").SetComponent(aclloop.Name);
+                // The ACS set is a full copy of the collector output; only the heating copy is
+                // overwritten month by month.
+                var solarACSloop = solarAcloop.Clone().SetReportType("ACSsolar").SetComponent(aclloop.Name);
+                for (int i = 0; i < 12; i++)
+                {
+                    // Removes from the facility meter the solar credited to ACS, so what is left
+                    // is solar not yet assigned.
+                    colectoresPlacaPlanaAguaACS.DataSet[i] -= acspreciado[i];
+                    solarcalefaccionloop[i] = acsloop[i];
+                }
+                    eso.Add(solarcalefaccionloop);
+                    eso.Add(solarACSloop);
+
+                }
+            // Remainders of 1 or less in every month are ignored.
+            if (colectoresPlacaPlanaAguaACS.DataSet.Any(x => x > 1))
+                {
+                    var solarCalefaccion = colectoresPlacaPlanaAguaACS.Clone().SetReportType("CalefaccionSolar").SetComponent("Resto Calefaccion");
+                    for (int i = 0; i < 12; i++)
+                    {
+                        if (colectoresPlacaPlanaAguaACS.DataSet[i] > 0)
+                        {
+                            // Negative months are clamped to zero because a loop may be credited
+                            // more than the facility meter showed.
+                            solarCalefaccion[i] = colectoresPlacaPlanaAguaACS.DataSet[i];
+                        }
+                        else
+                        {
+                            solarCalefaccion[i] = 0;
+                        }
+                    }
+                    eso.Add(solarCalefaccion);
+            }
+        }
+    }
+}

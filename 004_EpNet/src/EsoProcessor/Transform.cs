@@ -1,0 +1,117 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+using EsoProcessor;
+
+using EpNet;
+
+namespace EsoProcessor
+{
+    public class Transform
+    {
+        public static bool TryParse(string line, out Transform result)
+        {
+            result = null;
+
+            line.TrimEnd(',');
+
+			// At least 12 comma-separated fields are required. Empty fields count, so
+			// "a,,,,,,,,,,," passes this check.
+			if(String.IsNullOrWhiteSpace(line) || line.Split(new char[]{','}).Length < 12)
+			{
+				return false;
+			}
+
+			var arr = line.Split(new char[]{','}).Select(a => a.Trim()).ToArray();
+			if(!ValidCalculationTypes.ContainsIgnoreCase(arr[0]) || !ValidNormalizations.ContainsIgnoreCase(arr[1]))
+			{
+				return false;
+			}
+
+			double multiplier;
+			if(!Double.TryParse(arr[8], out multiplier))
+			{
+				// A blank or unparsable multiplier leaves values unscaled.
+				multiplier = 1;
+			}
+
+			double greaterThan;
+			if(!Double.TryParse(arr[6], out greaterThan))
+			{
+				// A blank or unparsable lower limit becomes the widest bound, so it filters
+				// nothing.
+				greaterThan = Double.MinValue;
+			}
+
+			double lowerThan;
+			if(!Double.TryParse(arr[7], out lowerThan))
+			{
+				// A blank or unparsable upper limit becomes the widest bound, so it filters
+				// nothing.
+				lowerThan = Double.MaxValue;
+			}
+
+			if(!ValidFrequencies.ContainsIgnoreCase(arr[9]))
+				return false;
+
+			// Columns are calculation, normalization, contains, not-contains, new report type, new
+			// area name, lower limit, upper limit, multiplier, frequency, units, then report types
+			// from index 11 on. An empty not-contains is replaced by a fixed text, so NotContains
+			// is never empty.
+			result = new Transform
+			{
+				CalculationType = arr[0],
+				NormalizeBy = arr[1],
+				ReportTypes = arr.Skip(11).Where(a => !String.IsNullOrWhiteSpace(a)),
+				Contains = arr[2],
+				NotContains = !"".Equals(arr[3], StringComparison.OrdinalIgnoreCase) ? arr[3] : "ñ&ñ",
+				NewAreaName = arr[5],
+				NewReportType = arr[4],
+				GreaterOrEqual = greaterThan,
+				LowerOrEqual = lowerThan,
+				Multiplier = multiplier,
+				Frequency = arr[9],
+				Units = arr[10]
+			};
+
+			return true;
+		}
+
+        /// <summary>
+        /// The empty string is listed so a blank column is accepted.
+        /// </summary>
+        private static readonly string[] ValidCalculationTypes = { "all", "by zone", "by block", "none", "filtered", string.Empty };
+
+        private static readonly string[] ValidNormalizations = { "area", "volume", "weighted area", "weighted volume", "count", "none", string.Empty };
+
+        private static readonly string[] ValidFrequencies = { "hourly", "daily", "monthly", "runperiod", string.Empty};
+
+        public string CalculationType { get; set; }
+
+        public IEnumerable<string> ReportTypes { get; set; }
+
+        public string NormalizeBy { get; set; }
+
+        public string Contains { get; set; }
+
+        public string NotContains { get; set; }
+
+        public double Multiplier { get; set; }
+
+        public string NewAreaName { get; set; }
+
+        public string NewReportType { get; set; }
+
+		public double GreaterOrEqual { get; set; }
+
+		public double LowerOrEqual { get; set; }
+
+		public string Frequency { get; set; }
+
+		public string Units { get; set; }
+    }
+}
