@@ -161,6 +161,21 @@ namespace EpNet
         }
 
         /// <summary>
+        /// Index of a field in a class by its IDD name; -1 when the class or field is unknown.
+        /// </summary>
+        public int GetIndex(string idfClass, string fieldName) => IndexOfField(idfClass, fieldName);
+
+        /// <summary>
+        /// IDD name of the i-th field of a class.
+        /// </summary>
+        public string GetFieldName(string idfClass, int index) => GetFieldValue(idfClass, index);
+
+        /// <summary>
+        /// The IDD text of the i-th field of a class (its \field text).
+        /// </summary>
+        public string GetFieldComment(string idfClass, int index) => GetFieldValue(idfClass, index);
+
+        /// <summary>
         /// This function is used internally to find the Field for 
         /// a required class/property
         /// </summary>

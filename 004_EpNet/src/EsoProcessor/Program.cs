@@ -196,7 +196,7 @@ namespace EsoProcessor
 
             // Frequencies are walked in reverse enum order, so each frequency's results land in
             // new_results in that order.
-            foreach (Frequencies frequency in ((IEnumerable<Frequencies>)Enum.GetValues(typeof(Frequencies))).Reverse())
+            foreach (Frequencies frequency in ((IEnumerable<Frequencies>)Enum.GetValues(typeof(Frequencies))).Distinct().Reverse())
             {
                 // Runs once per frequency; every call inserts the scaled "!" series into Results
                 // again.
@@ -260,7 +260,7 @@ namespace EsoProcessor
             bool weighted = transformation.NormalizeBy.ContainsIgnoreCase("weighted");
             bool normalize = transformation.NormalizeBy.ContainsIgnoreCase("area") || transformation.NormalizeBy.ContainsIgnoreCase("volume");
 
-            foreach (Frequencies frequency in ((IEnumerable<Frequencies>)Enum.GetValues(typeof(Frequencies))).Reverse())
+            foreach (Frequencies frequency in ((IEnumerable<Frequencies>)Enum.GetValues(typeof(Frequencies))).Distinct().Reverse())
             {                
                 var results = FilterRawResults(transformation, frequency);
                 if (!results.Any()) continue;
@@ -315,7 +315,7 @@ namespace EsoProcessor
         private void ProccessOtherTransformation(Transform transformation)
         {
             List<ResultSet> new_results = new List<ResultSet>();
-            foreach (Frequencies frequency in ((Frequencies[])Enum.GetValues(typeof(Frequencies))).Reverse())
+            foreach (Frequencies frequency in ((Frequencies[])Enum.GetValues(typeof(Frequencies))).Distinct().Reverse())
             {
                 var results = FilterRawResults(transformation, frequency);
                 if (!results.Any()) continue;

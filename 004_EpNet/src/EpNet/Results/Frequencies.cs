@@ -28,6 +28,11 @@ namespace EpNet.Results
         /// <summary>
         /// Run-period results frequency
         /// </summary>
-        RunPeriod
+        RunPeriod,
+
+        /// <summary>
+        /// The annual results: the run period of a year's run.
+        /// </summary>
+        Annual = RunPeriod
     }
 }

@@ -5,7 +5,7 @@ using EpNet.Results.Enums;
 
 namespace EpNet.Results
 {
-    public class ResultDescriptor : IEquatable<ResultDescriptor>
+    public partial class ResultDescriptor : IEquatable<ResultDescriptor>
     {
         /// <summary>
         /// Two descriptors match when their Id values match; Value, Type and VariableType are
@@ -25,8 +25,6 @@ namespace EpNet.Results
                 return x.Id;
             }
         }
-
-        public int Id { get; }
 
         public string Value { get; }
 

@@ -5,7 +5,7 @@ namespace EpNet.Results
     /// <summary>
     /// Defines every properties of a result object
     /// </summary>
-    public class ResultDescriptor
+    public partial class ResultDescriptor
     {
         private int _id;
         private string _environment;

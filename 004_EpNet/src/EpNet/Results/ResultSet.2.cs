@@ -7,7 +7,7 @@ namespace EpNet.Results
     /// Pairs the descriptors of one result file with the values recorded against them; both are
     /// fixed when the set is built.
     /// </summary>
-    public class ResultSet
+    public partial class ResultSet
     {
         public ResultDescriptorCollection Descriptors { get; }
 

@@ -6,7 +6,7 @@ using EpNet.Statistics;
 
 namespace EpNet.Results
 {
-	public class ResultSet : IEnumerable<double>
+	public partial class ResultSet : IEnumerable<double>
 	{
 		public ResultDescriptor ResultDescriptor { get; set; }
 
@@ -713,6 +713,8 @@ namespace EpNet.Results
 		/// Hourly sets advance one hour per entry here regardless of TimeStep, while Timestep sets
 		/// use TimeStep minutes. RunPeriod gives StartTime.
 		/// </summary>
+		public DateTime GetDateTimeIndex() => ComputeEndTime();
+
 		internal DateTime ComputeEndTime()
 		{
 			var date = ResultDescriptor.StartTime;

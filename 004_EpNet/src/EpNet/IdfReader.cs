@@ -8,9 +8,9 @@ using System.Security.Cryptography;
 
 namespace EpNet
 {
-    class IdfReader : List<IdfObject>
+    public class IdfReader : List<IdfObject>
     {
-        private string IdfPath
+        internal string IdfPath
         {
             get
             {
@@ -34,8 +34,19 @@ namespace EpNet
 
         private string idfPath = "";
 
-        private string EnergyPlusPath { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) +
-                "\\SyraTix\\EnergyPlus\\";
+        public string EnergyPlusPath { get; private set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                "SyraTix", "EnergyPlus") + Path.DirectorySeparatorChar;
+
+        private Idd _idd;
+
+        /// <summary>
+        /// The Energy+.idd of the EnergyPlus data folder, parsed on first lookup.
+        /// </summary>
+        public Idd Idd
+        {
+            get => _idd ??= new Idd(EnergyPlusPath + "Energy+.idd");
+            private set => _idd = value;
+        }
 
         private static readonly object _lock = new object();
         private static IdfReader _instanciaSingleton;
@@ -67,7 +78,7 @@ namespace EpNet
 
         internal System.Text.Encoding IdfEncoding { get; set; } = Encoding.UTF8;
 
-        internal IdfReader(bool initializeDefaults = true)
+        public IdfReader(bool initializeDefaults = true)
         {
             if (initializeDefaults)
             {
@@ -77,9 +88,8 @@ namespace EpNet
 
         private void InitializeDefaultValues()
         {
-            var syraTixDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            var idfDefaultPath = syraTixDataFolder + @"\SyraTix\EnergyPlus\in.idf";
-            var iddDefaultPath = syraTixDataFolder + @"\SyraTix\EnergyPlus\Energy+.idd";
+            var idfDefaultPath = EnergyPlusPath + "in.idf";
+            var iddDefaultPath = EnergyPlusPath + "Energy+.idd";
             
             // Loads only when both in.idf and Energy+.idd exist. Otherwise the reader starts
             // empty.
@@ -89,10 +99,9 @@ namespace EpNet
             }
         }
 
-        internal IdfReader(string idfFile)
+        public IdfReader(string idfFile)
         {
-            var syraTixDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            var iddPath = syraTixDataFolder + @"\SyraTix\EnergyPlus\";
+            var iddPath = EnergyPlusPath;
             // Throws when Energy+.idd is missing, even if idfFile exists.
             if (!File.Exists(iddPath + "Energy+.idd"))
                 throw new FileNotFoundException();
@@ -100,7 +109,43 @@ namespace EpNet
             Load(idfFile);
         }
 
-        internal void Load(string idf)
+        /// <summary>
+        /// Reads IDF text (or an .idf path) with the given IDD.
+        /// </summary>
+        public IdfReader(string idfText, Idd idd) : this(false)
+        {
+            Idd = idd;
+            Load(idfText);
+        }
+
+        /// <summary>
+        /// A deep copy: every object is cloned into the new reader, which keeps this one's path,
+        /// encoding and IDD.
+        /// </summary>
+        public IdfReader Clone()
+        {
+            var clone = new IdfReader(false) { idfPath = idfPath, IdfEncoding = IdfEncoding, _idd = _idd };
+            foreach (var idfObject in this)
+                clone.Add(idfObject.Clone(clone));
+            return clone;
+        }
+
+        /// <summary>
+        /// Adds the object and makes this reader its owner.
+        /// </summary>
+        public new void Add(IdfObject idfObject)
+        {
+            idfObject.IdfReader = this;
+            base.Add(idfObject);
+        }
+
+        public new void AddRange(IEnumerable<IdfObject> idfObjects)
+        {
+            foreach (var idfObject in idfObjects.ToList())
+                Add(idfObject);
+        }
+
+        public void Load(string idf)
         {
             // Only a valid path ending exactly in ".idf" (case-sensitive) is read as a file. Any
             // other string is parsed as IDF text.
@@ -233,7 +278,8 @@ namespace EpNet
             idfObject.Comments[idfObject.Comments.Count - 1] = comment;
         }
 
-        internal void Save(string idfFilePath, bool comments = true, bool ordered = false, string dsbHash = "")
+        /// <param name="suppressZoneDiagram">Leaves out the Output:Surfaces:Drawing objects, so no zone diagram is drawn.</param>
+        public void Save(string idfFilePath, bool comments = true, bool ordered = false, string dsbHash = "", bool suppressZoneDiagram = false)
         {
             if (!Path.IsPathRooted(idfFilePath))
                 idfFilePath = Path.Combine(Path.GetDirectoryName(IdfPath), idfFilePath);
@@ -250,6 +296,8 @@ namespace EpNet
             // OrderBy is stable, so objects of the same class keep their relative order.
             foreach (var idfObject in (ordered) ? this.OrderBy(o => o.IdfClass).ToList() : this)
             {
+                if (suppressZoneDiagram && idfObject.IdfClass.Equals("Output:Surfaces:Drawing", StringComparison.OrdinalIgnoreCase))
+                    continue;
                 wholeText.AppendLine(idfObject.ToString(comments, false));
 
             }
@@ -279,7 +327,7 @@ namespace EpNet
             }
         }
 
-        internal string ComputeFileHashFromBinaryFile(string filePath)
+        public string ComputeFileHashFromBinaryFile(string filePath)
         {
             using (var sha = SHA256.Create())
             {
@@ -292,7 +340,7 @@ namespace EpNet
             }
         }
 
-        internal void Save(bool comments = true)
+        public void Save(bool comments = true)
         {
             Save(IdfPath, comments);
         }
@@ -317,7 +365,7 @@ namespace EpNet
             return sb.ToString();
         }
 
-        internal List<IdfObject> this[string idfClass]
+        public List<IdfObject> this[string idfClass]
         {
             get
             {
@@ -327,7 +375,7 @@ namespace EpNet
             }
         }
 
-        internal List<IdfObject> this[params string[] idfClasses]
+        public List<IdfObject> this[params string[] idfClasses]
         {
             get
             {
@@ -339,7 +387,7 @@ namespace EpNet
             }
         }
 
-        internal List<IdfObject> GetByIdfClasses(IEnumerable<string> idfClasses)
+        public List<IdfObject> GetByIdfClasses(IEnumerable<string> idfClasses)
         {
             return this[idfClasses.ToArray()];
         }
@@ -347,7 +395,7 @@ namespace EpNet
         /// <summary>
         /// Given this.First() the SyraTix source folder of this IdfReader
         /// </summary>
-        internal string DsbFolder
+        public string DsbFolder
         {
             get
             {
@@ -368,7 +416,7 @@ namespace EpNet
         /// <summary>
         /// Given this.First() the full path (directory + filename) of .dsb file of this IdfReader
         /// </summary>
-        internal string DsbPath
+        public string DsbPath
         {
             get
             {
@@ -388,7 +436,7 @@ namespace EpNet
         /// <summary>
         /// Given this.First() the SyraTix file name of this IdfReader
         /// </summary>
-        internal string DsbFileName
+        public string DsbFileName
         {
             get
             {
@@ -404,7 +452,7 @@ namespace EpNet
             }
         }
 
-        internal string ReadData(string key)
+        public string ReadData(string key)
         {
             // Ovviamente, per la lettura dinamica è necessario, assicurarsi che la chiave inizi con '!' perchè questo è il formato delle chiavi salvate nell'IdfObject
             key = "! " + key;
@@ -431,7 +479,7 @@ namespace EpNet
             return "";
         }
 
-        internal void WriteData(string key, string value, bool addToStart = false)
+        public void WriteData(string key, string value, bool addToStart = false)
         {
             var stringList = this["Version"].First().PreComments;
 
@@ -449,7 +497,7 @@ namespace EpNet
 
         }
 
-        internal void RemoveData(string key)
+        public void RemoveData(string key)
         {
             var stringList = this["Version"].First().PreComments;
 
@@ -460,7 +508,7 @@ namespace EpNet
         /// <summary>
         /// Calcola e restituisce l'hash dell'oggetto IDF
         /// </summary>
-        internal int IdfObjectsHash()
+        public int IdfObjectsHash()
         {
             unchecked
             {
@@ -480,7 +528,7 @@ namespace EpNet
         /// <summary>
         /// Calcola e restituisce l'hash CTE degli oggetti
         /// </summary>
-        internal int IdfCteHash()
+        public int IdfCteHash()
         {
             unchecked
             {
@@ -495,7 +543,7 @@ namespace EpNet
             }
         }
 
-        internal string GenerateHmacSignature(string secretKey, bool comments = false, bool keepPrecomments = true)
+        public string GenerateHmacSignature(string secretKey, bool comments = false, bool keepPrecomments = true)
         {
             using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(secretKey)))
             {

@@ -1,0 +1,95 @@
+using EpNet;
+using EpNet.Helpers;
+using Xunit;
+
+namespace WelvaRo.Tests.EpNet;
+
+public class IdfReaderTests
+{
+    private const string Proyecto = """
+        ! Source file: C:\Proyectos\Casa.dsb
+        ! Tipo#Objeto
+        Version,9.4;
+        Building,Casa,0,Suburbs,0.04,0.4,FullExterior,25,6;
+
+        ! Zona principal
+        Zone,
+          Salon,      !- Name
+          0, 0, 0, 0, , 1, 2.5, 75, 30;
+
+        BuildingSurface:Detailed,
+          Muro Sur, Wall, Muro, Salon, Outdoors, , SunExposed, WindExposed, 0.5, 4,
+          0, 0, 3,  0, 0, 0,  10, 0, 0,  10, 0, 3;
+
+        FenestrationSurface:Detailed,
+          Ventana Sur, Window, Vidrio, Muro Sur, , 0.5, , 1, 4,
+          2, 0, 2,  2, 0, 1,  4, 0, 1,  4, 0, 2;
+        """;
+
+    private static IdfReader Leer(out string ruta)
+    {
+        ruta = Path.Combine(Entorno.NuevaCarpeta(), "Casa.idf");
+        File.WriteAllText(ruta, Proyecto);
+        return new IdfReader(ruta);
+    }
+
+    [Fact]
+    public void LeeObjetosComentariosYDatos()
+    {
+        var idf = Leer(out _);
+
+        Assert.Equal(5, idf.Count);
+        Assert.Equal("Objeto", idf.ReadData("Tipo"));
+        Assert.Equal(@"C:\Proyectos\Casa.dsb", idf.DsbPath);
+        Assert.Equal("! Zona principal", idf["Zone"].Single().PreComments.Single());
+        var zona = idf["Zone"].Single();
+        Assert.Equal("Salon", zona["Name"].Value);
+        Assert.Equal(30, zona["Floor Area"].Number);
+        Assert.Empty(idf["zone"]);
+        Assert.Equal(2, idf["Zone", "FenestrationSurface:Detailed"].Count);
+        Assert.Equal("Muro Sur", idf["FenestrationSurface:Detailed"][0][3].Match("BuildingSurface:Detailed").Name);
+    }
+
+    [Fact]
+    public void GeometriaDeMuroYVentana()
+    {
+        var idf = Leer(out _);
+        var muro = idf["BuildingSurface:Detailed"].Single();
+        var ventana = idf["FenestrationSurface:Detailed"].Single();
+
+        Assert.Equal(30, muro.GetArea(), 3);
+        Assert.Equal(28, muro.GetNetArea(), 3);
+        Assert.Equal(180, muro.GetAzimuth(), 3);
+        Assert.Equal(90, muro.GetTilt(), 3);
+        Assert.Equal(2, ventana.GetArea(), 3);
+        Assert.Equal(180, ventana.GetAzimuth(), 3);
+    }
+
+    [Fact]
+    public void GuardaYReleeLosMismosObjetos()
+    {
+        var idf = Leer(out var ruta);
+        idf.WriteData("CFI", "12.5");
+        var copia = Path.Combine(Path.GetDirectoryName(ruta), "Copia.idf");
+        idf.Save(copia);
+
+        var releido = new IdfReader(copia);
+
+        Assert.Equal(idf.Select(o => o.ToString(false)), releido.Select(o => o.ToString(false)));
+        Assert.Equal("12.5", releido.ReadData("CFI"));
+    }
+
+    [Fact]
+    public void FirmaHmacSobreviveAGuardarYCambiaConUnaEdicion()
+    {
+        var idf = Leer(out var ruta);
+        var firma = idf.GenerateHmacSignature("SyraTix CTE", false, true);
+        idf.Save(ruta);
+
+        var releido = new IdfReader(ruta);
+        Assert.Equal(firma, releido.GenerateHmacSignature("SyraTix CTE", false, true));
+
+        releido["Zone"][0]["Floor Area"].Number = 31;
+        Assert.NotEqual(firma, releido.GenerateHmacSignature("SyraTix CTE", false, true));
+    }
+}
