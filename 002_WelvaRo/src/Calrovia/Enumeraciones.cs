@@ -46,7 +46,8 @@ namespace Calrovia
     public enum Tipo
     {
         PRODUCCION,
-        CONSUMO
+        CONSUMO,
+        CONSTRUCTIVO
     }
 
     /// <summary>
@@ -64,6 +65,7 @@ namespace Calrovia
         BIOCARBURANTE,
         MEDIOAMBIENTE,
         RED1,
-        RED2
+        RED2,
+        OPACO
     }
 }

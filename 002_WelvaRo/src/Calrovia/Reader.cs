@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using EpNet;
-using EpNet.Units;
-using EpNet.Sections;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -24,10 +24,10 @@ namespace OBRAVAN
         private static readonly string basePath = AppContext.BaseDirectory;
         public const double DemandaMinimaParaContabilizarACSInsatisfecho = 10.0;
         public static readonly string TemplatePath = Path.Combine(basePath, "Templates");
-        public static readonly string HtmlTemplate = Path.Combine(basePath, "Templates\\report.html");
-        public static readonly string XmlTemplate = Path.Combine(basePath, "Templates\\report.xml");
-        public static readonly string HtmlFooter = Path.Combine(basePath, "Templates\\footer.html");
-        public static readonly string DefaultEplusFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\SyraTix\\EnergyPlus\\";
+        public static readonly string HtmlTemplate = Path.Combine(basePath, "Templates", "report.html");
+        public static readonly string XmlTemplate = Path.Combine(basePath, "Templates", "report.xml");
+        public static readonly string HtmlFooter = Path.Combine(basePath, "Templates", "footer.html");
+        public static readonly string DefaultEplusFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SyraTix", "EnergyPlus") + Path.DirectorySeparatorChar;
         public List<ComunidadAutonoma> Localidades { get; set; }
         public List<TipoLocalidad> InfoLocalidades { get; set; }
         public IDictionary AppProperties { get; set; }
@@ -69,7 +69,7 @@ namespace OBRAVAN
         {
             // The trailing separator is kept so callers receive a folder path ending in a
             // backslash.
-            return Path.Combine(DefaultEplusFolder, tipo + "\\");
+            return Path.Combine(DefaultEplusFolder, tipo) + Path.DirectorySeparatorChar;
         }
 
         private const string
@@ -178,8 +178,8 @@ namespace OBRAVAN
         #endregion
 
         #region Helpers para ejecutar procesos externos
-        public string CteEpbdPath => Path.Combine(basePath, "Cteepbd\\cteepbd.exe");
-        public string ClimaPath => Path.Combine(basePath, "Climas\\CLIMAS");
+        public string CteEpbdPath => Path.Combine(basePath, "Cteepbd", "cteepbd.exe");
+        public string ClimaPath => Path.Combine(basePath, "Climas", "CLIMAS");
 
         public string EsoResultFile(string tipo) => Path.Combine(EplusFolder(tipo), "eplusout.eso");
         public string CsvResultFile(string tipo) => Path.Combine(EplusFolder(tipo), "eplustbl.csv");
@@ -210,7 +210,7 @@ namespace OBRAVAN
             { "Ávila", 4 },
             { "Badajoz", 5 },
             { "Barcelona", 2 },
-            { "Bizcaia", 1 },
+            { "Bizkaia", 1 },
             { "Burgos", 2 },
             { "Cáceres", 5 },
             { "Cádiz", 4 },
@@ -270,7 +270,7 @@ namespace OBRAVAN
             {"Ávila",new double[]{1131,6,6,7,9,11,14,17,16,14,11,8,6}},
             {"Badajoz",new double[]{186,9,10,11,13,15,18,20,20,18,15,12,9}},
             {"Barcelona",new double[]{12,9,10,11,12,14,17,19,19,17,15,12,10}},
-            {"Bizcaia",new double[]{6,9,10,10,11,13,15,17,17,16,14,11,10}},
+            {"Bizkaia",new double[]{6,9,10,10,11,13,15,17,17,16,14,11,10}},
             {"Burgos",new double[]{929,5,6,7,9,11,13,16,16,14,11,7,6}},
             {"Cáceres",new double[]{459,9,10,11,12,14,18,21,20,19,15,11,9}},
             {"Cádiz",new double[]{14,12,12,13,14,16,18,19,20,19,17,14,12}},
@@ -332,7 +332,7 @@ namespace OBRAVAN
             List<double> rs = new();
             for (var i = 1; i < 13; i++)
             {
-                var a = maxima - Altitud;
+                var a = Altitud - maxima;
                 var b = .0033;
                 if (i is < 4 or > 9) b = .0066;
                 rs.Add(temps[i] - (b * a));

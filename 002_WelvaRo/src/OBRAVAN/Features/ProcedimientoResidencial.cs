@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
-using OBRAVAN.Informes.Modelo;
+using Informes.Modelo;
 using WelvaRo.Helpers;
 using EpNet;
 using EpNet.GeometryHelpers;

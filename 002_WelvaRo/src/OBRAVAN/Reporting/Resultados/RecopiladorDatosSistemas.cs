@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Calrovia;
-using Calrovia.Tablas;
 using OBRAVAN.Reporting.Resultados.Components;
 using OBRAVAN.Reporting.Sistemas;
 using WelvaRo.Core.Reporting.Resultados.Helpers;
@@ -12,7 +11,7 @@ using Informes.Xml;
 using static Informes.Xml.EnergiasRenovables;
 using static Informes.Xml.InstalacionesIluminacion;
 using static Informes.Xml.InstalacionesTermicas;
-using static OBRAVAN.Reporting.Resultados.Helpers.ResultadosHelpers;
+using Helpers = WelvaRo.Core.Reporting.Resultados.Helpers;
 using TipoTanque = WelvaRo.Core.Reporting.Resultados.Helpers.TipoTanque;
 namespace OBRAVAN.Reporting.Resultados
 {
@@ -1367,7 +1366,7 @@ namespace OBRAVAN.Reporting.Resultados
                     generador.PotenciaNominal = Informes.Xml.InstalacionesTermicas.ValorNoAplicable;
                     generador.RendimientoNominal = _global.RtoNominalSuplementarioCalor * 100;
                     generador.RendimientoEstacional = _global.RtoEstacionalSuplementarioCalor * 100;
-                    generador.VectorEnergetico = _global.EsResidencial ? Vector.GAS_NATURAL : Vector.GASOLEO;
+                    generador.VectorEnergetico = _global.EsResidencial ? Vector.GASNATURAL : Vector.GASOLEO;
                     generador.ModoDeObtencion = "Usuario";
                     GeneradoresDeCalefaccion.Add(generador);
                     count++;

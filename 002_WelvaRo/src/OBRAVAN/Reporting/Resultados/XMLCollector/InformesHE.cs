@@ -5,10 +5,8 @@ using EpNet;
 using EpNet.Helpers;
 using EpNet.Results;
 using Informes;
-using Informes.Misc;
 using Informes.Modelo;
 using Informes.Xml;
-using Informes.Xml.CTE;
 
 namespace OBRAVAN.Reporting.Resultados.XMLCollector;
 

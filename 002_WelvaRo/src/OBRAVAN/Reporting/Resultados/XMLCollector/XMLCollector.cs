@@ -1,6 +1,6 @@
-using OBRAVAN.Informes;
-using OBRAVAN.Informes.Modelo;
-using OBRAVAN.Informes.Xml;
+using Informes;
+using Informes.Modelo;
+using Informes.Xml;
 using WelvaRo.Core.Reporting.Resultados.Helpers;
 using WelvaRo.Core.Reporting.Resultados.XMLCollector.Helpers;
 using WelvaRo.Core.Reporting.Resultados2;

@@ -34,10 +34,9 @@ namespace WelvaRo.Core.Models.Features.Helpers
             // outdoor-air object to update.
             CompletaDesignSpecification(modelo);
             GenerateOutdoorSchedules(modelo.Idf);
-            GenerateFromOutdoorMixers(modelo.Idf);
-            // Rebuilds the zone map from loop data after GenerateFromOutdoorMixers has already
-            // added entries, so loop schedules replace those unit schedules.
+            // The zone map is built from loop data first; the units' schedules then override it.
             GenerateListSchedules();
+            GenerateFromOutdoorMixers(modelo.Idf);
             UpdateDesignSpecifications(modelo.Idf);
         }
 

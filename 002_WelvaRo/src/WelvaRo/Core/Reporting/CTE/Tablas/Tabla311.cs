@@ -1,7 +1,5 @@
 using System;
 using OBRAVAN;
-using Informes.Xml.DatosGenerales.UH;
-using WelvaRo.Core.Reporting.CTE.Tablas.Transmitancia;
 using Informes;
 using Informes.Modelo;
 using TipoDeAplicacion = Informes.IdentificacionEdificio.TipoDeAplicacion;

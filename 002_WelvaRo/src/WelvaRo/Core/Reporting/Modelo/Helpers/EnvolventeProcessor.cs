@@ -41,9 +41,8 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
             var solerasCalculator = new SolerasCalulator(_modelo.Cerramientos, _modelo.Idf);
             foreach (var cerramiento in _modelo.Cerramientos)
             {
-                // Only Suelo surfaces with ground adjacency are updated. AsignarTipos gives ground
-                // floors SueloTerreno, so any it classified are skipped here.
-                if (cerramiento.Tipo == TipoCerramiento.Suelo && cerramiento.Adyacencia == TipoAdyacencia.Terreno)
+                // Only the floors on the ground are updated.
+                if (cerramiento.Tipo == TipoCerramiento.SueloTerreno && cerramiento.Adyacencia == TipoAdyacencia.Terreno)
                 {
                     cerramiento.Transmitancia = solerasCalculator.GetUsolera(cerramiento);
                 }
@@ -100,7 +99,7 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
             foreach (var cerramiento in _modelo.Cerramientos)
             {
                 var constructionname = cerramiento.Construccion[0].Value;
-                if (cerramiento.Tipo == TipoCerramiento.Suelo && cerramiento.Adyacencia == TipoAdyacencia.Terreno)
+                if (cerramiento.Tipo == TipoCerramiento.SueloTerreno && cerramiento.Adyacencia == TipoAdyacencia.Terreno)
                 {
                     if (sdefined.Contains(constructionname))
                     {
@@ -211,9 +210,8 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
                 }
                 else if (string.Equals(cerramiento.Contorno, "Surface", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Contorno2 is checked against zone names here, while elsewhere it is matched
-                    // against surface names.
-                    if (zonasnoHabitableNames.Contains(cerramiento.Contorno2))
+                    // Contorno2 names the surface on the other side; its zone is checked.
+                    if (zonasnoHabitableNames.Contains(UCalculator.ZonaAdyacente(_modelo, cerramiento)))
                     {
                         cerramiento.Tipo = TipoCerramiento.ParticionInteriorVertical;
 

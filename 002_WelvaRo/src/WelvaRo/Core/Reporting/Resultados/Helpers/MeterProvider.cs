@@ -1,9 +1,6 @@
 using Calrovia;
 using OBRAVAN;
 using EpNet;
-using EpNet.CsvParser;
-using EpNet.Sections;
-using EpNet.Tables;
 using System;
 using System.Collections.Generic;
 

@@ -2,7 +2,7 @@ using System.Linq;
 using OBRAVAN.Reporting.Resultados;
 using EpNet;
 using EpNet.Results;
-using Informes.Xml.EnergiasRenovables;
+using static Informes.Xml.EnergiasRenovables;
 
 namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
 {

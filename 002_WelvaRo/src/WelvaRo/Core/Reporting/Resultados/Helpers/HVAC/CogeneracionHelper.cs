@@ -4,7 +4,7 @@ using OBRAVAN.Reporting.Resultados;
 using OBRAVAN.Reporting.Resultados.Components;
 using EpNet;
 using EpNet.Results;
-using Informes.Xml.EnergiasRenovables;
+using static Informes.Xml.EnergiasRenovables;
 
 namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
 {

@@ -4,7 +4,7 @@ using OBRAVAN.Reporting.Resultados;
 using OBRAVAN.Reporting.Resultados.Components;
 using EpNet;
 using EpNet.Results;
-using Informes.Xml.InstalacionesTermicas;
+using static Informes.Xml.InstalacionesTermicas;
 
 namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
 {

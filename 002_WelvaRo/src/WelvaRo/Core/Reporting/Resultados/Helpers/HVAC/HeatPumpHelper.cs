@@ -2,7 +2,7 @@ using OBRAVAN.Reporting.Resultados;
 using OBRAVAN.Reporting.Resultados.Components;
 using EpNet;
 using EpNet.Results;
-using Informes.Xml.InstalacionesTermicas;
+using static Informes.Xml.InstalacionesTermicas;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using OBRAVAN.Reporting.Resultados;
-using Informes.Xml.InstalacionesTermicas;
+using static Informes.Xml.InstalacionesTermicas;
 using Calrovia;
 using System.Linq;
 using System.Collections.Generic;

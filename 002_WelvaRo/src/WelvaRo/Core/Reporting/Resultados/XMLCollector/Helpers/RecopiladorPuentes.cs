@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EpNet;
-using EpNet.Expressions;
 using Informes.Modelo;
-using Informes.Xml.DatosEnvolventeTermica;
+using static Informes.Xml.DatosEnvolventeTermica;
 
 namespace WelvaRo.Core.Reporting.Resultados.XMLCollector.Helpers
 {

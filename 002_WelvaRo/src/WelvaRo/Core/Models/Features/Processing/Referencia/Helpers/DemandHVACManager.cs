@@ -6,9 +6,7 @@ using EpNet;
 using EpNet.Helpers;
 using Informes.Modelo;
 using OBRAVAN;
-using WelvaRo.Core.Analysis.Helpers.Utils;
 using System.Text.RegularExpressions;
-using WelvaRo.Core.Reporting.Modelo.DBUIReader;
 using SharpCompress.IO;
 
 namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers

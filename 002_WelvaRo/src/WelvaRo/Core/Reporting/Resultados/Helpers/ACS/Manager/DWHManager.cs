@@ -1,5 +1,5 @@
 using OBRAVAN.Reporting.Resultados;
-using Informes.Xml.EnergiasRenovables;
+using static Informes.Xml.EnergiasRenovables;
 using System.Collections.Generic;
 
 namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager;

@@ -1,8 +1,8 @@
 using Calrovia;
 using OBRAVAN.Reporting.Resultados;
 using EpNet.Results;
-using Informes.Xml.EnergiasRenovables;
-using Informes.Xml.InstalacionesTermicas;
+using static Informes.Xml.EnergiasRenovables;
+using static Informes.Xml.InstalacionesTermicas;
 using System.Collections.Generic;
 using System.Linq;
 using Component = OBRAVAN.Reporting.Resultados.Component;

@@ -2,7 +2,7 @@ using OBRAVAN;
 using OBRAVAN.Reporting.Resultados;
 using EpNet;
 using EpNet.Results;
-using Informes.Xml.InstalacionesTermicas;
+using static Informes.Xml.InstalacionesTermicas;
 
 namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager;
 

@@ -1,5 +1,5 @@
 using OBRAVAN.Reporting.Resultados;
-using Informes.Xml.InstalacionesTermicas;
+using static Informes.Xml.InstalacionesTermicas;
 
 namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Informes.Modelo;
 using System.Linq;
 using EpNet;
+using EpNet.Helpers;
 
 namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
 {

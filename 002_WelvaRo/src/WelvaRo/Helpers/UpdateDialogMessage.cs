@@ -1,0 +1,9 @@
+namespace WelvaRo.Helpers
+{
+    /// <summary>
+    /// Asks the shell to look for a new version.
+    /// </summary>
+    public class UpdateDialogMessage
+    {
+    }
+}
