@@ -157,9 +157,9 @@ namespace OBRAVAN
         /// The three values are joined with commas, and each number is formatted with the current
         /// culture.
         /// </summary>
-        public string RED1 => (double)AppProperties["EPTotalRED1"] + "," + (double)AppProperties["EPNoRenovableRED1"] + "," + (double)AppProperties["EmisionesCO2RED1"];
-        public string RED2 => (double)AppProperties["EPTotalRED2"] + "," + (double)AppProperties["EPNoRenovableRED2"] + "," + (double)AppProperties["EmisionesCO2RED2"];
-        public string COGEN => (double)AppProperties["EPTotalElectricidad"] + "," + (double)AppProperties["EPNoRenovableElectricidad"] + "," + (double)AppProperties["EmisionesCO2Electricidad"];
+        public string RED1 => ((double)AppProperties["EPTotalRED1"]).ToText() + "," + ((double)AppProperties["EPNoRenovableRED1"]).ToText() + "," + ((double)AppProperties["EmisionesCO2RED1"]).ToText();
+        public string RED2 => ((double)AppProperties["EPTotalRED2"]).ToText() + "," + ((double)AppProperties["EPNoRenovableRED2"]).ToText() + "," + ((double)AppProperties["EmisionesCO2RED2"]).ToText();
+        public string COGEN => ((double)AppProperties["EPTotalElectricidad"]).ToText() + "," + ((double)AppProperties["EPNoRenovableElectricidad"]).ToText() + "," + ((double)AppProperties["EmisionesCO2Electricidad"]).ToText();
         #endregion
 
         /// <summary>
