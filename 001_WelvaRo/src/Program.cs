@@ -15,8 +15,8 @@ public static class Program
         var logger = global.Logger;
         // Velopack must run before WPF starts, because on install and uninstall hooks it runs
         // these callbacks and exits.
-        VelopackApp.Build().WithRestarted(_ => global.Updated = true).WithFirstRun(_ => global.FirstInstall = true).WithBeforeUninstallFastCallback(_ => InstaladorPlugin.DeleteFiles())
-                    .Run(logger);
+        VelopackApp.Build().OnRestarted(_ => global.Updated = true).OnFirstRun(_ => global.FirstInstall = true).OnBeforeUninstallFastCallback(_ => InstaladorPlugin.DeleteFiles())
+                    .SetLogger(new VelopackLogger(logger)).Run();
 
         var app = new App();
         app.InitializeComponent();

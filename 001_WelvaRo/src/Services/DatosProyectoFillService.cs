@@ -85,9 +85,9 @@ public class DatosProyectoFillService : IDatosProyectoFillService
         {
             pruebas = pruebas.Deserialize(xml);
             // The collection is replaced rather than refilled, so bindings see a single new
-            // instance.
-            _datosEdificioViewModel.Visitas = new ObservableCollection<PruebasComprobacionesInspecciones.Visita>(pruebas
-                .Visitas);
+            // instance. It is the one Global now holds, so visits added or removed on the page
+            // reach Global and the IDF.
+            _datosEdificioViewModel.Visitas = pruebas.Visitas;
 
             _global.PruebasComprobacionesInspecciones = pruebas;
         }

@@ -125,7 +125,7 @@ public partial class DatosEdificioViewModel : ObservableValidator, INavigationAw
         set
         {
             SetProperty(ref localidad, value);
-            OnPropertyChanged(nameof(zonaClimaticaList));
+            OnPropertyChanged(nameof(ZonaClimaticaList));
             // The field is written directly, bypassing the Altitud setter and its Range check; the
             // climate zone is derived from the province name plus this altitude.
             altitud = localidad.Altitud;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using OBRAVAN.Helpers;
 using OBRAVAN.Models;
 using OBRAVAN.Reporting.Resultados.XMLCollector;
 using WelvaRo.Contracts.Services;
@@ -117,6 +116,7 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
             Medida = CargarMedida(_global.MedidaTipoFile);
             _global.MedidaDeMejora = Medida; // Guarda la medida en el global
             _global.ListaMedidas = new ObservableCollection<Medida>(); // Limpiamos la lista de medidas
+            MedidaList = _global.ListaMedidas;
 
             idf.ReadData("hash");
             idf.WriteData("hash", "0", true);

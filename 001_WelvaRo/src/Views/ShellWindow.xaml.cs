@@ -17,6 +17,8 @@ public partial class ShellWindow : MetroWindow, IShellWindow
     {
         InitializeComponent();
         DataContext = viewModel;
+        Loaded += (sender, e) => viewModel.LoadedCommand.Execute(null);
+        Unloaded += (sender, e) => viewModel.UnloadedCommand.Execute(null);
     }
 
     /// <summary>

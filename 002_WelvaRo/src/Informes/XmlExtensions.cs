@@ -2,7 +2,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace Informes
+namespace Informes.Xml
 {
     /// <summary>
     /// XML text of the certificate sections and measures, on one line so that it can be kept as a

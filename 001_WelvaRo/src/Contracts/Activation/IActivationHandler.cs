@@ -1,0 +1,8 @@
+namespace WelvaRo.Contracts.Activation;
+
+public interface IActivationHandler
+{
+    bool CanHandle();
+
+    Task HandleAsync();
+}

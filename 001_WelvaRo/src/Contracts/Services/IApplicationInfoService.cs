@@ -1,0 +1,6 @@
+namespace WelvaRo.Contracts.Services;
+
+public interface IApplicationInfoService
+{
+    Version GetVersion();
+}

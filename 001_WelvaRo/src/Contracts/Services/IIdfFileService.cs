@@ -1,0 +1,10 @@
+namespace WelvaRo.Contracts.Services;
+
+public interface IIdfFileService
+{
+    bool Open();
+
+    bool Save();
+
+    void CreateFolders();
+}

@@ -1,0 +1,8 @@
+namespace WelvaRo.Contracts.Services;
+
+public interface IPersistAndRestoreService
+{
+    void RestoreData();
+
+    void PersistData();
+}

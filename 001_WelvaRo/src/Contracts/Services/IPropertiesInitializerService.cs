@@ -1,0 +1,6 @@
+namespace WelvaRo.Contracts.Services;
+
+public interface IPropertiesInitializerService
+{
+    void InitializeProperties();
+}

@@ -1,0 +1,6 @@
+namespace WelvaRo.Contracts.Services;
+
+public interface ISystemService
+{
+    void OpenInWebBrowser(string url);
+}

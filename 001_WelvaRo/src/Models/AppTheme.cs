@@ -1,0 +1,8 @@
+namespace WelvaRo.Models;
+
+public enum AppTheme
+{
+    Default,
+    Light,
+    Dark
+}
