@@ -27,6 +27,7 @@ public static class Proyectos
         Schedule:Compact,Calefaccion,Any Number,Through: 12/31,For: AllDays,Until: 24:00,20;
         Schedule:Compact,Refrigeracion,Any Number,Through: 12/31,For: AllDays,Until: 24:00,25;
         Schedule:Compact,Control,Any Number,Through: 12/31,For: AllDays,Until: 24:00,4;
+        Schedule:Compact,Actividad,Any Number,Through: 12/31,For: AllDays,Until: 24:00,120;
         Material,Ladrillo,Rough,0.24,0.85,1800,1000,0.9,0.7,0.7;
         Material,Aislante,Rough,0.06,0.035,30,1000,0.9,0.7,0.7;
         Material,Hormigon,Rough,0.25,2.3,2400,1000,0.9,0.7,0.7;

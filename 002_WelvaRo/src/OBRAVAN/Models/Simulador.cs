@@ -70,7 +70,7 @@ namespace OBRAVAN.Models
             var pathEnergyPlus = _global.EplusFolder(tipo);
 
             _runEpdll = Path.Combine(pathEnergyPlus, "RunEPDLL.exe");
-            Utils.CopyFiles(Global.DefaultEplusFolder, Path.Combine(pathEnergyPlus), "RUNEPDLL.exe", "Energy+.idd", "ExpandObjects.exe", "energyplusapi.lib", "energyplusapi.dll", "PythonLicense.txt", "python38.dll", "msvcp140.dll", "vcruntime140.dll", "vcruntime140_1.dll", "python37.dll");
+            Utils.CopyFiles(Global.DefaultEplusFolder, Path.Combine(pathEnergyPlus), "RunEPDLL.exe", "Energy+.idd", "ExpandObjects.exe", "energyplusapi.lib", "energyplusapi.dll", "PythonLicense.txt", "python38.dll", "msvcp140.dll", "vcruntime140.dll", "vcruntime140_1.dll", "python37.dll");
             Idf = idf;
             WaitForExit = false;
             _simulador.OnEnergyPlusMessage += _simulador_OnEnergyPlusMessage;

@@ -95,9 +95,11 @@ namespace OBRAVAN.Models
             };
             _process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             _process.StartInfo.CreateNoWindow = true;
-            // Exited only fires because EnableRaisingEvents is true; output still being read may
-            // arrive after this handler has run.
+            // Exited only fires because EnableRaisingEvents is true. The end is reported once the
+            // output has been read: here without wait, after WaitForExit below with it.
             _process.Exited += (s, e) => {
+                if (wait) return;
+                _process.WaitForExit();
                 OnSimulationFinished?.Invoke(ErrorResponse);
             };
             _process.Start();
@@ -109,6 +111,7 @@ namespace OBRAVAN.Models
             if (wait)
             {
                 _process.WaitForExit();
+                OnSimulationFinished?.Invoke(ErrorResponse);
             }
         }
 
