@@ -92,6 +92,8 @@ public static class Proyectos
         ! Iluminancia#500
         ! PerfilDeUso#Intensidad Media - 8h
         Zone,Oficina,0,0,0,0,1,1,3,120,40;
+        ! LongitudPuentes#4,4,4,0,5,2,2,2,0,10
+        ! PsiPuentes#0.1,0.5,0.5,0.1,0.1,0.1,0.3,0.3,0,0.5
         ! Ocupada#1
         ! Est#3
         Zone,Almacen,0,8,0,0,1,1,3,60,20;

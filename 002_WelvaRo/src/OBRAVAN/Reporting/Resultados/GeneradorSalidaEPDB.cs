@@ -123,7 +123,7 @@ namespace OBRAVAN.Reporting.Resultados
         {
             var escerciario = _global.EsTerciario;
            
-            var acsumes = Resultados.Get("Water Use Connections Plant Hot Water Energy", Frequencies.Annual);
+            var acsumes = Resultados.Get("Water Use Connections Plant Hot Water Energy", Frequencies.Monthly);
             // With no matching series, DemandaACSkWh keeps its previous value, which is zero on a
             // new instance.
             if (acsumes.Count() > 0)
@@ -153,31 +153,13 @@ namespace OBRAVAN.Reporting.Resultados
             // Must come before the loops below, because they add to Consumo.Vectores and that list
             // is created here.
             Consumo = AsignarConsumoconFactoresPaso();
-            var results = Resultados.Results.Where(c => string.Equals(c.ReportType, "Zone Ideal Loads Supply Air Total Heating Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Annual);
-            if (results.Any())
-            {
-                // Converts ideal-load heating delivered into fuel consumed by dividing by the
-                // seasonal efficiency. For example, 9000 kWh / 0.9 gives 10000 kWh; with 100 m²
-                // that is 100 kWh/m² in the summary.
-                var _out = results.Sum() / _global.RtoEstacionalSuplementarioCalor;
-                ResultadosEPDB.Add(new Calrovia.ResultadoEPDB
-                {
-                    Vector = _global.VectorSuplementarioCalor,
-                    Tipo = Calrovia.Tipo.CONSUMO,
-                    SubTipo = Calrovia.Subtipo.EPB,
-                    Servicio = Calrovia.Servicio.CAL,
-                    Valores = _out,
-                    Comentario = "Sistemas Suplementarios"
-                });
-                var _calderaSupl = _out.Total() / _global.Area;
-                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Calefaccion = _calderaSupl, Global = _calderaSupl, Nombre = _global.VectorSuplementarioCalor });
-            }
-
-            var results1 = Resultados.Results.Where(c => string.Equals(c.ReportType, "Zone Ideal Loads Supply Air Total Cooling Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Annual);
+            // Ideal-loads and district heating reach the balance in the ConsumoCalefaccion series
+            // (DistribuidorConsumosACSCalefaccion), read in the loop below.
+            var results1 = Resultados.Results.Where(c => string.Equals(c.ReportType, "Zone Ideal Loads Supply Air Total Cooling Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Monthly);
             if (results1.Any())
             {
-                // Same conversion for cooling, with the cooling seasonal efficiency. For example,
-                // 6000 kWh / 3.0 gives 2000 kWh of electricity.
+                // Ideal-load cooling delivered becomes electricity consumed through the cooling
+                // seasonal efficiency. For example, 6000 kWh / 3.0 gives 2000 kWh of electricity.
                 var _out = results1.Sum() / _global.RtoEstacionalSuplementarioFrio;
                 ResultadosEPDB.Add(new Calrovia.ResultadoEPDB
                 {
@@ -189,29 +171,10 @@ namespace OBRAVAN.Reporting.Resultados
                     Comentario = "Sistemas Suplementarios"
                 });
                 var _chillerSupl = _out.Total() / _global.Area;
-                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Calefaccion = _chillerSupl, Global = _chillerSupl, Nombre = Calrovia.Vector.ELECTRICIDAD });
+                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Refrigeracion = _chillerSupl, Global = _chillerSupl, Nombre = Calrovia.Vector.ELECTRICIDAD });
             }
 
-            // Only annual series are taken. The whole sum goes to the calculator unchanged, and
-            // its per-area total goes to the summary.
-            var results2 = Resultados.Results.Where(c => string.Equals(c.ReportType, "District Heating Hot Water Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Annual);
-            if (results2.Count() > 0)
-            {
-                var _out = results2.Sum();
-                ResultadosEPDB.Add(new Calrovia.ResultadoEPDB
-                {
-                    Vector = Calrovia.Vector.RED1,
-                    Tipo = Calrovia.Tipo.CONSUMO,
-                    SubTipo = Calrovia.Subtipo.EPB,
-                    Servicio = Calrovia.Servicio.REF,
-                    Valores = _out,
-                    Comentario = "District Heating"
-                });
-                var _chillerSupl = _out.Total() / _global.Area;
-                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Calefaccion = _chillerSupl, Global = _chillerSupl, Nombre = Calrovia.Vector.RED1 });
-            }
-
-            var results3 = Resultados.Results.Where(c => string.Equals(c.ReportType, "District Heating Hot Water Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Annual);
+            var results3 = Resultados.Results.Where(c => string.Equals(c.ReportType, "District Cooling Chilled Water Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Monthly);
             if (results3.Count() > 0)
             {
                 var _out = results3.Sum();
@@ -225,18 +188,18 @@ namespace OBRAVAN.Reporting.Resultados
                     Comentario = "District Cooling"
                 });
                 var _chillerSupl = _out.Total() / _global.Area;
-                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Calefaccion = _chillerSupl, Global = _chillerSupl, Nombre = Calrovia.Vector.RED2 });
+                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Refrigeracion = _chillerSupl, Global = _chillerSupl, Nombre = Calrovia.Vector.RED2 });
             }
 
 
-            // Each annual series goes to the first branch whose test it matches, so branch order
+            // Each monthly series goes to the first branch whose test it matches, so branch order
             // matters. Some branches test Component and others test ReportType.
-            var periodos = Resultados.Results.Where(r => r.Frequency == Frequencies.Annual);
+            var periodos = Resultados.Results.Where(r => r.Frequency == Frequencies.Monthly);
             foreach (var item in periodos)
             {
                 // Heating consumption. The carrier comes from the component name, and series whose
                 // per-area total is zero are left out of both outputs.
-                if (item.Component.EqualsIgnoreCase("ConsumoCalefaccion"))
+                if (item.ReportType.EqualsIgnoreCase("ConsumoCalefaccion"))
                 {
                     var _vec = Helpers.MeterProvider.MeterToVector(item.Component);
                     // Sumamos un nuevo consumo

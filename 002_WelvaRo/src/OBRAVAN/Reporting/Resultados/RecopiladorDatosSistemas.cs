@@ -431,7 +431,7 @@ namespace OBRAVAN.Reporting.Resultados
             {
                 return;
             }
-            var generated = from r in Eso.Results where string.Equals(r.ReportType, "Generator Produced DC Electricity Energy", StringComparison.OrdinalIgnoreCase) && r.Frequency == Frequencies.Hourly select r;
+            var generated = from r in Eso.Results where string.Equals(r.ReportType, "Generator Produced DC Electricity Energy", StringComparison.OrdinalIgnoreCase) && r.Frequency == Frequencies.Monthly select r;
             foreach (var generador in generadores) 
             {
                 EnergiasRenovables.Electrica.Add(new SistemaElectrica { Nombre = generador.Name, EnergiaGeneradaAutoconsumida = generated.First(o => string.Equals(o.Component, generador.Name, StringComparison.OrdinalIgnoreCase)).Total() });
@@ -445,7 +445,7 @@ namespace OBRAVAN.Reporting.Resultados
             {
                 return;
             }
-            var generated = from r in Eso.Results where string.Equals(r.ReportType, "Generator Produced AC Electricity Energy", StringComparison.OrdinalIgnoreCase) && r.Frequency == Frequencies.Hourly select r;
+            var generated = from r in Eso.Results where string.Equals(r.ReportType, "Generator Produced AC Electricity Energy", StringComparison.OrdinalIgnoreCase) && r.Frequency == Frequencies.Monthly select r;
             foreach (var generador in generadores)
             {
                 EnergiasRenovables.Electrica.Add(new SistemaElectrica { Nombre = generador.Name, EnergiaGeneradaAutoconsumida = generated.First(o => string.Equals(o.Component, generador.Name, StringComparison.OrdinalIgnoreCase)).Total() });
@@ -1352,7 +1352,7 @@ namespace OBRAVAN.Reporting.Resultados
             int count = 1;
             var electric = Vector.ELECTRICIDAD;
             var suplementalHeating = Eso.Results.Where(r => "Zone Ideal Loads Supply Air Total Heating Energy".EqualsIgnoreCase(r.ReportType)
-                                        && r.Frequency == Frequencies.Hourly);
+                                        && r.Frequency == Frequencies.Monthly);
             foreach (var heatingResults in suplementalHeating)
             {
                 // A supplementary generator is reported only if some hour exceeds the threshold.
@@ -1375,7 +1375,7 @@ namespace OBRAVAN.Reporting.Resultados
 
             count = 1;
             var suplementalCooling = Eso.Results.Where(r => "Zone Ideal Loads Supply Air Total Cooling Energy".EqualsIgnoreCase(r.ReportType)
-                                        && r.Frequency == Frequencies.Hourly);
+                                        && r.Frequency == Frequencies.Monthly);
             foreach (var coolingResults in suplementalCooling)
             {
                 if (coolingResults.Any(r => r > KWHtoCountSUPLEMENTAL))// para que haya minimo 1kwh ya que si no datos anormales

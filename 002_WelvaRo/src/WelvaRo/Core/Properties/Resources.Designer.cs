@@ -50,7 +50,7 @@ namespace WelvaRo.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string: the HE report template terms, one a line (empty for now).
+        ///   Looks up a localized string: the HE report template terms, one a line in slot order (HE_terminos.txt).
         /// </summary>
         internal static string HE_terminos {
             get {

@@ -470,13 +470,13 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
             var eso = new EsoReader(_global.EsoTipoFile("Referencia")).ConvertToKwh();
             var area = _global.Area;
             // These district meters are annual totals from the reference simulation, per m2.
-            double global_refrigeracion = eso.Get("Cooling:DistrictCooling", Frequencies.Annual).Sum().Total() / area;
-            double global_calefaccion = eso.Get("Heating:DistrictHeating", Frequencies.Annual).Sum().Total() / area;
+            double global_refrigeracion = eso.Get("Cooling:DistrictCooling", Frequencies.Monthly).Sum().Total() / area;
+            double global_calefaccion = eso.Get("Heating:DistrictHeating", Frequencies.Monthly).Sum().Total() / area;
 
             var refrigeracion = (eso["Zone Ideal Loads Supply Air Sensible Cooling Energy"].GetRunPeriod().Sum().First()) / area;
             var calefaccion = (eso["Zone Ideal Loads Supply Air Sensible Heating Energy"].GetRunPeriod().Sum().First()) / area;
 
-            var iluminacion = (eso.Get("InteriorLights:Electricity", Frequencies.Annual).Sum().Total() / area);
+            var iluminacion = (eso.Get("InteriorLights:Electricity", Frequencies.Monthly).Sum().Total() / area);
             // Demanda.EdificioObjeto.ACS must already be set, which is why GenerarDemandas runs
             // before this method.
             var acs = Demanda.EdificioObjeto.ACS / area;

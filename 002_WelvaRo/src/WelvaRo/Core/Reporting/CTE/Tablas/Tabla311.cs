@@ -26,7 +26,7 @@ namespace WelvaRo.Core.Reporting.CTE.Tablas
         internal static int IndiceZona()
         {
             string zonaClimatica = Global.Instance.ZonaClimaticaInvierno;
-            string[] zonas = { "alfa", "A", "B", "C", "D", "E" };
+            string[] zonas = { "α", "A", "B", "C", "D", "E" };
 
             for (int i = 0; i < zonas.Length; i++)
             {

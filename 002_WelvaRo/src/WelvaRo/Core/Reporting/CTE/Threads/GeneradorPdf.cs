@@ -4,6 +4,7 @@ using System.IO;
 using PuppeteerSharp;
 using PuppeteerSharp.Media;
 using Scriban;
+using Scriban.Parsing;
 using Scriban.Runtime;
 
 namespace WelvaRo.Core.Reporting.CTE.Threads
@@ -16,6 +17,7 @@ namespace WelvaRo.Core.Reporting.CTE.Threads
     {
         /// <summary>
         /// Renders a template with the given objects as its globals; members keep their .NET names.
+        /// A Liquid template gets the Liquid filters (round, escape, join...).
         /// </summary>
         internal static string Renderizar(Template plantilla, IDictionary<string, object> objetos)
         {
@@ -24,7 +26,9 @@ namespace WelvaRo.Core.Reporting.CTE.Threads
             var globales = new ScriptObject();
             foreach (var objeto in objetos)
                 globales[objeto.Key] = objeto.Value;
-            var contexto = new TemplateContext { MemberRenamer = m => m.Name, LoopLimit = 0 };
+            var contexto = plantilla.LexerOptions.Lang == ScriptLang.Liquid ? new LiquidTemplateContext() : new TemplateContext();
+            contexto.MemberRenamer = m => m.Name;
+            contexto.LoopLimit = 0;
             contexto.PushGlobal(globales);
             return plantilla.Render(contexto);
         }

@@ -108,7 +108,7 @@ internal class DistribuidorConsumosACSCalefaccion
         CalcularPorcentajeDemandaACSBiomasa(recopilador, demandaACSTotal, renovables);
         foreach (Vector key in consumosCalefaccionYACSPorVectores.Keys)
         {
-            eso.Add(consumosCalefaccionYACSPorVectores[key].SetReportType("ConsumoCalefaccion").SetComponent(MeterProvider.VectorToMeter(key)));
+            eso.Add(new ResultSet(consumosCalefaccionYACSPorVectores[key]) { ReportType = "ConsumoCalefaccion", Component = MeterProvider.VectorToMeter(key) });
         }
         var consumoCalefaccionTotal = consumosCalefaccionYACSPorVectores.Values.Sum().Total();
         // Unmet demand and consumption count toward the ACS totals only when unmet demand is
