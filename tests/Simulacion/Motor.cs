@@ -1,10 +1,6 @@
 // Installs the EnergyPlus stand-in (stubs/EnergyPlus/install.sh) as RunEPDLL.exe in the tests' engine
-// folder (LocalApplicationData/SyraTix/EnergyPlus, see Entorno) once per test run, and runs it alone in
-// a run folder as Simulador does.
+// folder (LocalApplicationData/SyraTix/EnergyPlus, see Entorno) once per test run.
 using System.Diagnostics;
-using SharpCompress.Archives.SevenZip;
-using SharpCompress.Common;
-using SharpCompress.Readers;
 
 namespace WelvaRo.Tests.Simulacion;
 
@@ -41,35 +37,5 @@ public static class Motor
         if (p.ExitCode != 0)
             throw new InvalidOperationException("install.sh: " + salida.Result + errores);
         return Entorno.CarpetaEnergyPlus;
-    }
-
-    /// <summary>
-    /// Copies RunEPDLL.exe and Energy+.idd alone into a new folder, writes in.idf (and in.epw) and runs
-    /// the engine there with no arguments. Returns the folder, the lines printed and the exit code.
-    /// </summary>
-    public static (string Carpeta, List<string> Lineas, int Codigo) Ejecutar(string idf, string epw = null)
-    {
-        var carpeta = Entorno.NuevaCarpeta();
-        foreach (var f in new[] { "RunEPDLL.exe", "Energy+.idd" })
-            File.Copy(Path.Combine(Carpeta, f), Path.Combine(carpeta, f));
-        File.WriteAllText(Path.Combine(carpeta, "in.idf"), idf);
-        if (epw != null)
-            File.WriteAllText(Path.Combine(carpeta, "in.epw"), epw);
-        var psi = new ProcessStartInfo(Path.Combine(carpeta, "RunEPDLL.exe")) { WorkingDirectory = carpeta, RedirectStandardOutput = true, UseShellExecute = false };
-        using var p = Process.Start(psi);
-        var lineas = p.StandardOutput.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).ToList();
-        p.WaitForExit();
-        return (carpeta, lineas, p.ExitCode);
-    }
-
-    /// <summary>An entry of the climate archive shipped beside the program (Global.ClimaPath), read as Simulador reads it.</summary>
-    public static string Clima(string entrada)
-    {
-        using var archivo = SevenZipArchive.Open(Path.Combine(AppContext.BaseDirectory, "Climas", "CLIMAS"));
-        var lector = archivo.ExtractAllEntries();
-        while (lector.MoveToNextEntry())
-            if (string.Equals(lector.Entry.Key, entrada, StringComparison.OrdinalIgnoreCase))
-                return new StreamReader(lector.OpenEntryStream()).ReadToEnd();
-        return null;
     }
 }
