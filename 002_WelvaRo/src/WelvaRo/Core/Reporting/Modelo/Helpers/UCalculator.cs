@@ -42,17 +42,19 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
         /// <summary>
         /// Partition to an unconditioned space: U of the partition times the reduction factor
         /// b = Hue / (Hiu + Hue) of that space (ISO 13789), where Hiu is the U·A of all the
-        /// partitions between habitable zones and the space, and Hue that of the space's own
+        /// partitions between other zones and the space, and Hue that of the space's own
         /// surfaces to the outdoor air or the ground.
         /// </summary>
         internal static double Unohabitable(ModeloEdificio modelo, Cerramiento cerramiento)
         {
             var zonaNoHabitable = ZonaAdyacente(modelo, cerramiento);
-            var hiu = modelo.Cerramientos
-                .Where(c => c.Contorno.EqualsIgnoreCase("Surface") && !c.Zona.EqualsIgnoreCase(zonaNoHabitable) && ZonaAdyacente(modelo, c).EqualsIgnoreCase(zonaNoHabitable))
+            var superficies = modelo.Cerramientos.Where(c => c.Zona.EqualsIgnoreCase(zonaNoHabitable)).ToList();
+            // Each partition is counted on the unconditioned space's side.
+            var hiu = superficies
+                .Where(c => c.Contorno.EqualsIgnoreCase("Surface") && !ZonaAdyacente(modelo, c).EqualsIgnoreCase(zonaNoHabitable))
                 .Sum(c => Ub(c) * c.AreaNeta);
-            var hue = modelo.Cerramientos
-                .Where(c => c.Zona.EqualsIgnoreCase(zonaNoHabitable) && !c.Contorno.EqualsIgnoreCase("Surface") && !c.Contorno.EqualsIgnoreCase("Adiabatic"))
+            var hue = superficies
+                .Where(c => !c.Contorno.EqualsIgnoreCase("Surface") && !c.Contorno.EqualsIgnoreCase("Adiabatic"))
                 .Sum(c => Uexterior(c) * c.AreaNeta);
             var b = hiu + hue > 0 ? hue / (hiu + hue) : 1;
             return Ub(cerramiento) * b;
