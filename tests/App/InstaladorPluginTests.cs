@@ -1,3 +1,5 @@
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using WelvaRo.Services;
 using Xunit;
 
@@ -21,6 +23,15 @@ public class InstaladorPluginTests
 
         Assert.False(InstaladorPlugin.CopyFiles());
         Assert.Equal(File.ReadAllBytes(origen), File.ReadAllBytes(destino));
+
+        // The installed folder holds every assembly the plug-in references, apart from DesignBuilder's API, MEF and the runtime.
+        using (var pe = new PEReader(File.OpenRead(destino)))
+        {
+            var md = pe.GetMetadataReader();
+            string[] anfitrion = { "DB.Api", "System", "Microsoft", "mscorlib", "netstandard", "Presentation", "WindowsBase" };
+            Assert.All(md.AssemblyReferences.Select(r => md.GetString(md.GetAssemblyReference(r).Name)), n =>
+                Assert.True(anfitrion.Any(n.StartsWith) || File.Exists(Path.Combine(Path.GetDirectoryName(destino), n + ".dll")), n));
+        }
 
         // Same content: the installed file is left as it is.
         var fecha = new DateTime(2020, 1, 1);

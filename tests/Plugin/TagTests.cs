@@ -1,4 +1,6 @@
-using DB.Extensibility.Plugins;
+extern alias Plugin;
+using Plugin::DB.Extensibility.Plugins;
+using TagListReader = Plugin::TagListReader;
 using Xunit;
 
 namespace WelvaRo.Tests.Plugin;

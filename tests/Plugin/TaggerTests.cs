@@ -1,8 +1,9 @@
+extern alias Plugin;
 using System.ComponentModel.Composition.Hosting;
 using DB.Api;
 using DB.Api.Exceptions;
 using DB.Extensibility.Contracts;
-using DB.Extensibility.Plugins;
+using Plugin::DB.Extensibility.Plugins;
 using EpNet;
 using Xunit;
 
