@@ -7,7 +7,7 @@ namespace WelvaRo.Services;
 
 /// <summary>
 /// The theme is kept in the settings ("Theme") and shown through two application brushes,
-/// FondoTema and TextoTema, that the shell window uses.
+/// FondoTema and TextoTema, that the shell window and the pages use.
 /// </summary>
 public class ThemeSelectorService : IThemeSelectorService
 {
