@@ -8,7 +8,7 @@ namespace MahApps.Metro.Controls.Dialogs
 {
     /// <summary>
     /// Plain WPF dialogs: System.Windows.MessageBox for messages and a small owned window for
-    /// progress, shown on the dispatcher of the window registered for the context
+    /// progress that holds its owner (no input) while open, shown on the dispatcher of the window registered for the context
     /// (DialogParticipation.Register). When nothing is registered for the context, the
     /// application's dispatcher and main window are used.
     /// </summary>

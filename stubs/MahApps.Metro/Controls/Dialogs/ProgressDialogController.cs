@@ -131,6 +131,13 @@ namespace MahApps.Metro.Controls.Dialogs
                 }
             };
             Closed += (sender, e) => _isClosed = true;
+
+            // As MahApps' dialog does, the dialog holds its window: the owner takes no input while it is open.
+            if (owner != null)
+            {
+                owner.IsEnabled = false;
+                Closed += (sender, e) => owner.IsEnabled = true;
+            }
         }
 
         internal event EventHandler CancelRequested;
