@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using OBRAVAN;
 using WelvaRo.Core.Services;
 using WelvaRo.Services;
@@ -36,7 +37,9 @@ public class AjustesTests
             Assert.False(global.DebugMode);
             Assert.True(global.AgregarSumplementarios);
             Assert.Equal(3, global.COGEN.Split(',').Length);
-            Assert.NotNull(global.RED1 + global.RED2);
+            foreach (var (red, sufijo) in new[] { (global.RED1, "RED1"), (global.RED2, "RED2") })
+                Assert.Equal(string.Join(",", new[] { "EPTotal", "EPNoRenovable", "EmisionesCO2" }
+                    .Select(k => ((double)restaurados[k + sufijo]).ToString(CultureInfo.InvariantCulture))), red);
         }
         finally
         {

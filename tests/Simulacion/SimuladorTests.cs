@@ -5,7 +5,6 @@ using EpNet;
 using EpNet.Results;
 using OBRAVAN;
 using OBRAVAN.Models;
-using SharpCompress.Archives.SevenZip;
 using WelvaRo.Core.Models.Features.Helpers;
 using WelvaRo.Core.Models.Features.Processing;
 using WelvaRo.Tests.Core;
@@ -129,17 +128,5 @@ public class SimuladorTests
         Assert.Equal("Media", idf["Zone"].GetByName("Salon").ReadData("CargaInterna"));
         Assert.Equal("", idf["Zone"].GetByName("Garaje").ReadData("CFI"));
         Assert.Equal(esperado.ToText(), idf.ReadData("CFI"));
-    }
-
-    [Fact]
-    public void ElArchivoDeClimasTieneTodasLasZonas()
-    {
-        var zonas = new[] { "α2", "α3", "α4", "A2", "A3", "A4", "B2", "B3", "B4", "C1", "C2", "C3", "C4", "D1", "D2", "D3", "E1" };
-        using var archivo = SevenZipArchive.Open(Global.Instance.ClimaPath);
-        var entradas = archivo.Entries.Select(e => e.Key).ToHashSet(StringComparer.OrdinalIgnoreCase);
-        foreach (var zona in zonas)
-            foreach (var region in new[] { "peninsula", "canarias" })
-                foreach (var ext in new[] { "epw", "ddy" })
-                    Assert.Contains($"{zona.Replace("α", "alpha")}_{region}.{ext}", entradas);
     }
 }

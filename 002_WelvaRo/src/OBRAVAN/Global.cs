@@ -320,7 +320,7 @@ namespace OBRAVAN
         /// <summary>
         /// Returns twelve monthly values. Entry 0 of the provincial row is compared with Altitud,
         /// and entries 1 to 12 are the months. The adjustment is 0.0066 per unit for months 1–3 and
-        /// 10–12 and 0.0033 for the rest. Example for Madrid with Altitud 455: a = 655 − 455 = 200,
+        /// 10–12 and 0.0033 for the rest. Example for Madrid with Altitud 855: a = 855 − 655 = 200,
         /// so January is 8 − 0.0066·200 = 6.68.
         /// </summary>
         public double[] GetTemperaturasACS()

@@ -713,8 +713,6 @@ namespace EpNet.Results
 		/// Hourly sets advance one hour per entry here regardless of TimeStep, while Timestep sets
 		/// use TimeStep minutes. RunPeriod gives StartTime.
 		/// </summary>
-		public DateTime GetDateTimeIndex() => ComputeEndTime();
-
 		internal DateTime ComputeEndTime()
 		{
 			var date = ResultDescriptor.StartTime;
@@ -735,6 +733,9 @@ namespace EpNet.Results
 			}
 			return date;
 		}
+
+		/// <summary>The end time of the set, as ComputeEndTime gives it.</summary>
+		public DateTime GetDateTimeIndex() => ComputeEndTime();
 
 		public bool EqualsComponentReport(ResultSet other)
 		{

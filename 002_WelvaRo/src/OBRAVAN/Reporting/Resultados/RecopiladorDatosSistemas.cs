@@ -1355,7 +1355,7 @@ namespace OBRAVAN.Reporting.Resultados
                                         && r.Frequency == Frequencies.Monthly);
             foreach (var heatingResults in suplementalHeating)
             {
-                // A supplementary generator is reported only if some hour exceeds the threshold.
+                // A supplementary generator is reported only if some month exceeds the threshold.
                 if (heatingResults.Any(r => r > KWHtoCountSUPLEMENTAL))// para que haya minimo 1kwh ya que si no datos anormales
                 {
                     var generador = new Informes.Xml.InstalacionesTermicas.Generador();
