@@ -68,7 +68,7 @@ namespace OBRAVAN
         public string EplusFolder(string tipo)
         {
             // The trailing separator is kept so callers receive a folder path ending in a
-            // backslash.
+            // directory separator.
             return Path.Combine(DefaultEplusFolder, tipo) + Path.DirectorySeparatorChar;
         }
 
@@ -154,7 +154,7 @@ namespace OBRAVAN
         public bool DebugMode => (bool)AppProperties["DebugMode"];
         public bool AgregarSumplementarios => (bool)AppProperties["AgregarSuplementarios"];
         /// <summary>
-        /// The three values are joined with commas, and each number is formatted with the current
+        /// The three values are joined with commas, and each number is formatted in invariant
         /// culture.
         /// </summary>
         public string RED1 => ((double)AppProperties["EPTotalRED1"]).ToText() + "," + ((double)AppProperties["EPNoRenovableRED1"]).ToText() + "," + ((double)AppProperties["EmisionesCO2RED1"]).ToText();
