@@ -1,3 +1,4 @@
+using System.Globalization;
 using EpNet.Results;
 using Xunit;
 
@@ -109,27 +110,36 @@ public class EsoReaderTests
             End of Data Dictionary
             1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0
             2,1,1,1,0,1,0.00,60.00,Tuesday
-            7,100.0
-            8,300.0
-            9,500.0
-            2,1,1,1,0,2,0.00,60.00,Tuesday
-            7,200.0
-            8,600.0
+            7,200.5
+            8,599.5
             9,1000.0
+            2,1,1,1,0,2,0.00,60.00,Tuesday
+            7,400.0
+            8,1200.0
+            9,2000.0
             End of Data
             """);
-        var eso = new EsoReader(ruta);
-        eso.AddProcessor("by zone,area,,,Luces por m2,Luces *,,,1,,W/m2,Lights Electricity Energy");
-        var salida = Path.Combine(carpeta, "procesado.eso");
+        var cultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+        try
+        {
+            var eso = new EsoReader(ruta);
+            eso.AddProcessor("by zone,area,,,Luces por m2,Luces *,,,0.5,,W/m2,Lights Electricity Energy");
+            var salida = Path.Combine(carpeta, "procesado.eso");
 
-        eso.Save(salida);
+            eso.Save(salida);
 
-        var releido = new EsoReader(salida);
-        var zona1 = releido.First("Luces Zona1", "Luces por m2", Frequencies.Hourly);
-        var zona2 = releido.First("Luces Zona2", "Luces por m2", Frequencies.Hourly);
-        Assert.Equal([20.0, 40.0], zona1);
-        Assert.Equal([25.0, 50.0], zona2);
-        Assert.Equal("W/m2", zona1.Units);
-        Assert.Equal([100.0, 200.0], releido.First("Zona1 Luces A", "Lights Electricity Energy", Frequencies.Hourly));
+            var releido = new EsoReader(salida);
+            var zona1 = releido.First("Luces Zona1", "Luces por m2", Frequencies.Hourly);
+            var zona2 = releido.First("Luces Zona2", "Luces por m2", Frequencies.Hourly);
+            Assert.Equal([20.0, 40.0], zona1);
+            Assert.Equal([25.0, 50.0], zona2);
+            Assert.Equal("W/m2", zona1.Units);
+            Assert.Equal([200.5, 400.0], releido.First("Zona1 Luces A", "Lights Electricity Energy", Frequencies.Hourly));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = cultura;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -80,7 +81,7 @@ namespace EsoProcessor
                     // A bare "-" means a factor of -1; no number, or one that fails to parse,
                     // gives 0, and a zero factor leaves that entry untouched.
                     double value = m.Groups[1].Value.EqualsIgnoreCase("-") ? -1 :
-                        double.TryParse(m.Groups[1].Value, out double v) ? v : 0;
+                        double.TryParse(m.Groups[1].Value, CultureInfo.InvariantCulture, out double v) ? v : 0;
 
                     if (value != 0)
                     {

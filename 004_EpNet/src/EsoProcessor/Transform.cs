@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -33,14 +34,14 @@ namespace EsoProcessor
 			}
 
 			double multiplier;
-			if(!Double.TryParse(arr[8], out multiplier))
+			if(!Double.TryParse(arr[8], CultureInfo.InvariantCulture, out multiplier))
 			{
 				// A blank or unparsable multiplier leaves values unscaled.
 				multiplier = 1;
 			}
 
 			double greaterThan;
-			if(!Double.TryParse(arr[6], out greaterThan))
+			if(!Double.TryParse(arr[6], CultureInfo.InvariantCulture, out greaterThan))
 			{
 				// A blank or unparsable lower limit becomes the widest bound, so it filters
 				// nothing.
@@ -48,7 +49,7 @@ namespace EsoProcessor
 			}
 
 			double lowerThan;
-			if(!Double.TryParse(arr[7], out lowerThan))
+			if(!Double.TryParse(arr[7], CultureInfo.InvariantCulture, out lowerThan))
 			{
 				// A blank or unparsable upper limit becomes the widest bound, so it filters
 				// nothing.

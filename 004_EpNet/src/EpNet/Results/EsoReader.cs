@@ -800,7 +800,7 @@ namespace EpNet.Results
 
                             foreach (ResultSet result in timeStepResults[environment])
                             {
-                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[timeStepCount]);
+                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[timeStepCount].ToString(CultureInfo.InvariantCulture));
                                 result_count++;
                             }
                             timeStepCount++;
@@ -812,7 +812,7 @@ namespace EpNet.Results
                             esoFile.WriteLine("2," + days.ToString() + ", " + currentDate.Month + "," + currentDate.Day + ", 0, " + (currentDate.Hour + 1) + ", 0.00,60.00," + currentDate.DayOfWeek);
                             foreach (ResultSet result in hourResults[environment])
                             {
-                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[hourCount]);
+                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[hourCount].ToString(CultureInfo.InvariantCulture));
                                 result_count++;
                             }
                             hourCount++;
@@ -823,7 +823,7 @@ namespace EpNet.Results
                             esoFile.WriteLine("3," + days.ToString() + ", " + currentDate.Month + "," + currentDate.Day + ", 0," + currentDate.DayOfWeek);
                             foreach (ResultSet result in dayResults[environment])
                             {
-                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[dayCount]);
+                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[dayCount].ToString(CultureInfo.InvariantCulture));
                                 result_count++;
                             }
                             dayCount++;
@@ -845,7 +845,7 @@ namespace EpNet.Results
                             esoFile.WriteLine("4," + days.ToString() + "," + currentDate.Month);
                             foreach (ResultSet result in monthResults[environment])
                             {
-                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[monthCount]);
+                                esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[monthCount].ToString(CultureInfo.InvariantCulture));
                                 result_count++;
                             }
                             monthCount++;
@@ -858,7 +858,7 @@ namespace EpNet.Results
                         esoFile.WriteLine("5," + days.ToString());
                         foreach (ResultSet result in runResults[environment])
                         {
-                            esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[0]);
+                            esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[0].ToString(CultureInfo.InvariantCulture));
                             result_count++;
                         }
                     }
