@@ -475,7 +475,7 @@ namespace OBRAVAN.Reporting.Resultados
                             Vector = Calrovia.Vector.MEDIOAMBIENTE,
                             Tipo = Calrovia.Tipo.PRODUCCION,
                             SubTipo = Calrovia.Subtipo.INSITU,
-                            Servicio = Calrovia.Servicio.CAL,
+                            Servicio = Calrovia.Servicio.ACS,
                             Valores = item,
                             Comentario = "Solar térmica para ACS"
                         });
