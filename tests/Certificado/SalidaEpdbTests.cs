@@ -55,4 +55,10 @@ public class SalidaEpdbTests
         Assert.Contains(File.ReadLines(Global.Instance.EpdbTipoFile), l => l.StartsWith("MEDIOAMBIENTE, PRODUCCION, INSITU, ACS, 500"));
     }
 
+    [Fact]
+    public void LaProduccionElectricaRestaSusEmisiones()
+    {
+        // (40 - 10) kWh/m² of electricity at 0.331 kg CO2/kWh.
+        Assert.Equal(30 * 0.331, Generar().EmisionesCO2.Global, 6);
+    }
 }

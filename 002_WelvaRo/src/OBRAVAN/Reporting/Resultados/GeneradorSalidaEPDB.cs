@@ -19,8 +19,8 @@ namespace OBRAVAN.Reporting.Resultados
         private RecopiladorDatosSistemas pr;
         private Global _global;
         /// <summary>
-        /// Per-area on-site electricity production. It is subtracted from the CO2 global in
-        /// GenerarEmisiones.
+        /// Per-area on-site electricity production. Its emissions, at the electricity CO2 factor,
+        /// are subtracted from the CO2 global in GenerarEmisiones.
         /// </summary>
         private double _produccionRenovable;
         /// <summary>
@@ -555,9 +555,9 @@ namespace OBRAVAN.Reporting.Resultados
             // 1320.
             this.EmisionesCO2.TotalConsumoElectrico = this.EmisionesCO2.ConsumoElectrico * _global.Area;
             this.EmisionesCO2.TotalConsumoOtros = this.EmisionesCO2.ConsumoOtros * _global.Area;
-            // Takes the per-area production off the global figure and clamps the result at zero.
-            // For example, 20 - 30 gives 0, not -10.
-            this.EmisionesCO2.Global = this.EmisionesCO2.Global - _produccionRenovable;
+            // Takes the emissions of the per-area production off the global figure and clamps the
+            // result at zero. For example, 20 - 30 × 0.331 gives 10.07, and 5 - 30 × 0.331 gives 0.
+            this.EmisionesCO2.Global = this.EmisionesCO2.Global - _produccionRenovable * Helpers.MeterProvider.FactorDePaso(Calrovia.Vector.ELECTRICIDAD, Helpers.TipoFactorDePaso.CO2);
             this.EmisionesCO2.Global = this.EmisionesCO2.Global < 0 ? 0 : this.EmisionesCO2.Global;
         }
 
