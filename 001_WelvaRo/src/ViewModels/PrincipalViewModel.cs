@@ -112,8 +112,16 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
             var idf = _global.ProjectIdf;
 
             // The project's measure file is loaded before the data services fill in building and
-            // certifier data.
-            Medida = CargarMedida(_global.MedidaTipoFile);
+            // certifier data. A malformed one is reported and left out, as a missing one is.
+            try
+            {
+                Medida = CargarMedida(_global.MedidaTipoFile);
+            }
+            catch (Exception ex)
+            {
+                Medida = new Medida();
+                _global.Mensaje("Error", ex.Message, true);
+            }
             _global.MedidaDeMejora = Medida; // Guarda la medida en el global
             _global.ListaMedidas = new ObservableCollection<Medida>(); // Limpiamos la lista de medidas
             MedidaList = _global.ListaMedidas;
@@ -734,7 +742,14 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
         };
         if (openFileDialog.ShowDialog() == true)
         {           
-            MedidaList.Add(CargarMedida(openFileDialog.FileName));
+            try
+            {
+                MedidaList.Add(CargarMedida(openFileDialog.FileName));
+            }
+            catch (Exception ex)
+            {
+                _global.Mensaje("Error", ex.Message, true);
+            }
         }
     }
 
@@ -754,8 +769,8 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
         }
         catch (Exception)
         {
-            // The underlying parse error is replaced by a generic message, and this exception is
-            // not caught by the calling commands.
+            // The underlying parse error is replaced by a generic message, which the calling
+            // commands show.
             throw new Exception("Error al intentar cargar el fichero de medida. Verifica el formato del texto.");
         }
     }
