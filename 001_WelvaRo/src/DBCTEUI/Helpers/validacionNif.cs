@@ -42,6 +42,12 @@ namespace DBCTEUI.Helpers
 
             Total = 0;
 
+            // A number too large for I is no NIF: the empty result fails the comparison.
+            if (Microsoft.VisualBasic.Conversion.Val(strA) > int.MaxValue)
+            {
+                return "";
+            }
+
             I = Convert.ToInt32(Microsoft.VisualBasic.Conversion.Val(strA));
             do
             {
