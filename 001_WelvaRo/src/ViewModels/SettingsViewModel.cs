@@ -120,7 +120,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
     }
 
     /// <summary>
-    /// Text that does not parse as a double under the current culture is replaced by the text "1.0"
+    /// Text that does not parse as a double under the current culture is replaced by the text "1"
     /// before storing. The same pattern repeats for every factor below.
     /// </summary>
     public string EPTotalRED1
@@ -133,7 +133,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref ePTotalRED1, value);
             SetDoubleProperty("EPTotalRED1", value);
@@ -148,7 +148,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref ePTotalRED2, value);
             SetDoubleProperty("EPTotalRED2", value);
@@ -163,7 +163,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref ePNoRenovableRED1, value);
             SetDoubleProperty("EPNoRenovableRED1", value);
@@ -178,7 +178,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref ePNoRenovableRED2, value);
             SetDoubleProperty("EPNoRenovableRED2", value);
@@ -192,7 +192,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref emisionesCO2RED1, value);
             SetDoubleProperty("EmisionesCO2RED1", value);
@@ -207,7 +207,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref emisionesCO2RED2, value);
             SetDoubleProperty("EmisionesCO2RED2", value);
@@ -222,7 +222,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref ePTotalElectricidad, value);
             SetDoubleProperty("EPTotalElectricidad", value);
@@ -237,7 +237,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref ePNoRenovableElectricidad, value);
             SetDoubleProperty("EPNoRenovableElectricidad", value);
@@ -251,7 +251,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
             double valueAsDouble;
             if (!double.TryParse(value, out valueAsDouble))
             {
-                value = "1.0";
+                value = "1";
             }
             SetProperty(ref emisionesCO2Electricidad, value);
             SetDoubleProperty("EmisionesCO2Electricidad", value);
