@@ -132,6 +132,11 @@ public class TaggerTests
         _garaje.SetAttribute("L5JunctWallGrndMC", "18");
         _ventana.AddAttribute("ObjectTag", "ClaseVent=3");
         _ventana.AddAttribute("SSEPObjectNameInOP", "Ventana Sur");
+        // An opening whose IDF object is not in this scenario is passed over.
+        var muroGaraje = new Surface();
+        _garaje.Surfaces.Add(muroGaraje);
+        muroGaraje.Openings.Add(new Opening());
+        muroGaraje.Openings[0].AddAttribute("SSEPObjectNameInOP", "Lucernario");
         var ruta = Path.Combine(Entorno.NuevaCarpeta(), "in.idf");
         File.WriteAllText(ruta, """
             Version,9.4;

@@ -366,7 +366,8 @@ namespace DB.Extensibility.Plugins
 
 
                 // One opening can map to several comma-separated IDF fenestration objects. Each of
-                // them gets the same ClaseVent from the opening's tag.
+                // them gets the same ClaseVent from the opening's tag. Names not in the IDF, as for
+                // zones outside the running scenario, are skipped.
                 string[] clasesVentanaLst = claseVentana.Split(',');
 
                 foreach (string claseVentanaLocal in clasesVentanaLst)
@@ -375,7 +376,7 @@ namespace DB.Extensibility.Plugins
 
                     var idfVentana = GetByName(idfVentanas, claseVentanaLocal.Trim());
 
-                    idfVentana.WriteData("ClaseVent", GetTagValue(ventana.GetAttribute("ObjectTag"), "ClaseVent"));
+                    idfVentana?.WriteData("ClaseVent", GetTagValue(ventana.GetAttribute("ObjectTag"), "ClaseVent"));
 
                 }
 
