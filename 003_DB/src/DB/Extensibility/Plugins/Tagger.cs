@@ -291,6 +291,12 @@ namespace DB.Extensibility.Plugins
                     DesactivarCertificacion();
                     break;
                 case "CargarLongitudPuentes":
+                    // Same guard: CargarLongitudPuentes indexes Buildings as well.
+                    if (ApiEnvironment.CurrentIndices.BuildingIndex == -1)
+                    {
+                        MessageBox.Show("Crea o carga un modelo para usar esta opción.", "Aviso");
+                        break;
+                    }
                     CargarLongitudPuentes();
                     break;
             }
