@@ -200,6 +200,9 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
                     _controller.SetTitle("Aviso");
                     _controller.SetMessage("El proceso está tardando demasiado. Prueba a reiniciar el programa.");
                     _controller.SetCancelable(true); // Dejamos que el usuario cierre el mensaje
+                    // The warning stays until the calculation, which changes the project, ends or
+                    // the user closes it; only then does the opening go on.
+                    await Task.WhenAny(tarea, Task.Delay(Timeout.Infinite, cts.Token)).ConfigureAwait(false);
                 }
             }
             catch (OperationCanceledException)
