@@ -160,6 +160,10 @@ public partial class ShellViewModel : ObservableObject
 
     public async Task<MessageDialogResult> ShowMessage(string title, string message, MessageDialogStyle style = MessageDialogStyle.Affirmative, MetroDialogSettings settings = null, bool sync = false)
     {
+        if (sync)
+        {
+            return ShowMessageSync(title, message, style, settings);
+        }
         return await _dialogCoordinator.ShowMessageAsync(this, title, message, style, settings);
 
     }
