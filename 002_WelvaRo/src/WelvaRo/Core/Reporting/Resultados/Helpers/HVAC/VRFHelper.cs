@@ -39,11 +39,11 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
             bool useSrvfCsvUserSpecifiedHeating = false;
             bool useSrvfCsvUserSpecifiedCooling = false;
 
-            // The flags are set only when the user-specified column is absent; otherwise the
+            // The flags are set only when the user-specified column is present; otherwise the
             // design-size column is used.
-            if (!svrfCsv.Header.Contains(userSpecifiedRatedTotalCoolingCapacity))
+            if (svrfCsv.Header.Contains(userSpecifiedRatedTotalCoolingCapacity))
                 useSrvfCsvUserSpecifiedCooling = true;
-            if (!svrfCsv.Header.Contains(userSpecifiedRatedTotalHeatingCapacity))
+            if (svrfCsv.Header.Contains(userSpecifiedRatedTotalHeatingCapacity))
                 useSrvfCsvUserSpecifiedHeating = true;
 
 

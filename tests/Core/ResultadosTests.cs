@@ -1,0 +1,87 @@
+using System.Text;
+using EpNet;
+using EpNet.Results;
+using OBRAVAN.Reporting.Resultados;
+using WelvaRo.Core.Reporting.Resultados.Helpers.HVAC;
+using Xunit;
+
+namespace WelvaRo.Tests.Core;
+
+/// <summary>
+/// The results helpers that turn the simulation output into the certificate's systems and
+/// energies: capacities from the sizing table, the hot-water and solar split, the carriers.
+/// </summary>
+[Collection("Global")]
+public class ResultadosTests
+{
+    private static string Escribir(string nombre, string texto)
+    {
+        var ruta = Path.Combine(Entorno.NuevaCarpeta(), nombre);
+        File.WriteAllText(ruta, texto);
+        return ruta;
+    }
+
+    private static IdfReader Idf(string texto)
+    {
+        var idf = new IdfReader(false);
+        idf.Load(texto);
+        return idf;
+    }
+
+    /// <summary>
+    /// Monthly series as EnergyPlus writes them in eplusout.eso; a null component is a meter.
+    /// </summary>
+    private static EsoReader Eso(params (string Componente, string Variable, double[] Meses)[] series)
+    {
+        var eso = new StringBuilder("""
+            Program Version,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
+            1,5,Environment Title[],Latitude[deg],Longitude[deg],Time Zone[],Elevation[m]
+            2,8,Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],Hour[],StartMinute[],EndMinute[],DayType
+            3,5,Cumulative Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],DayType  ! When Daily Report Variables Requested
+            4,2,Cumulative Days of Simulation[],Month[]  ! When Monthly Report Variables Requested
+            5,1,Cumulative Days of Simulation[] ! When Run Period Report Variables Requested
+            6,2,Cumulative Days of Simulation[],Year[]  ! When Annual Report Variables Requested
+
+            """);
+        for (int i = 0; i < series.Length; i++)
+            eso.AppendLine($"{10 + i},9,{(series[i].Componente == null ? "" : series[i].Componente + ",")}{series[i].Variable} [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]");
+        eso.AppendLine("End of Data Dictionary").AppendLine("1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0");
+        for (int mes = 0; mes < 12; mes++)
+        {
+            eso.AppendLine($"4,{31 * (mes + 1)},{mes + 1}");
+            for (int i = 0; i < series.Length; i++)
+                eso.AppendLine(FormattableString.Invariant($"{10 + i},{series[i].Meses[mes]},0,1,1,0,{series[i].Meses[mes]},1,1,0"));
+        }
+        return new EsoReader(Escribir("eplusout.eso", eso.AppendLine("End of Data").ToString()));
+    }
+
+    private static double[] Meses(double valor) => Enumerable.Repeat(valor, 12).ToArray();
+
+    [Theory]
+    [InlineData(false, 9000, 9500)]
+    [InlineData(true, 12000, 12000)]
+    public void PotenciaDeLosVRFSegunElDimensionado(bool dadaPorElUsuario, double frio, double calor)
+    {
+        // Autosized units have only the design-size columns.
+        var columnas = "Design Size Rated Total Cooling Capacity (gross) [W],Design Size Rated Total Heating Capacity [W]";
+        var valores = "9000,9500";
+        if (dadaPorElUsuario)
+        {
+            columnas += ",User-Specified Rated Total Cooling Capacity (gross) [W],User-Specified Rated Total Heating Capacity [W]";
+            valores += ",12000,12000";
+        }
+        var tabla = Escribir("eplustbl.csv", $"AirConditioner:VariableRefrigerantFlow\n\n,,{columnas}\n,VRF,{valores}\n");
+        var eso = Eso(("VRF", "VRF Heat Pump Cooling Electricity Rate", Meses(1)), ("VRF", "VRF Heat Pump Total Cooling Rate", Meses(3)),
+            ("VRF", "VRF Heat Pump Heating Electricity Rate", Meses(1)), ("VRF", "VRF Heat Pump Total Heating Rate", Meses(3.5)));
+        var recopilador = new RecopiladorDatosSistemas(Idf("AirConditioner:VariableRefrigerantFlow,VRF,,Autosize,3.2,,,,,,,,,,,,,Autosize,1,3.5;"), eso, new TableReader(tabla))
+        {
+            Potencias = [], RendimientosNominales = [], RendimientosEstacionales = []
+        };
+
+        VRFHelper.VRF(recopilador);
+
+        Assert.Equal(frio, recopilador.Potencias["VRFFrío"]);
+        Assert.Equal(calor, recopilador.Potencias["VRFCalor"]);
+        Assert.Equal(300, recopilador.RendimientosEstacionales["VRFFrío"]);
+    }
+}
