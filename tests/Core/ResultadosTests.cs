@@ -2,6 +2,7 @@ using System.Text;
 using EpNet;
 using EpNet.Results;
 using OBRAVAN.Reporting.Resultados;
+using WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager;
 using WelvaRo.Core.Reporting.Resultados.Helpers.HVAC;
 using Xunit;
 
@@ -14,6 +15,20 @@ namespace WelvaRo.Tests.Core;
 [Collection("Global")]
 public class ResultadosTests
 {
+    /// <summary>
+    /// A hot-water loop: a tank and a solar collector feed the taps and a radiator.
+    /// </summary>
+    private const string LazoACS = """
+        PlantLoop,ACS,Water,,Esquema,Salida,60,10,1,0,Autocalculate,Entrada,Salida,ACS Suministro,,DEntrada,DSalida,ACS Demanda;
+        BranchList,ACS Suministro,Rama Deposito,Rama Captador;
+        Branch,Rama Deposito,,WaterHeater:Mixed,Deposito,Entrada,E1;
+        Branch,Rama Captador,,SolarCollector:FlatPlate:Water,Captador,E1,Salida;
+        BranchList,ACS Demanda,Rama Grifos,Rama Radiador;
+        Branch,Rama Grifos,,WaterUse:Connections,Grifos,DEntrada,D1;
+        Branch,Rama Radiador,,ZoneHVAC:Baseboard:Convective:Water,Radiador,D1,DSalida;
+        WaterHeater:Mixed,Deposito,0.2,Consigna,2,82,Cycle,2000,,,,Electricity,1;
+        """;
+
     private static string Escribir(string nombre, string texto)
     {
         var ruta = Path.Combine(Entorno.NuevaCarpeta(), nombre);
@@ -83,5 +98,25 @@ public class ResultadosTests
         Assert.Equal(frio, recopilador.Potencias["VRFFrío"]);
         Assert.Equal(calor, recopilador.Potencias["VRFCalor"]);
         Assert.Equal(300, recopilador.RendimientosEstacionales["VRFFrío"]);
+    }
+
+    [Theory]
+    [InlineData(false, 0, 0)]
+    public void ReparteElConsumoDelDepositoEntreACSYCalefaccion(bool alimentaRadiador, double calorDeposito, double consumoACS)
+    {
+        // The tank uses 10 and delivers calorDeposito a month, 6 of it to the taps when it delivers heat.
+        var idf = Idf(alimentaRadiador ? LazoACS : LazoACS.Replace("Rama Grifos,Rama Radiador", "Rama Grifos"));
+        var eso = Eso(("Deposito", "Water Heater Electricity Energy", Meses(10)), ("Deposito", "Water Heater Heating Energy", Meses(calorDeposito)),
+            ("Grifos", "Water Use Connections Plant Hot Water Energy", Meses(6)), (null, "WaterSystems:Electricity", Meses(10)));
+        var recopilador = new RecopiladorDatosSistemas(idf, eso, (TableReader)null)
+        {
+            Potencias = new(StringComparer.OrdinalIgnoreCase) { ["Deposito"] = 2000 },
+            RendimientosNominales = [], RendimientosEstacionales = [], ConsumosCalor = []
+        };
+
+        new DWHManager().Procesar(recopilador);
+
+        Assert.Equal("Deposito", Assert.Single(recopilador.InstalacionesACS).Nombre);
+        Assert.Equal(consumoACS, eso.Results.Where(r => r.ReportType == "ConsumoACS").Sum(r => r.Total()), 6);
     }
 }

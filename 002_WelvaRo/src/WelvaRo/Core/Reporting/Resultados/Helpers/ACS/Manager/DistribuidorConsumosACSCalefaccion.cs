@@ -66,9 +66,8 @@ internal class DistribuidorConsumosACSCalefaccion
                 Dictionary<Vector, ResultSet> proporcionDemandaACS = new();
                 foreach (Vector vector in demandaPorVectores.Keys)
                 {
-                    // When total demand is zero no vector gets an entry, and the
-                    // proportionDemandaACS[vector] lookup further down then throws
-                    // KeyNotFoundException.
+                    // When total demand is zero no vector gets an entry, so no ACS consumption is
+                    // split off for the loop below.
                     if (demandaTotal.Total() > 0)
                     {
                         // Splits the loop's ACS demand by each vector's share of supplied demand;
@@ -83,7 +82,7 @@ internal class DistribuidorConsumosACSCalefaccion
                 // 30 gives about 1.33, so an ACS demand of 15 becomes a consumption of 20.
                 var vectores = consumoPorVectores.Where(kv => demandaPorVectores.ContainsKey(kv.Key)).ToDictionary(kv => kv.Key, kv => (kv.Value / demandaPorVectores[kv.Key]));
                 Dictionary<Vector, ResultSet> consumoACSPorVectores = new();
-                foreach (Vector vector in demandaPorVectores.Keys)
+                foreach (Vector vector in proporcionDemandaACS.Keys)
                 {
                     var consumoACSporVector = proporcionDemandaACS[vector] * vectores[vector];
                     consumoACSPorVectores.Add(vector, consumoACSporVector);
