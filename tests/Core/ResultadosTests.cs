@@ -102,6 +102,7 @@ public class ResultadosTests
 
     [Theory]
     [InlineData(false, 0, 0)]
+    [InlineData(true, 9, 80)]
     public void ReparteElConsumoDelDepositoEntreACSYCalefaccion(bool alimentaRadiador, double calorDeposito, double consumoACS)
     {
         // The tank uses 10 and delivers calorDeposito a month, 6 of it to the taps when it delivers heat.

@@ -363,8 +363,8 @@ internal class DistribuidorConsumosACSCalefaccion
         foreach (Generador generador in generadoresEnLoop)
         {
             // Generators with zero total consumption add nothing and are not returned, so they get
-            // no biomass share.
-            if (generador.ConsumoTotal > 0)
+            // no biomass share. Tanks carry no consumption of their own here: the tank step adds it.
+            if (generador.ConsumoMensual != null && generador.ConsumoTotal > 0)
             {
                 if (!consumoPorVectores.ContainsKey(generador.VectorEnergetico))
                 {
