@@ -120,4 +120,21 @@ public class ResultadosTests
         Assert.Equal("Deposito", Assert.Single(recopilador.InstalacionesACS).Nombre);
         Assert.Equal(consumoACS, eso.Results.Where(r => r.ReportType == "ConsumoACS").Sum(r => r.Total()), 6);
     }
+
+    [Fact]
+    public void ElSobranteSolarVaACalefaccionSinContarseDosVeces()
+    {
+        // Half the year the collector gives 150 against a hot-water demand of 100, then 80.
+        var solar = Meses(150).Take(6).Concat(Meses(80).Take(6)).ToArray();
+        var idf = Idf(LazoACS);
+        var eso = Eso(("Captador", "Solar Collector Heat Transfer Energy", solar), (null, "SolarWater:Facility", solar),
+            ("Grifos", "Water Use Connections Plant Hot Water Energy", Meses(100)));
+
+        new GeneradorACSyCalefaccionSolar().GenerarProduccionSolar(new PlantLoops(idf), idf, eso);
+
+        var acs = eso.Results.Single(r => r.ReportType == "ACSsolar");
+        Assert.Equal(Meses(100).Take(6).Concat(Meses(80).Take(6)), acs);
+        var calefaccion = eso.Results.Where(r => r.ReportType == "CalefaccionSolar");
+        Assert.Equal(6 * 50, calefaccion.Sum(r => r.Total()));
+    }
 }

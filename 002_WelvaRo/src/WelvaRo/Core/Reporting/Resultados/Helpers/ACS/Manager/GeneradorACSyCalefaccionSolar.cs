@@ -107,15 +107,16 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager
                     }
 
                 var solarcalefaccionloop = solarAcloop.Clone().SetReportType("CalefaccionSolar").SetComponent(aclloop.Name);
-                // The ACS set is a full copy of the collector output; only the heating copy is
-                // overwritten month by month.
+                // Both copies of the collector output are overwritten month by month with the
+                // ACS and heating shares.
                 var solarACSloop = solarAcloop.Clone().SetReportType("ACSsolar").SetComponent(aclloop.Name);
                 for (int i = 0; i < 12; i++)
                 {
-                    // Removes from the facility meter the solar credited to ACS, so what is left
-                    // is solar not yet assigned.
-                    colectoresPlacaPlanaAguaACS.DataSet[i] -= acspreciado[i];
+                    // Removes from the facility meter the solar credited to ACS and to the loop's
+                    // heating, so what is left is solar not yet assigned.
+                    colectoresPlacaPlanaAguaACS.DataSet[i] -= acspreciado[i] + acsloop[i];
                     solarcalefaccionloop[i] = acsloop[i];
+                    solarACSloop[i] = acspreciado[i];
                 }
                     eso.Add(solarcalefaccionloop);
                     eso.Add(solarACSloop);
