@@ -47,6 +47,7 @@ public class ModeloEdificioTests
         var idf = Proyectos.Abrir(Proyectos.Residencial);
         idf.Load("""
             BuildingSurface:Detailed,Salon Medianera,Wall,Muro,Salon,Surface,Salon Medianera,NoSun,NoWind,0,4,0,6,3,0,6,0,0,0,0,0,0,3;
+            BuildingSurface:Detailed,Salon Techo,Ceiling,Tabique,Salon,Adiabatic,,NoSun,NoWind,0,4,0,2,3,0,0,3,2,0,3,2,2,3;
             WindowProperty:FrameAndDivider,Marco Ancho,0.5,0,0,5.8,1,0.5,0.5,0.9,,0,0,0;
             FenestrationSurface:Detailed,Salon Puerta,Window,Vidrio,Salon Muro Norte,,0.5,Marco Ancho,1,4,5,6,2,5,6,0,4,6,0,4,6,2;
             """);
@@ -57,6 +58,7 @@ public class ModeloEdificioTests
         Assert.Equal(TipoCerramiento.Cubierta, Cerramiento(modelo, "Salon Cubierta").Tipo);
         Assert.Equal(TipoCerramiento.SueloTerreno, Cerramiento(modelo, "Salon Suelo").Tipo);
         Assert.Equal(TipoCerramiento.Medianeria, Cerramiento(modelo, "Salon Medianera").Tipo);
+        Assert.Equal(TipoCerramiento.Adiabatico, Cerramiento(modelo, "Salon Techo").Tipo);
         Assert.Equal(TipoCerramiento.ParticionInteriorVertical, Cerramiento(modelo, "Salon Muro Garaje").Tipo);
         // Everything in the unoccupied garage stays out of the envelope.
         Assert.Equal(TipoCerramiento.NoEnvolvente, Cerramiento(modelo, "Garaje Muro Este").Tipo);

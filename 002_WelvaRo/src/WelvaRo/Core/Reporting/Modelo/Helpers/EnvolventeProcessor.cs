@@ -196,7 +196,7 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
                     cerramiento.Adyacencia = TipoAdyacencia.Interior;
                     cerramiento.Tipo = TipoCerramiento.NoEnvolvente;
                 }
-                else if (string.Equals(cerramiento.Type, "Adiabatic", StringComparison.OrdinalIgnoreCase) || string.Equals(cerramiento.Nombre, cerramiento.Contorno2, StringComparison.OrdinalIgnoreCase))
+                else if (string.Equals(cerramiento.Contorno, "Adiabatic", StringComparison.OrdinalIgnoreCase) || string.Equals(cerramiento.Nombre, cerramiento.Contorno2, StringComparison.OrdinalIgnoreCase))
                 {
                     if (cerramiento.Tilt == 0)
                     {
