@@ -1,7 +1,9 @@
 using System.Text;
 using EpNet;
 using EpNet.Results;
+using OBRAVAN;
 using OBRAVAN.Reporting.Resultados;
+using WelvaRo.Core.Reporting.Resultados.Helpers;
 using WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager;
 using WelvaRo.Core.Reporting.Resultados.Helpers.HVAC;
 using Xunit;
@@ -136,5 +138,14 @@ public class ResultadosTests
         Assert.Equal(Meses(100).Take(6).Concat(Meses(80).Take(6)), acs);
         var calefaccion = eso.Results.Where(r => r.ReportType == "CalefaccionSolar");
         Assert.Equal(6 * 50, calefaccion.Sum(r => r.Total()));
+    }
+
+    [Fact]
+    public void LaEnergiaAmbienteTieneFactorDePasoTotalUno()
+    {
+        Global.Instance.AppProperties ??= Proyectos.Ajustes();
+
+        Assert.Equal(1, MeterProvider.FactorDePaso(Calrovia.Vector.MEDIOAMBIENTE, TipoFactorDePaso.Ep));
+        Assert.Equal(MeterProvider.FactorDePaso(Calrovia.Vector.MEDIOAMBIENTE, TipoFactorDePaso.Epren), MeterProvider.FactorDePaso(Calrovia.Vector.MEDIOAMBIENTE, TipoFactorDePaso.Ep));
     }
 }

@@ -143,7 +143,7 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers
                                       1.113,
                                       red1[0],
                                 red2[0],
-                                      0.0
+                                      1.0
                                     };
             double[] factorEmisiones ={
                                       0.331,
