@@ -51,7 +51,7 @@ namespace WelvaRo.Core.Reporting.CTE.Tablas
             {
                 return cubiertaLimite[indiceZona];
             }
-            if (cerramiento.Tipo != TipoCerramiento.Adiabatico || cerramiento.Tipo != TipoCerramiento.NoEnvolvente)
+            if (cerramiento.Tipo != TipoCerramiento.Adiabatico && cerramiento.Tipo != TipoCerramiento.NoEnvolvente)
             {
                 return muroLimite[indiceZona];
             }
