@@ -60,6 +60,7 @@ public class ModeloEdificioTests
         Assert.Equal(TipoCerramiento.Medianeria, Cerramiento(modelo, "Salon Medianera").Tipo);
         Assert.Equal(TipoCerramiento.Adiabatico, Cerramiento(modelo, "Salon Techo").Tipo);
         Assert.Equal(TipoCerramiento.ParticionInteriorVertical, Cerramiento(modelo, "Salon Muro Garaje").Tipo);
+        Assert.Equal(TipoAdyacencia.NoHabitable, Cerramiento(modelo, "Salon Muro Garaje").Adyacencia);
         // Everything in the unoccupied garage stays out of the envelope.
         Assert.Equal(TipoCerramiento.NoEnvolvente, Cerramiento(modelo, "Garaje Muro Este").Tipo);
         Assert.DoesNotContain(modelo.EnvolventeOpaca, c => c.Zona == "Garaje");

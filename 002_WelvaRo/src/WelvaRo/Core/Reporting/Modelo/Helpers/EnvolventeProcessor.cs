@@ -227,11 +227,8 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
                     {
                         cerramiento.Tipo = TipoCerramiento.NoEnvolvente;
                         cerramiento.Transmitancia = UCalculator.Ub(cerramiento);
+                        cerramiento.Adyacencia = TipoAdyacencia.Interior;
                     }
-                    // This overrides the NoHabitable value set above, so every "Surface" boundary
-                    // ends up Interior even after its U was computed as adjacent to an
-                    // unconditioned zone.
-                    cerramiento.Adyacencia = TipoAdyacencia.Interior;
 
                 }
                 else if (string.Equals(cerramiento.Contorno, "Outdoors", StringComparison.OrdinalIgnoreCase))
