@@ -148,4 +148,10 @@ public class ResultadosTests
         Assert.Equal(1, MeterProvider.FactorDePaso(Calrovia.Vector.MEDIOAMBIENTE, TipoFactorDePaso.Ep));
         Assert.Equal(MeterProvider.FactorDePaso(Calrovia.Vector.MEDIOAMBIENTE, TipoFactorDePaso.Epren), MeterProvider.FactorDePaso(Calrovia.Vector.MEDIOAMBIENTE, TipoFactorDePaso.Ep));
     }
+
+    [Fact]
+    public void NombraLaFotovoltaica()
+    {
+        Assert.Equal("Fotovoltaica in situ", IdfClassTranslator.Translate("Generator:Photovoltaic"));
+    }
 }

@@ -94,7 +94,7 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers
             {"WaterHeater:HeatPump:WrappedCondenser", "Bomba de calor aire-agua" },
             {"Generator:MicroTurbine", "Microturbina" },
             {"Generator:InternalCombustionEngine", "Motor de combustión interna" },
-            {"Generator:Generator:Photovoltaic", "Fotovoltaica in situ" },
+            {"Generator:Photovoltaic", "Fotovoltaica in situ" },
             {"Generator:PVWatts", "Fotovoltaica in situ" },
         };
         internal static string Translate(EpNet.IdfObject idf)
