@@ -9,8 +9,8 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager;
 internal class GeneradorDemandaACS
 {
     /// <summary>
-    /// Returns the summed unmet demand in kWh and a second value that is always 0, since
-    /// consumoAnualSustitucion is never assigned after its declaration.
+    /// Returns the summed unmet demand in kWh and the annual consumption of the backup system
+    /// that covers it.
     /// </summary>
     public (double, double) CalcularDemandaACS60CYDemandaInsatisfechakWh(IdfReader idf, RecopiladorDatosSistemas recopilador)
     {
@@ -49,7 +49,7 @@ internal class GeneradorDemandaACS
         // With no water-use equipment there is no backup boiler and both results are 0, though the
         // daily demand above has already been written.
         if (demandaInsatisfecha == null) return (0, 0);
-        GenerarGeneradoresACSSustitucion(recopilador, demandaInsatisfecha);
+        consumoAnualSustitucion = GenerarGeneradoresACSSustitucion(recopilador, demandaInsatisfecha);
 
         return (demandaInsatisfecha.Total(), consumoAnualSustitucion);
     }
