@@ -1,3 +1,4 @@
+using System.Globalization;
 using EpNet;
 using Informes.Modelo;
 using OBRAVAN;
@@ -80,6 +81,27 @@ public class EdificioFactoryTests
         Assert.Equal("Qsol", qsol.ReadData("Tipo"));
         Assert.Equal(["7", "1", "", "7", "31"], qsol["RunPeriod"][0].Skip(1).Take(5).Select(f => f.Value));
         Assert.Equal("PixelCounting", qsol["ShadowCalculation"][0][0].Value);
+    }
+
+    [Fact]
+    public void ElModeloQsolEscribeLaZonaConPuntoDecimal()
+    {
+        Proyectos.Abrir(Proyectos.Residencial.Replace("3,72,24;", "3,72.5,24.5;"));
+        var cultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+        try
+        {
+            EdificioFactory.GenerateQsol();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = cultura;
+        }
+
+        var zona = Assert.Single(EdificioFactory.Qsol["Zone"]);
+        Assert.Equal(252.5, zona[8].Number);
+        Assert.Equal(84.5, zona[9].Number);
+        Assert.Equal("TARP", zona[10].Value);
     }
 
     [Fact]

@@ -198,7 +198,7 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
             idf.Load ("Schedule:Compact,Heating Sch,Temperature,Through:31 Dec,For:AllDays,Until:24:00,20;");
             idf.Load ("Schedule:Compact,Cooling Sch,Temperature,Through:31 Dec,For:AllDays,Until:24:00,25;");
             // Push Zone, NombreUnico,0,0,0,0,1,1,5999,+sup+, + vol + ,TARP ,,Yes;
-            idf.Load ($"Zone,{termostatos},0,0,0,0,1,1,,{volumenTotal},{areaTotal},TARP,,Yes;");
+            idf.Load ($"Zone,{termostatos},0,0,0,0,1,1,,{volumenTotal.ToText()},{areaTotal.ToText()},TARP,,Yes;");
             // This writes into the first zone read earlier, which has already been removed from
             // the model.
             zonas[0][6].Number = 1;
