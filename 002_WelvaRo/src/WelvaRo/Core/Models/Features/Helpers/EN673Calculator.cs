@@ -84,7 +84,7 @@ namespace WelvaRo.Core.Models.Features.Helpers
                 };
                 var gases = new List<string> { "Air", "Argon", "Krypton", "Xenon" };
                 // A gas name not in this list gives -1, and indexing then throws.
-                var id = gases.IndexOf(gas);
+                var id = gases.FindIndex(g => g.EqualsIgnoreCase(gas));
                 rho += fraccion * properties[id * 4];
                 c += fraccion * properties[id * 4 + 3];
                 lambda += fraccion * properties[(id * 4) + 2];
