@@ -11,6 +11,21 @@ namespace WelvaRo.Tests.Core;
 public class ModelosTests
 {
     [Fact]
+    public void ElCfiCuentaCadaObjetoPeopleDeLaZona()
+    {
+        // The living room's 4 people in two People objects, and its lights given per person.
+        var idf = Proyectos.Abrir(Proyectos.Residencial
+            .Replace("People,4,", "People,3,,,0.3,,Actividad;\nPeople,Salon Visitas,Salon,Ocupacion,People,1,")
+            .Replace("Watts/Area,,4.4,", "Watts/Person,,,66,"));
+        _ = Motor.Carpeta;
+
+        CFICalculator.Calcular(idf);
+
+        var esperado = Math.Round((0.61249 * 120 * 4 + 264) * 16.5 / 24 / 60, 2);
+        Assert.Equal(esperado.ToText(), idf["Zone"].GetByName("Salon").ReadData("CFI"));
+    }
+
+    [Fact]
     public void LaUDelVidrioAdmiteElGasEnMayusculas()
     {
         var idf = Proyectos.Abrir(Proyectos.Residencial + """

@@ -167,15 +167,16 @@ public class CFICalculator
 
 
     /// <summary>
-    /// Returns zero when the zone has no People object; only the first matching People object is
-    /// counted.
+    /// The occupancy of the given People object, or with none given the sum over the zone's People
+    /// objects; zero when the zone has no People object.
     /// </summary>
-    private static double NumberOfPeople(string zoneName)
+    private static double NumberOfPeople(string zoneName, IdfObject people = null)
     {
         var zone = Idf["Zone"].First(z => string.Equals(z[0].Value, zoneName, StringComparison.OrdinalIgnoreCase));
-        var people = Idf["People"]
-            .FirstOrDefault(x => string.Equals(x[1].Value, zoneName, StringComparison.OrdinalIgnoreCase));
-        if (people == null) return 0;
+        if (people == null)
+            return Idf["People"]
+                .Where(x => string.Equals(x[1].Value, zoneName, StringComparison.OrdinalIgnoreCase))
+                .Sum(x => NumberOfPeople(zoneName, x));
         switch (people[3].Value.ToLower())
         {
             // Density per floor area times the zone area.
@@ -250,9 +251,8 @@ public class CFICalculator
             // The people schedule must be a Schedule:Compact, and its sixth field is taken as the
             // activity level; without it First throws.
             var valueUnits = Idf["Schedule:Compact"].First(x => x[0] == people[9])[5].Number;
-            // Each People object adds the whole zone's occupancy from NumberOfPeople, not just its
-            // own share.
-            CreateEquipment(idfTemplate, zone, 0.61249 * valueUnits * NumberOfPeople(zone), people[2].Value);
+            // Each People object adds its own occupancy.
+            CreateEquipment(idfTemplate, zone, 0.61249 * valueUnits * NumberOfPeople(zone, people), people[2].Value);
         }
     }
 
