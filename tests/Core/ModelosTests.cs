@@ -1,7 +1,9 @@
 // The helpers of the generated models: the CFI and glazing U/g calculations (with the EnergyPlus
 // stand-in) and the thermal bridges.
 using EpNet;
+using Informes.Modelo;
 using WelvaRo.Core.Models.Features.Helpers;
+using WelvaRo.Core.Models.Features.Puentes;
 using WelvaRo.Tests.Simulacion;
 using Xunit;
 
@@ -40,5 +42,17 @@ public class ModelosTests
 
         // EN 673: 0.17 + 2 x 0.006 + 1 / (2.08 + 3.722) m2K/W.
         Assert.Equal("2.822", idf["Construction"].GetByName("Doble Camara").ReadData("U"));
+    }
+
+    [Fact]
+    public void LosPuentesNegativosNoSeDuplicanAlInsertarlosDeNuevo()
+    {
+        var idf = Proyectos.Abrir(Proyectos.Residencial.Replace("PsiPuentes#0.1", "PsiPuentes#-9"));
+        var modelo = new ModeloEdificio(idf, false);
+
+        PuentesTermicosManager.InsertPuentes(modelo);
+        PuentesTermicosManager.InsertPuentes(modelo);
+
+        Assert.Equal("SalonPuenteNegativo", Assert.Single(idf["SurfaceProperty:OtherSideCoefficients"]).Name);
     }
 }

@@ -78,6 +78,10 @@ namespace WelvaRo.Core.Models.Features.Puentes
                 {
                     // A negative total becomes a wall of the same absolute size whose other side
                     // uses coefficients, so it models a gain rather than a loss.
+                    // borrar si ya existio en una iteracion anterior
+                    var coeficientesExistentes = Idf["SurfaceProperty:OtherSideCoefficients"].GetByName (zona.Name + "PuenteNegativo");
+                    if (coeficientesExistentes != null)
+                        Idf.Remove (coeficientesExistentes);
                     Idf
                         .Load (
                             $"SurfaceProperty:OtherSideCoefficients,{zona.Name}PuenteNegativo,20,0,1,-1,0,0,2;");
