@@ -87,9 +87,8 @@ public static class UyGCalculator
         {
             foreach (var field in construction.Fields)
             {
-                // Case-sensitive match here, unlike the window test in EN673Calculator, so the two
-                // may pick different constructions.
-                if (materialNames.Contains(field.Value))
+                // Matched ignoring case, like the window test in EN673Calculator.
+                if (materialNames.Contains(field.Value, StringComparer.OrdinalIgnoreCase))
                 {
                     constructionGlasses.Add(construction);
                     idfuandg.Add(construction);
