@@ -40,12 +40,14 @@ public class EsoReaderTests
         End of Data
         """;
 
-    private static EsoReader Leer()
+    private static string Escribir(string texto)
     {
         var ruta = Path.Combine(Entorno.NuevaCarpeta(), "eplusout.eso");
-        File.WriteAllText(ruta, Resultados);
-        return new EsoReader(ruta);
+        File.WriteAllText(ruta, texto);
+        return ruta;
     }
+
+    private static EsoReader Leer() => new EsoReader(Escribir(Resultados));
 
     [Fact]
     public void LeeSeriesConSuFrecuencia()
@@ -91,6 +93,19 @@ public class EsoReaderTests
         Assert.Equal(2.0, contador.Single, 9);
         Assert.Equal(1.5, eso.Get("Zone Air System Sensible Heating Energy").Single().Single, 9);
         Assert.Equal([20.5, 21.0], eso.First("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly));
+    }
+
+    [Fact]
+    public void GuardaLosResultadosAnadidosYSusGrupos()
+    {
+        var eso = Leer();
+        var temperatura = eso.First("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly);
+        eso.Add((temperatura * 2).SetReportType("Doble"));
+        var salida = Path.Combine(Entorno.NuevaCarpeta(), "nuevos.eso");
+
+        eso.Save(salida, true);
+
+        Assert.Equal([41.0, 42.0], new EsoReader(salida).First("Zona1", "Doble", Frequencies.Hourly));
     }
 
     [Fact]

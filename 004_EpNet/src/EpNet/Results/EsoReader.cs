@@ -196,7 +196,7 @@ namespace EpNet.Results
         /// <param name="result">The ResultSet to add.</param>
         public void Add(ResultSet result)
         {
-            AllNewResults("new",result);
+            NewResults(result);
         }
 
         public void Add(ResultSet result,string resultGroup)
