@@ -106,6 +106,13 @@ public class EsoReaderTests
         eso.Save(salida, true);
 
         Assert.Equal([41.0, 42.0], new EsoReader(salida).First("Zona1", "Doble", Frequencies.Hourly));
+
+        eso.Add((temperatura * 3).SetReportType("Triple"), "grupo");
+        eso.Save(salida, "new", "grupo");
+
+        var releido = new EsoReader(salida);
+        Assert.Equal([41.0, 42.0], releido.First("Zona1", "Doble", Frequencies.Hourly));
+        Assert.Equal([61.5, 63.0], releido.First("Zona1", "Triple", Frequencies.Hourly));
     }
 
     [Fact]

@@ -574,11 +574,11 @@ namespace EpNet.Results
         /// <param name="resultName">The result name.</param>
         public void Save(string esoFilePath, params string[] resultName)
         {
-            // Only groups named in resultName are moved into the "new" list before saving. Calling
-            // this twice adds those results again.
+            // Only groups named in resultName are moved into the "new" list before saving; the
+            // "new" group is already there. Calling this twice adds those results again.
             foreach(var kk in newResultsAll)
             {
-                if (resultName.Contains(kk.Key))
+                if (resultName.Contains(kk.Key) && !string.Equals(kk.Key, "new", StringComparison.OrdinalIgnoreCase))
                 {
                     foreach(var k2 in kk.Value)
                     {
