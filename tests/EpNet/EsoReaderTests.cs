@@ -116,6 +116,16 @@ public class EsoReaderTests
     }
 
     [Fact]
+    public void LeeDosEsoDelMismoModelo()
+    {
+        var eso = new EsoReader(Escribir(Resultados), Escribir(Resultados.Replace("7,20.5", "7,30.5")));
+        var segunda = eso.Results.Single(r => r.ResultDescriptor.Environment == "1RUN PERIOD 1" && r.Match("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly));
+
+        Assert.Equal(["RUN PERIOD 1", "1RUN PERIOD 1"], eso.Environments);
+        Assert.Equal([30.5, 21.0], segunda);
+    }
+
+    [Fact]
     public void ProcesadorSumaPorZonaPorMetroCuadrado()
     {
         var carpeta = Entorno.NuevaCarpeta();

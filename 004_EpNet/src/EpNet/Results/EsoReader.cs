@@ -532,8 +532,8 @@ namespace EpNet.Results
                     unit = definition.Substring(leftSquare+1, definition.IndexOf(']')-leftSquare-1);
                     int resultId = int.Parse(code.Trim(), CultureInfo.InvariantCulture);
                     // resultDefinitions_ is never reset between files, so a second file that
-                    // repeats an id already defined throws here.
-                    resultDefinitions_.Add(resultId, new ResultDescriptor(pre.Trim(), item.Trim(), unit.Trim(), this));
+                    // repeats an id replaces its definition for the data that follows.
+                    resultDefinitions_[resultId] = new ResultDescriptor(pre.Trim(), item.Trim(), unit.Trim(), this);
                 }
             }
 
