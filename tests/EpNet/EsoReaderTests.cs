@@ -123,6 +123,13 @@ public class EsoReaderTests
 
         Assert.Equal(["RUN PERIOD 1", "1RUN PERIOD 1"], eso.Environments);
         Assert.Equal([30.5, 21.0], segunda);
+
+        eso.SingleEnvironment = true;
+        eso.Add(segunda);
+        var salida = Path.Combine(Entorno.NuevaCarpeta(), "nuevos.eso");
+        eso.Save(salida, true);
+
+        Assert.Equal([30.5, 21.0], new EsoReader(salida).First("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly));
     }
 
     [Fact]

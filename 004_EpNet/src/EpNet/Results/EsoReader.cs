@@ -218,15 +218,12 @@ namespace EpNet.Results
             
             if (resultDefinitions_.ContainsKey(result.ResultDescriptor.Id))
             {
-                newResults.Add(new ResultSet(result, 1));
+                result = new ResultSet(result, 1);
             }
-            else
-            {
-                newResults.Add(result);
-            }
+            newResults.Add(result);
 
-            // The environment is set after the result was already added. When a copy was made,
-            // only the original result's descriptor is changed.
+            // The environment and counts below belong to the result that was added, the copy
+            // when one was made.
             if (SingleEnvironment)
             {
                 result.ResultDescriptor.Environment = this.Environments[0];
