@@ -132,53 +132,75 @@ public class EsoReaderTests
         Assert.Equal([30.5, 21.0], new EsoReader(salida).First("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly));
     }
 
-    [Fact]
-    public void ProcesadorSumaPorZonaPorMetroCuadrado()
+    private const string Luces = Cabecera + """
+        7,1,Zona1 Luces A,Lights Electricity Energy [J] !Hourly
+        8,1,Zona1 Luces B,Lights Electricity Energy [J] !Hourly
+        9,1,Zona2 Luces,Lights Electricity Energy [J] !Hourly
+        10,1,Zona1 Equipos,Electric Equipment Electricity Energy [J] !Hourly
+        End of Data Dictionary
+        1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0
+        2,1,1,1,0,1,0.00,60.00,Tuesday
+        7,200.5
+        8,599.5
+        9,1000.0
+        10,100.0
+        2,1,1,1,0,2,0.00,60.00,Tuesday
+        7,400.0
+        8,1200.0
+        9,2000.0
+        10,300.0
+        End of Data
+        """;
+
+    /// <summary>
+    /// Runs the processor lines on Luces under es-ES, saves and reads the result back.
+    /// </summary>
+    private static EsoReader Procesar(params string[] lineas)
     {
-        var carpeta = Entorno.NuevaCarpeta();
+        var ruta = Escribir(Luces);
+        var carpeta = Path.GetDirectoryName(ruta);
         File.WriteAllText(Path.Combine(carpeta, "in.idf"), """
             Version,9.4;
             Zone,Zona1,0,0,0,0,,1,2.5,50,20;
             Zone,Zona2,0,0,0,0,,2,2.5,25,10;
-            """);
-        var ruta = Path.Combine(carpeta, "eplusout.eso");
-        File.WriteAllText(ruta, Cabecera + """
-            7,1,Zona1 Luces A,Lights Electricity Energy [J] !Hourly
-            8,1,Zona1 Luces B,Lights Electricity Energy [J] !Hourly
-            9,1,Zona2 Luces,Lights Electricity Energy [J] !Hourly
-            End of Data Dictionary
-            1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0
-            2,1,1,1,0,1,0.00,60.00,Tuesday
-            7,200.5
-            8,599.5
-            9,1000.0
-            2,1,1,1,0,2,0.00,60.00,Tuesday
-            7,400.0
-            8,1200.0
-            9,2000.0
-            End of Data
             """);
         var cultura = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("es-ES");
         try
         {
             var eso = new EsoReader(ruta);
-            eso.AddProcessor("by zone,area,,,Luces por m2,Luces *,,,0.5,,W/m2,Lights Electricity Energy");
+            foreach (var linea in lineas)
+                eso.AddProcessor(linea);
             var salida = Path.Combine(carpeta, "procesado.eso");
 
             eso.Save(salida);
 
-            var releido = new EsoReader(salida);
-            var zona1 = releido.First("Luces Zona1", "Luces por m2", Frequencies.Hourly);
-            var zona2 = releido.First("Luces Zona2", "Luces por m2", Frequencies.Hourly);
-            Assert.Equal([20.0, 40.0], zona1);
-            Assert.Equal([25.0, 50.0], zona2);
-            Assert.Equal("W/m2", zona1.Units);
-            Assert.Equal([200.5, 400.0], releido.First("Zona1 Luces A", "Lights Electricity Energy", Frequencies.Hourly));
+            return new EsoReader(salida);
         }
         finally
         {
             CultureInfo.CurrentCulture = cultura;
         }
+    }
+
+    [Fact]
+    public void ProcesadorSumaPorZonaPorMetroCuadrado()
+    {
+        var releido = Procesar("by zone,area,,,Luces por m2,Luces *,,,0.5,,W/m2,Lights Electricity Energy");
+
+        var zona1 = releido.First("Luces Zona1", "Luces por m2", Frequencies.Hourly);
+        var zona2 = releido.First("Luces Zona2", "Luces por m2", Frequencies.Hourly);
+        Assert.Equal([20.0, 40.0], zona1);
+        Assert.Equal([25.0, 50.0], zona2);
+        Assert.Equal("W/m2", zona1.Units);
+        Assert.Equal([200.5, 400.0], releido.First("Zona1 Luces A", "Lights Electricity Energy", Frequencies.Hourly));
+    }
+
+    [Theory]
+    [InlineData("filtered,,,,Doble,*,,,2,,,Electric Equipment Electricity Energy", "Zona1 Equipos", "Doble", Frequencies.Hourly, 200.0, 600.0)]
+    [InlineData("filtered,,,,Doble,*,,,2,,,Electric Equipment Electricity Energy", "Zona1 Equipos", "Electric Equipment Electricity Energy", Frequencies.Hourly, 100.0, 300.0)]
+    public void ProcesadorTransformaLasSeries(string lineas, string componente, string informe, Frequencies frecuencia, params double[] esperado)
+    {
+        Assert.Equal(esperado, Procesar(lineas.Split('|')).First(componente, informe, frecuencia));
     }
 }

@@ -323,8 +323,8 @@ namespace EsoProcessor
                 
                 foreach(ResultSet result in results)
                 {                
-                    // For "filtered" the multiplier was already applied in FilterRawResults.
-                    ResultSet new_result = transformation.CalculationType.EqualsIgnoreCase("filtered") ? result : result * transformation.Multiplier ;
+                    // For "filtered" with a range the multiplier was already applied in FilterRawResults.
+                    ResultSet new_result = transformation.CalculationType.EqualsIgnoreCase("filtered") && (transformation.GreaterOrEqual != double.MinValue || transformation.LowerOrEqual != double.MaxValue) ? result : result * transformation.Multiplier ;
                     new_result.SetComponent(transformation.NewAreaName.Replace("*", result.Component)).SetReportType(transformation.NewReportType);
                 
                     if(!string.Equals(transformation.Units, "", StringComparison.OrdinalIgnoreCase))
