@@ -132,6 +132,19 @@ public class EsoReaderTests
         Assert.Equal([30.5, 21.0], new EsoReader(salida).First("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly));
     }
 
+    [Fact]
+    public void ElHorarioDeVeranoNoCambiaLaSerieAlPasarlaADiaria()
+    {
+        var horas = Enumerable.Range(1, 24);
+        var eso = new EsoReader(Escribir(Cabecera + "7,1,Zona1,Zone Mean Air Temperature [C] !Hourly\nEnd of Data Dictionary\n1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0\n"
+            + string.Concat(horas.Select(h => $"2,1,1,1,{(h < 10 ? 0 : 1)},{h},0.00,60.00,Tuesday\n7,{h}\n")) + "End of Data\n"));
+        var serie = eso.First("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly);
+
+        serie.ToFrequency(Frequencies.Daily, true, true);
+
+        Assert.Equal(horas.Select(h => (double)h), serie);
+    }
+
     private const string Luces = Cabecera + """
         7,1,Zona1 Luces A,Lights Electricity Energy [J] !Hourly
         8,1,Zona1 Luces B,Lights Electricity Energy [J] !Hourly

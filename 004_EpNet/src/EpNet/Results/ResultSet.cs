@@ -875,6 +875,8 @@ namespace EpNet.Results
 			var newSet = new ResultSet(newDescription);
 
 			//Detect dst mode
+			// The shift is made on a copy, so this set keeps its own data.
+			var data = dst ? new List<double>(DataSet) : DataSet;
 			if (dst)
 			{
 				var tsPerHour = 60.0 / ResultDescriptor.TimeStep;
@@ -883,18 +885,18 @@ namespace EpNet.Results
 				// dropped.
 				var dstStart = (int)tsPerHour * (int)ToHour(ResultDescriptor.sourceReader.DSTStart);
 				var dstEnd = (int)tsPerHour * (int)ToHour(ResultDescriptor.sourceReader.DSTEnd);
-				AddDST(DataSet, dstStart, (int)tsPerHour, dstEnd);
+				AddDST(data, dstStart, (int)tsPerHour, dstEnd);
 			}
 
 			// Each output entry takes 1440 / TimeStep inputs: 24 for TimeStep 60, 96 for TimeStep
 			// 15. Count must be a whole multiple of this, or the inner loop reads past the end and
 			// the indexer throws.
-			for (var i = 0; i < Count;)
+			for (var i = 0; i < data.Count;)
 			{
 				var x = 0.0;
 				for (var j = 0; j < tsPerDay; j++)
 				{
-					x += this[i];
+					x += data[i];
 					i++;
 				};
 				newSet.Add(average ? x / tsPerDay : x);
