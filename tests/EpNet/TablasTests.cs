@@ -1,3 +1,4 @@
+using System.Globalization;
 using EpNet.Results;
 using Xunit;
 
@@ -71,5 +72,24 @@ public class TablasTests
         Assert.Equal(2, tabla.Rows.Count);
         Assert.Equal(5.7, tabla.Get("VIDRIO", "Conductance {W/m2-K}"));
         Assert.Equal(0.78, tabla.Get(1, "Visible Transmittance at Normal Incidence"));
+    }
+
+    [Fact]
+    public void GuardaYLeeColumnasEnLaCulturaActual()
+    {
+        var ruta = Path.Combine(Entorno.NuevaCarpeta(), "columnas.csv");
+        var cultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+        try
+        {
+            Csv.Save(ruta, new[] { 1.0, 2.0 }, new[] { 0.5, 1.25 });
+
+            Assert.Equal(1.25, Csv.GetData(ruta, CultureInfo.CurrentCulture)["2"]);
+            Assert.Equal([2.0], Csv.GetColumns(ruta, CultureInfo.CurrentCulture)["1"]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = cultura;
+        }
     }
 }

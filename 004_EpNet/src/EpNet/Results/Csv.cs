@@ -108,10 +108,8 @@ namespace EpNet.Results {
 		/// Import csv data into dictionary with first row as key.
 		/// </summary>
 		public static Dictionary<string, List<T>> GetColumns<T>(string file, CultureInfo culture) {
-			// The separator always comes from the invariant culture; the culture argument only
-			// governs value conversion, so files split on a culture-specific list separator other
-			// than the invariant one are not split here.
-			var data = File.ReadLines(file).Select(a => a.Split(new[] { CultureInfo.InvariantCulture.TextInfo.ListSeparator[0] }));
+			// Both splitting and conversion follow the given culture, as Save writes columns.
+			var data = File.ReadLines(file).Select(a => a.Split(new[] { culture.TextInfo.ListSeparator[0] }));
 			// data is a lazy query, so First() and every Skip(1) below reread and resplit the
 			// file; the file must not change during the call. An empty file makes First() throw.
 			var names = data.First().ToList();
@@ -258,10 +256,9 @@ namespace EpNet.Results {
 				for (int i = 0; i < max; i++) {
 					List<string> rstr = new List<string>();
 					foreach (List<string> myrow in temp) { rstr.Add(myrow[i]); }
-					// Cells are always joined with a comma, never the culture's list separator,
-					// and cell text is not quoted, so values containing commas shift later
-					// columns.
-					sw.WriteLine(String.Join(",", rstr));
+					// Cells are joined with the culture's list separator, which its numbers do not
+					// use; cell text is not quoted, so text containing it shifts later columns.
+					sw.WriteLine(String.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, rstr));
 				}
 			}
 		}
