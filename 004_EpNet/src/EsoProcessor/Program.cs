@@ -85,6 +85,8 @@ namespace EsoProcessor
 
                     if (value != 0)
                     {
+                        // Copies left by an earlier line are dropped, so they are not counted again.
+                        Results.RemoveAll(r => r.ReportType.EqualsIgnoreCase("!" + report_type));
                         foreach (var result in (from r in results
                                                where r.ReportType.EqualsIgnoreCase(report_type_proper)
                                                select r).ToList())
@@ -199,8 +201,7 @@ namespace EsoProcessor
             // new_results in that order.
             foreach (Frequencies frequency in ((IEnumerable<Frequencies>)Enum.GetValues(typeof(Frequencies))).Distinct().Reverse())
             {
-                // Runs once per frequency; every call inserts the scaled "!" series into Results
-                // again.
+                // Runs once per frequency; every call replaces the scaled "!" series in Results.
                 var results = FilterRawResults(transformation, frequency);
                 if (!results.Any()) continue;
 
