@@ -212,6 +212,7 @@ public class EsoReaderTests
     [Theory]
     [InlineData("filtered,,,,Doble,*,,,2,,,Electric Equipment Electricity Energy", "Zona1 Equipos", "Doble", Frequencies.Hourly, 200.0, 600.0)]
     [InlineData("filtered,,,,Doble,*,,,2,,,Electric Equipment Electricity Energy", "Zona1 Equipos", "Electric Equipment Electricity Energy", Frequencies.Hourly, 100.0, 300.0)]
+    [InlineData("none,,,,Menos equipos,*,,,,,,-Electric Equipment Electricity Energy", "Zona1 Equipos", "Menos equipos", Frequencies.Hourly, -100.0, -300.0)]
     [InlineData("all,,,,Neto A,Neto A,,,,,,Lights Electricity Energy,-Electric Equipment Electricity Energy|all,,,,Neto B,Neto B,,,,,,Lights Electricity Energy,-Electric Equipment Electricity Energy", "Neto B", "Neto B", Frequencies.Hourly, 1700.0, 3300.0)]
     public void ProcesadorTransformaLasSeries(string lineas, string componente, string informe, Frequencies frecuencia, params double[] esperado)
     {

@@ -119,12 +119,13 @@ namespace EsoProcessor
             var results = from r in Results.Concat(Reader.Results) where r.Frequency == frequency select r;
             
             // Results can be -1 if it is a negative report type, so the filtering take it into account         
-            InsertFilteredResultSets(results, transformation);
+            bool scaled = InsertFilteredResultSets(results, transformation);
 
             // Filter on the report type to only contain one kind of report type at a time
+            // (a scaled one under the "!" name of its copies)
             if(transformation.ReportTypes.Count() == 1)
             {
-                string report_type = transformation.ReportTypes.First();
+                string report_type = (scaled ? "!" : "") + transformation.ReportTypes.First();
                 results = from r in results
                           where r.ReportType.EqualsIgnoreCase(report_type)
                           select r;
