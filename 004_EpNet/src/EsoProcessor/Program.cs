@@ -235,9 +235,9 @@ namespace EsoProcessor
                     {
                         result.Units = transformation.Units;
                     }
-                    // The multiplier is applied to the stored series, while the harmonised copy
-                    // below is built from the unmultiplied result.
-                    new_results.Add(transformation.Multiplier != 1 ? result * transformation.Multiplier : result);
+                    // The multiplier is applied before the harmonised copy below is built from the result.
+                    result = transformation.Multiplier != 1 ? result * transformation.Multiplier : result;
+                    new_results.Add(result);
 
                     if (!string.Equals(transformation.Frequency, "", StringComparison.OrdinalIgnoreCase))
                     {
