@@ -215,6 +215,7 @@ public class EsoReaderTests
     [InlineData("none,,,,Menos equipos,*,,,,,,-Electric Equipment Electricity Energy", "Zona1 Equipos", "Menos equipos", Frequencies.Hourly, -100.0, -300.0)]
     [InlineData("all,,,,Neto A,Neto A,,,,,,Lights Electricity Energy,-Electric Equipment Electricity Energy|all,,,,Neto B,Neto B,,,,,,Lights Electricity Energy,-Electric Equipment Electricity Energy", "Neto B", "Neto B", Frequencies.Hourly, 1700.0, 3300.0)]
     [InlineData("by zone,,,,Luces zona,Luces *,,,2,runperiod,,Lights Electricity Energy", "Luces Zona1 (from Hourly)", "Luces zona", Frequencies.RunPeriod, 4800.0)]
+    [InlineData("all,,,,Luces total,Luces total,,,2,runperiod,,Lights Electricity Energy", "Luces total (from Hourly)", "Luces total (from Hourly)", Frequencies.RunPeriod, 10800.0)]
     public void ProcesadorTransformaLasSeries(string lineas, string componente, string informe, Frequencies frecuencia, params double[] esperado)
     {
         Assert.Equal(esperado, Procesar(lineas.Split('|')).First(componente, informe, frecuencia));

@@ -299,7 +299,8 @@ namespace EsoProcessor
                 {
                     result.Units = transformation.Units;
                 }
-                new_results.Add(transformation.Multiplier != 1 ? result * transformation.Multiplier : result);
+                result = transformation.Multiplier != 1 ? result * transformation.Multiplier : result;
+                new_results.Add(result);
 
                 if (!string.Equals(transformation.Frequency, "", StringComparison.OrdinalIgnoreCase))
                 {
