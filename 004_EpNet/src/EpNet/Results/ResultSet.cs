@@ -847,6 +847,7 @@ namespace EpNet.Results
 			var tsPerHour = 60.0 / ResultDescriptor.TimeStep;
 			var newDescription = ResultDescriptor.Clone("", "", "");
 			newDescription.Frequency = Frequencies.Hourly;
+			newDescription.TimeStep = 60;
 			//New Set
 			var newSet = new ResultSet(newDescription);
 			// Each output entry takes 60 / TimeStep inputs, 4 for TimeStep 15. Count must be a
