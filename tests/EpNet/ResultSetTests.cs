@@ -6,6 +6,14 @@ namespace WelvaRo.Tests.EpNet;
 public class ResultSetTests
 {
     [Fact]
+    public void ComparaSeriesYDescriptoresConElMismoId()
+    {
+        var serie = new ResultSet(new ResultDescriptor("Zone Mean Air Temperature", "Zona1", "C")) { 20.5, 21.0 };
+
+        Assert.False(serie == new ResultSet(serie.ResultDescriptor) { 20.5 });
+    }
+
+    [Fact]
     public void PasaDeCuartosDeHoraAHorasYDias()
     {
         var cuartos = new ResultSet(new ResultDescriptor("Lights Electricity Energy", "Zona1", "J") { Frequency = Frequencies.Timestep, TimeStep = 15, StartTime = new DateTime(2002, 1, 1) });

@@ -105,7 +105,7 @@ namespace EpNet.Results
 				}
 			}
 
-			return true;
+			return Count == other.Count;
 		}
 
 		public override int GetHashCode()
