@@ -11,6 +11,7 @@ public class ResultSetTests
         var serie = new ResultSet(new ResultDescriptor("Zone Mean Air Temperature", "Zona1", "C")) { 20.5, 21.0 };
 
         Assert.False(serie == new ResultSet(serie.ResultDescriptor) { 20.5 });
+        Assert.True(new ResultDescriptor(7, "Zona1", "C", null) == new ResultDescriptor(7, "Zona1", "C", null));
     }
 
     [Fact]

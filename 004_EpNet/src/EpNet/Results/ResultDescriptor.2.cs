@@ -54,6 +54,16 @@ namespace EpNet.Results
             return new ResultDescriptorIdEqualityComparer().Equals(this, other);
         }
 
+        public override bool Equals(object obj)
+        {
+            return obj is ResultDescriptor other && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return new ResultDescriptorIdEqualityComparer().GetHashCode(this);
+        }
+
         public static bool operator ==(ResultDescriptor left, ResultDescriptor right)
         {
             return Equals(left, right);
