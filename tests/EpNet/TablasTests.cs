@@ -75,6 +75,25 @@ public class TablasTests
     }
 
     [Fact]
+    public void LeeTablaSeparadaPorPuntoYComaIgualEnCadaLectura()
+    {
+        var ruta = Escribir("eplustbl.csv", """
+            REPORT:;Annual Building Utility Performance Summary
+            End Uses
+
+            ;;Electricity [kWh]
+            ;Heating;999.00
+            ;Cooling;120.50
+
+            """);
+        var lector = new TableReader(ruta, ';');
+
+        var tabla = lector.GetTable("End Uses");
+
+        Assert.Equal(120.5, tabla.GetData(0, 1)["Cooling"]);
+    }
+
+    [Fact]
     public void GuardaYLeeColumnasEnLaCulturaActual()
     {
         var ruta = Path.Combine(Entorno.NuevaCarpeta(), "columnas.csv");

@@ -77,9 +77,9 @@ namespace EpNet.Results
                             }
                         }
 
-                        // Rows last while the line starts with a comma; the first empty or other
-                        // line ends the table.
-                        while ((line = sr.ReadLine()) != null && line.Length > 0 && line[0] == ',')
+                        // Rows last while the line starts with the delimiter; the first empty or
+                        // other line ends the table.
+                        while ((line = sr.ReadLine()) != null && line.Length > 0 && line[0] == columnDelimiter)
                         {
                             table.Rows.Add(line.Substring(1).Split(new[] { columnDelimiter }).Select(a => a.Trim()).ToList());
                         }
