@@ -91,6 +91,7 @@ public class TablasTests
         var tabla = lector.GetTable("End Uses");
 
         Assert.Equal(120.5, tabla.GetData(0, 1)["Cooling"]);
+        Assert.Contains(lector.GetTable("End Uses"), new HashSet<ResultTable> { tabla });
     }
 
     [Fact]

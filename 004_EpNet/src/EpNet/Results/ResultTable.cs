@@ -262,9 +262,15 @@ namespace EpNet.Results
         [EqualityMember]
         public override int GetHashCode()
         {
+            // Built from the cells ignoring case, as Equals compares them; Header is left out.
             int hashCode = 1436330040;
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(Header);
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<List<string>>>.Default.GetHashCode(Rows);
+            foreach (List<string> row in Rows)
+            {
+                foreach (string cell in row)
+                {
+                    hashCode = hashCode * -1521134295 + StringComparer.OrdinalIgnoreCase.GetHashCode(cell ?? "");
+                }
+            }
             return hashCode;
         }
     }
