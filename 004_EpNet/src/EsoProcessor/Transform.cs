@@ -18,10 +18,10 @@ namespace EsoProcessor
         {
             result = null;
 
-            line.TrimEnd(',');
+            line = line.TrimEnd(',');
 
-			// At least 12 comma-separated fields are required. Empty fields count, so
-			// "a,,,,,,,,,,," passes this check.
+			// At least 12 comma-separated fields are required once trailing commas are trimmed.
+			// Empty fields before the last count, so "a,,,,,,,,,,,b" passes this check.
 			if(String.IsNullOrWhiteSpace(line) || line.Split(new char[]{','}).Length < 12)
 			{
 				return false;
