@@ -20,9 +20,9 @@ namespace EpNet
 
         private bool isLoaded;
 
-        private static string iddPath;
+        private string iddPath;
 
-        private static string IddPath { get { return iddPath; } set { iddPath = value; } }
+        private string IddPath { get { return iddPath; } set { iddPath = value; } }
 
         #endregion
 
@@ -38,8 +38,6 @@ namespace EpNet
             if (fileName.Equals(IddPath, StringComparison.OrdinalIgnoreCase) && isLoaded)
                 return;
 
-            // The path is static, so constructing an Idd with another file changes the path used
-            // by every instance that has not loaded yet.
             IddPath = fileName;
             isLoaded = false;
         }
