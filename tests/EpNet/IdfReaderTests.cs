@@ -26,6 +26,37 @@ public class IdfReaderTests
           2, 0, 2,  2, 0, 1,  4, 0, 1,  4, 0, 2;
         """;
 
+    private const string IddHorarios = """
+        Version,
+          A1 ; \field Version Identifier
+        Schedule:Compact,
+          A1 , \field Name
+          A2 , \field Schedule Type Limits Name
+          A3 ; \field Field 1
+        Schedule:Year,
+          A1 , \field Name
+          A2 , \field Schedule Type Limits Name
+          A3 ; \field Schedule:Week Name 1
+        Schedule:Week:Daily,
+          A1 , \field Name
+          A2, A3, A4, A5, A6, A7, A8, A9, A10, A11, A12, A13 ; \note fields as indicated
+        Schedule:Day:Hourly,
+          A1 , \field Name
+          A2 , \field Schedule Type Limits Name
+          N1 ; \field Hour 1
+        Lights,
+          A1 , \field Name
+          A2 , \field Zone Name
+          A3 ; \field Schedule Name
+        """;
+
+    private static Idd LeerIdd()
+    {
+        var ruta = Path.Combine(Entorno.NuevaCarpeta(), "Energy+.idd");
+        File.WriteAllText(ruta, IddHorarios);
+        return new Idd(ruta);
+    }
+
     private static IdfReader Leer(out string ruta)
     {
         ruta = Path.Combine(Entorno.NuevaCarpeta(), "Casa.idf");
@@ -91,5 +122,24 @@ public class IdfReaderTests
 
         releido["Zone"][0]["Floor Area"].Number = 31;
         Assert.NotEqual(firma, releido.GenerateHmacSignature("SyraTix CTE", false, true));
+    }
+
+    [Fact]
+    public void LimpiarHorariosConservaLosUsados()
+    {
+        var idf = new IdfReader("""
+            Version,9.4;
+            Schedule:Compact,Ocupacion,Fraction,Through: 12/31,For: AllDays,Until: 24:00,1;
+            Schedule:Compact,Sobrante,Fraction,Through: 12/31,For: AllDays,Until: 24:00,0;
+            Schedule:Year,Calefaccion,Temperature,Semana,1,1,12,31;
+            Schedule:Week:Daily,Semana,Dia,Dia,Dia,Dia,Dia,Dia,Dia,Dia,Dia,Dia,Dia,Dia;
+            Schedule:Day:Hourly,Dia,Temperature,20;
+            Lights,Luces,Salon,Ocupacion;
+            Lights,Radiador,Salon,Calefaccion;
+            """, LeerIdd());
+
+        idf.CleanSchedules();
+
+        Assert.Equal(["Ocupacion", "Calefaccion", "Semana", "Dia"], idf.Where(o => o.IdfClass.StartsWith("Schedule")).Select(o => o.Name));
     }
 }

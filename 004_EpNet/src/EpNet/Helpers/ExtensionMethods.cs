@@ -343,26 +343,23 @@ namespace EpNet.Helpers
                 // Rewrites references in every object, but only in fields whose IDD comment
                 // mentions "sch". Every such value is recorded in used, so the sweep below can
                 // tell which schedules are still referenced.
-                if (duplicatesDictionary.Count > 0)
+                foreach (var idfObject in idf)
                 {
-                    foreach (var idfObject in idf)
+                    for (var i = 0; i < idfObject.Count; i++)
                     {
-                        for (var i = 0; i < idfObject.Count; i++)
-                        {
-                            var fieldValue = idfObject[i].Value;
+                        var fieldValue = idfObject[i].Value;
 
-                            if (idf.Idd.GetFieldComment(idfObject.IdfClass, i).IndexOf("sch", StringComparison.OrdinalIgnoreCase) >= 0)
+                        if (idf.Idd.GetFieldComment(idfObject.IdfClass, i).IndexOf("sch", StringComparison.OrdinalIgnoreCase) >= 0)
+                        {
+                            if (duplicatesDictionary.ContainsKey(fieldValue))
                             {
-                                if (duplicatesDictionary.ContainsKey(fieldValue))
-                                {
-                                    var name = duplicatesDictionary[fieldValue];
-                                    idfObject[i].Value = name;
-                                    used.Add(name);
-                                }
-                                else
-                                {
-                                    used.Add(fieldValue);
-                                }
+                                var name = duplicatesDictionary[fieldValue];
+                                idfObject[i].Value = name;
+                                used.Add(name);
+                            }
+                            else
+                            {
+                                used.Add(fieldValue);
                             }
                         }
                     }
