@@ -111,6 +111,19 @@ public class IdfReaderTests
     }
 
     [Fact]
+    public void CargaUnSegundoFichero()
+    {
+        var idf = Leer(out var ruta);
+        var otro = Path.Combine(Path.GetDirectoryName(ruta), "Otro.idf");
+        File.WriteAllText(otro, "Material,Yeso,Rough,0.015,0.57,1100,1000,0.6,0.6,0.9;");
+
+        idf.Load(otro);
+
+        Assert.Equal(6, idf.Count);
+        Assert.Equal("Yeso", idf["Material"].Single().Name);
+    }
+
+    [Fact]
     public void FirmaHmacSobreviveAGuardarYCambiaConUnaEdicion()
     {
         var idf = Leer(out var ruta);

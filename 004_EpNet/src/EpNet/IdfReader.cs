@@ -151,10 +151,11 @@ namespace EpNet
             // other string is parsed as IDF text.
             if (idf.IndexOfAny(Path.GetInvalidPathChars()) < 0 && Path.HasExtension(idf) && Path.GetExtension(idf) == ".idf")
             {
+                var path = GetPath(idf);
                 if (idfPath == "")
-                    IdfPath = GetPath(idf);
+                    IdfPath = path;
 
-                ReadIdfFile(IdfPath);
+                ReadIdfFile(path);
             }
             else
             {
