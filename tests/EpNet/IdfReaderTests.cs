@@ -94,6 +94,9 @@ public class IdfReaderTests
         Assert.Equal(90, muro.GetTilt(), 3);
         Assert.Equal(2, ventana.GetArea(), 3);
         Assert.Equal(180, ventana.GetAzimuth(), 3);
+        // The top 30% of the window, moved 0.005 outwards.
+        Assert.Equal([(2, -0.005, 2), (2, -0.005, 1.7), (4, -0.005, 1.7), (4, -0.005, 2)],
+            ventana.CreateGeometry().getTop(0.30, 0.005).Select(p => (Math.Round(p.X, 6), Math.Round(p.Y, 6), Math.Round(p.Z, 6))));
     }
 
     [Fact]

@@ -280,16 +280,15 @@ namespace EpNet.Helpers
                             RecursivePointList(pointList3D, i + 1).Y -= fraction * line.Y;
                             RecursivePointList(pointList3D, i + 1).Z -= fraction * line.Z;
                         }
-                        foreach (var item in pointList3D)
-                        {
-                            // The whole trimmed set is shifted along the normal by the given
-                            // displacement. This happens inside the loop, once for each top corner
-                            // found.
-                            item.X = item.X + displacement * this.Normal.X;
-                            item.Y = item.Y + displacement * this.Normal.Y;
-                            item.Z = item.Z + displacement * this.Normal.Z;
-                        }
                     }
+                }
+                foreach (var item in pointList3D)
+                {
+                    // The whole trimmed set is shifted along the normal by the given
+                    // displacement, once, after every top corner has been handled.
+                    item.X = item.X + displacement * this.Normal.X;
+                    item.Y = item.Y + displacement * this.Normal.Y;
+                    item.Z = item.Z + displacement * this.Normal.Z;
                 }
                 return pointList3D;
             }
