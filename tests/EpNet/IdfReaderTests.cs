@@ -72,6 +72,7 @@ public class IdfReaderTests
         Assert.Equal(5, idf.Count);
         Assert.Equal("Objeto", idf.ReadData("Tipo"));
         Assert.Equal(@"C:\Proyectos\Casa.dsb", idf.DsbPath);
+        Assert.Equal(["0", "Suburbs", "0.04", "0.4", "FullExterior", "25", "6"], idf["Building"].Single().Values());
         Assert.Equal("! Zona principal", idf["Zone"].Single().PreComments.Single());
         var zona = idf["Zone"].Single();
         Assert.Equal("Salon", zona["Name"].Value);

@@ -511,7 +511,7 @@ namespace EpNet
         /// </summary>
         public IEnumerable<string> Values(int start = 1, int skip = 1, int end = 1000)
         {
-            end = Math.Min(end, _allFields.Count - 1);
+            end = Math.Min(end, _allFields.Count);
             var values = new List<string>();
             for (var i = start + 1; i < end; i += skip)
             {
