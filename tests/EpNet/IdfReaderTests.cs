@@ -159,4 +159,13 @@ public class IdfReaderTests
 
         Assert.Equal(["Ocupacion", "Calefaccion", "Semana", "Dia"], idf.Where(o => o.IdfClass.StartsWith("Schedule")).Select(o => o.Name));
     }
+
+    [Fact]
+    public void IddNombraLosCamposExtra()
+    {
+        var idd = LeerIdd();
+
+        Assert.Equal("ExtraFields 3", idd.GetFieldName("Schedule:Week:Daily", 2));
+        Assert.Equal("ExtraFields 13", idd.GetFieldName("Schedule:Week:Daily", 12));
+    }
 }

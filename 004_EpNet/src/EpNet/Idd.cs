@@ -93,9 +93,9 @@ namespace EpNet
                         mtch = ExtraFieldsRegex.Match(IddLine);
                         if (!mtch.Success)
                             continue;
-                        // Each entry keeps its leading letter; Substring(1) drops it, so "A5"
+                        // Each trimmed entry keeps its leading letter; Substring(1) drops it, so "A5"
                         // yields "ExtraFields 5" and a leading "A" marks it alphanumeric.
-                        var fields = mtch.Groups[1].Value.Split(',');
+                        var fields = mtch.Groups[1].Value.Split(',', StringSplitOptions.TrimEntries);
                         foreach (var field in fields)
                             TempList?.Add(new IddField("ExtraFields " + field.Substring(1),
                                 field.StartsWith("A",
