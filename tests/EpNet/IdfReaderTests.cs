@@ -161,11 +161,13 @@ public class IdfReaderTests
     }
 
     [Fact]
-    public void IddNombraLosCamposExtra()
+    public void IddNombraLosCampos()
     {
         var idd = LeerIdd();
 
         Assert.Equal("ExtraFields 3", idd.GetFieldName("Schedule:Week:Daily", 2));
         Assert.Equal("ExtraFields 13", idd.GetFieldName("Schedule:Week:Daily", 12));
+        var luces = new IdfReader("Lights,Luces,Salon,Ocupacion;", idd).Single();
+        Assert.Equal(["", "Name", "Zone Name", "Schedule Name"], luces.DefaultComments().Comments);
     }
 }

@@ -187,7 +187,7 @@ namespace EpNet
         {
             for (var i = 0; i < Count; i++)
             {
-                Comments[i] = GetName(i);
+                Comments[i + 1] = GetName(i);
             }
             return this;
         }
