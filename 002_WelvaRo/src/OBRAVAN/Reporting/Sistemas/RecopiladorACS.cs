@@ -122,10 +122,10 @@ namespace OBRAVAN.Reporting.Sistemas
             {
                 var supply = loop.SupplyEquipment[i];
                 // A loop is upstream when it serves one of this loop's supply components on its
-                // demand side, or when it has a solar collector on its demand side and lists the
-                // component among its own supply. Nothing guards against loops that reach each
-                // other in a cycle.
-                foreach (var recirc in PlantLoops.Where(x => x.DemandEquipment.Select(a => a.Name).ContainsIgnoreCase(supply.Name) || x.DemandEquipment.Select(b => b.Type).ContainsIgnoreCase("SolarCollector:") && x.SupplyEquipment.Select(c => c.Name).ContainsIgnoreCase(supply.Name)))
+                // demand side, or when it is another loop that has a solar collector on its demand
+                // side and lists the component among its own supply. Nothing guards against loops
+                // that reach each other in a cycle.
+                foreach (var recirc in PlantLoops.Where(x => x.DemandEquipment.Select(a => a.Name).ContainsIgnoreCase(supply.Name) || x != loop && x.DemandEquipment.Any(b => b.Type.StartsWithIgnoreCase("SolarCollector:")) && x.SupplyEquipment.Select(c => c.Name).ContainsIgnoreCase(supply.Name)))
                 {
                     foreach (var recircEquipment in recirc.SupplyEquipment)
                     {
