@@ -8,6 +8,7 @@ using EpNet;
 using Informes.Modelo;
 using Informes.Xml;
 using OBRAVAN;
+using OBRAVAN.Features;
 using OBRAVAN.Models;
 using OBRAVAN.Reporting.Resultados.XMLCollector;
 using WelvaRo.Core.Models.Features.Processing;
@@ -249,5 +250,16 @@ public class CertificadoTests : IDisposable
         }
         // The living room: 131.85 m² of facades and roof (class 16, new), a 6.15 m² class 3 window, 180 m³.
         Assert.Equal(0.629 * (6.15 * 9 + 16 * 131.85) / 180, he1.n50, 3);
+    }
+
+    [Fact]
+    public void LaVentilacionQueSuperaLasFugasNoDejaInfiltracion()
+    {
+        Proyectos.Abrir(Proyectos.Residencial);
+        Assert.False(EdificioFactory.Generar());
+        // Ventilation elements that move more air than the envelope lets in at 100 Pa.
+        _g.RenHora = 20;
+
+        Assert.Equal(0, new Infiltraciones(EdificioFactory.ObjetoModel).Calcular(), 6);
     }
 }

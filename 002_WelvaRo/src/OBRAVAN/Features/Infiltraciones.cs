@@ -118,6 +118,10 @@ namespace OBRAVAN.Features
                 (Ac * Co + AhcxChc) * Math.Sign((0.5 * rho * Cpc * Math.Pow(w, 2.0) - x)) * Math.Pow(Math.Abs(0.5 * rho * Cpc * Math.Pow(w, 2) - x), n) -
                 VentHs3;
             }, -100.0, 100.0, 0.00000001, 1000);
+            // -9999: the net flow keeps its sign down to -100 Pa, or the search stalls below
+            // -16 Pa. Either way the balance lies below every exterior pressure, where every path
+            // lets air in, the inflow equals the ventilation flow and no infiltration is left over.
+            if (dP == -9999) return 0;
 
             double A = 0;
             double B = 0.5 * (Ao * Co + AhxCh + Apu * Cpu) * Math.Sign((0.5 * rho * Cpe * Math.Pow(w, 2.0) - dP)) * Math.Pow(Math.Abs(0.5 * rho * Cpe * Math.Pow(w, 2) - dP), n) +
@@ -131,8 +135,6 @@ namespace OBRAVAN.Features
             if (C > 0) { A += C; }
             if (D > 0) { A += D; }
 
-            // Bisection returns -9999 when it fails, and that value is fed into these formulas
-            // with no check.
             return (A / V) - RenHs3;
 
 
