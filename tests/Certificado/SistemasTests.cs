@@ -39,4 +39,42 @@ public class SistemasTests
 
         Assert.Contains("Acumulador Solar", acs["ACS"].SupplyEquipment.Select(e => e.Name));
     }
+
+    private const string Bombas = """
+        Program Version,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
+        1,5,Environment Title[],Latitude[deg],Longitude[deg],Time Zone[],Elevation[m]
+        2,8,Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],Hour[],StartMinute[],EndMinute[],DayType
+        3,5,Cumulative Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],DayType  ! When Daily Report Variables Requested
+        4,2,Cumulative Days of Simulation[],Month[]  ! When Monthly Report Variables Requested
+        5,1,Cumulative Days of Simulation[] ! When Run Period Report Variables Requested
+        6,2,Cumulative Days of Simulation[],Year[]  ! When Annual Report Variables Requested
+        7,9,BC1,Heat Pump Electricity Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
+        8,9,BC1,Heat Pump Load Side Heat Transfer Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
+        9,9,BC2,Heat Pump Electricity Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
+        10,9,BC2,Heat Pump Load Side Heat Transfer Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
+        End of Data Dictionary
+        1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0
+        4,31, 1
+        7,100.0,0.0, 1, 1, 0,10.0,31,18, 0
+        8,300.0,0.0, 1, 1, 0,30.0,31,18, 0
+        9,200.0,0.0, 1, 1, 0,20.0,31,18, 0
+        10,700.0,0.0, 1, 1, 0,70.0,31,18, 0
+        End of Data
+        """;
+
+    [Fact]
+    public void LaEnergiaAmbienteSumaLaDeCadaBombaDeCalor()
+    {
+        var ruta = Path.Combine(Entorno.NuevaCarpeta(), "eplusout.eso");
+        File.WriteAllText(ruta, Bombas);
+        var eso = new EsoReader(ruta);
+        var recopilador = new RecopiladorDatosSistemas(null, eso, (TableReader)null);
+
+        // Seasonal performance 3 and 3.5, as the heat pump helpers pass them.
+        foreach (var bomba in new[] { "BC1", "BC2" })
+            recopilador.AddMedioambiente(bomba, eso.First(bomba, "Heat Pump Electricity Energy", Frequencies.Monthly), eso.First(bomba, "Heat Pump Load Side Heat Transfer Energy", Frequencies.Monthly));
+
+        Assert.True(eso.TryGet(r => r.Component == "CalefaccionMedioambiente", out var medioambiente));
+        Assert.Equal(["BC1", "BC2"], recopilador.EnergiasRenovables.Termica.Select(t => t.Nombre));
+    }
 }

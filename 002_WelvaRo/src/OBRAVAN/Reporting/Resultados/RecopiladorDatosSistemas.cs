@@ -454,10 +454,10 @@ namespace OBRAVAN.Reporting.Resultados
 
         internal void AddMedioambiente(string nombre, ResultSet consumo, ResultSet calor, bool ACS = false)
         {
-            // Ambient energy is counted only when delivered heat is at least 250 times the
+            // Ambient energy is counted only when delivered heat is at least 2.5 times the
             // consumption. With zero consumption the ratio is infinite, or NaN if the heat is also
             // zero, and NaN fails the test.
-            if (calor.Total() / consumo.Total() >= 250)
+            if (calor.Total() / consumo.Total() >= 2.5)
             {
                 ResultSet medio;
                 // Ambient contribution is delivered heat minus the energy consumed.
