@@ -75,6 +75,7 @@ public class SistemasTests
             recopilador.AddMedioambiente(bomba, eso.First(bomba, "Heat Pump Electricity Energy", Frequencies.Monthly), eso.First(bomba, "Heat Pump Load Side Heat Transfer Energy", Frequencies.Monthly));
 
         Assert.True(eso.TryGet(r => r.Component == "CalefaccionMedioambiente", out var medioambiente));
+        Assert.Equal(200 + 500, medioambiente.Total());
         Assert.Equal(["BC1", "BC2"], recopilador.EnergiasRenovables.Termica.Select(t => t.Nombre));
     }
 }

@@ -466,9 +466,8 @@ namespace OBRAVAN.Reporting.Resultados
                 {
                     if (Eso.TryGet(o => string.Equals(o.Component, "ACSMedioambiente", StringComparison.OrdinalIgnoreCase), out medio))
                     {
-                        // The += adds into the local variable only. The series already stored in
-                        // Eso is not modified by this line.
-                        medio += medioAmbiente;
+                        // Added into the series already stored in Eso.
+                        medio.AddInPlace(medioAmbiente);
                     }
                     else
                     {
@@ -482,7 +481,7 @@ namespace OBRAVAN.Reporting.Resultados
                 {
                     if (Eso.TryGet(o => string.Equals(o.Component, "CalefaccionMedioambiente", StringComparison.OrdinalIgnoreCase), out medio))
                     {
-                        medio += medioAmbiente;
+                        medio.AddInPlace(medioAmbiente);
                     }
                     else
                     {
