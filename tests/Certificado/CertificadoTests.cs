@@ -142,6 +142,34 @@ public class CertificadoTests : IDisposable
     }
 
     [Fact]
+    public async Task LaCalderaDeBiomasaSeRestaDeLaEnergiaFinalPorMetroCuadrado()
+    {
+        // The living room heated by a biomass boiler through a water radiator, with no
+        // supplementary systems.
+        Proyectos.Abrir(Proyectos.Residencial.Replace(
+            "ZoneHVAC:EquipmentList,Salon Equipment,SequentialLoad,ZoneHVAC:IdealLoadsAirSystem,Salon Ideal Loads,1,1,,;", """
+            NodeList,Salon Inlet,Salon Entrada Aire;
+            ZoneHVAC:EquipmentList,Salon Equipment,SequentialLoad,ZoneHVAC:Baseboard:Convective:Water,Salon Radiador,1,1,,;
+            ZoneHVAC:Baseboard:Convective:Water,Salon Radiador,On,Radiador Entrada,Radiador Salida,HeatingDesignCapacity,autosize,,,autosize,autosize,0.001;
+            Boiler:HotWater,Caldera,OtherFuel1,10000,0.85,LeavingBoiler,,autosize,0,1,1,Caldera Entrada,Caldera Salida,95,LeavingSetpointModulated,0,1,General;
+            """));
+        _g.AppProperties["AgregarSuplementarios"] = false;
+        Assert.False(EdificioFactory.Generar());
+        foreach (var modelo in new[] { EdificioFactory.Objeto, EdificioFactory.Demanda, EdificioFactory.Qsol })
+            Simular(modelo);
+        var colector = new XMLCollector(EdificioFactory.ObjetoModel);
+
+        Assert.True(await colector.Generar(true));
+
+        // The boiler's renewable consumption is the whole biomass vector, so the final energy
+        // left is that of the other vectors.
+        Assert.Equal("Caldera", colector.EnergiasRenovables.Termica.Single().Nombre);
+        var otros = colector.Consumo.Vectores.Where(v => v.Nombre != Calrovia.Vector.BIOMASA).Sum(v => v.Global);
+        Assert.Equal(otros, new Medida().Deserialize<Medida>(File.ReadAllText(_g.MedidaTipoFile)).EnergiaFinalGlobal, 6);
+        Assert.Equal(Math.Round(otros, 2), Numero(XDocument.Load(Documento("Casa_v21.xml")).Root.Element("Consumo").Element("EnergiaFinal").Element("Global")));
+    }
+
+    [Fact]
     public async Task SinEquiposLasHorasFueraDeConsignaImpidenCertificar()
     {
         var idf = Proyectos.Abrir(Proyectos.Residencial);

@@ -39,15 +39,16 @@ namespace Informes.Xml
         public PruebasComprobacionesInspecciones PruebasComprobacionesInspecciones { get; set; }
 
         /// <summary>
-        /// Carrier totals minus self-consumed renewable electricity and renewable thermal final
-        /// consumption. For example, 100 − (10 + 5 + 3 + 2) = 80. The partial totals below subtract
-        /// nothing. Consumo and EnergiasRenovables must be set.
+        /// Carrier totals minus self-consumed renewable electricity and renewable thermal
+        /// production, both in kWh over the building area as the carriers are per m2. For example,
+        /// 100 − (600 + 600) / 60 = 80. The partial totals below subtract nothing. Consumo and
+        /// EnergiasRenovables must be set.
         /// </summary>
         public double EnergiaFinalGlobal
         {
             get
             {
-                return Consumo.Vectores.Sum(c => c.Global) - (EnergiasRenovables.Electrica.Sum(e => e.EnergiaGeneradaAutoconsumida) + EnergiasRenovables.Termica.Sum(t => t.ConsumoFinalCalefaccionKWh + t.ConsumoFinalACSKWh + t.ConsumoFinalRefrigeracion));
+                return Consumo.Vectores.Sum(c => c.Global) - (EnergiasRenovables.Electrica.Sum(e => e.EnergiaGeneradaAutoconsumida) + EnergiasRenovables.Termica.Sum(t => t.Produccion)) / Global.Instance.Area;
             }
         }
 

@@ -675,11 +675,12 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
             medida.LetraDemandaCalefaccion = Calificacion.Demanda.LetraCalefaccion;
             medida.LetraDemandaRefrigeracion = Calificacion.Demanda.LetraRefrigeracion;
 
-            // Reads the renewable fields as GenerarRenovables left them, after rescaling and ratio
-            // conversion, so that method must run first.
+            // Reads the renewable fields as GenerarRenovables left them, after rescaling, and the
+            // thermal production it kept in kWh before the ratio conversion, so that method must
+            // run first. Both are taken per m2, as the vectors are.
             medida.EnergiaFinalGlobal = (Consumo.Vectores.Select(c => c.Global).Sum())
                                             - (EnergiasRenovables.Electrica.Sum(e => e.EnergiaGeneradaAutoconsumida)
-                                            + EnergiasRenovables.Termica.Sum(t => t.ConsumoFinalCalefaccionKWh + t.ConsumoFinalACSKWh + t.ConsumoFinalRefrigeracion));
+                                            + EnergiasRenovables.Termica.Sum(t => t.Produccion)) / _global.Area;
             medida.EnergiaFinalCalefaccion = Consumo.Vectores.Select(c => c.Calefaccion).Sum();
             medida.EnergiaFinalRefrigeracion = Consumo.Vectores.Select(c => c.Refrigeracion).Sum();
             medida.EnergiaFinalACS = Consumo.Vectores.Select(c => c.ACS).Sum();
