@@ -59,7 +59,12 @@ public class CertificadoTests : IDisposable
     private static void Simulado(bool residencial)
     {
         var idf = residencial ? Proyectos.Abrir(Proyectos.Residencial) : Proyectos.Abrir(Proyectos.Terciario, "Edificio de uso terciario");
-        if (!residencial)
+        if (residencial)
+        {
+            // The living room's ventilation, as DesignBuilder exports it.
+            idf.Load("DesignSpecification:OutdoorAir,Salon Design Specification Outdoor Air Object,AirChanges/Hour,,,,0.63,On;");
+        }
+        else
         {
             // CFICalculator leaves the CFI at first open.
             idf.WriteData("CFI", "6");
@@ -95,6 +100,10 @@ public class CertificadoTests : IDisposable
         var xml = XDocument.Load(Documento("Casa_v21.xml")).Root;
         Assert.Equal("DatosEnergeticosDelEdificio", xml.Name.LocalName);
         Assert.Equal(60, Numero(xml.Element("DatosGeneralesyGeometria").Element("SuperficieHabitable")));
+        // The living room is the one habitable zone, so the volume-weighted rate is its own.
+        var salon = EdificioFactory.ObjetoModel.Zonas.Single(z => z.EsHabitable);
+        Assert.True(salon.renH > 0);
+        Assert.Equal(Math.Round(salon.renH, 2), Numero(xml.Element("DatosGeneralesyGeometria").Element("VentilacionUsoResidencial")));
         Assert.Contains(xml.Element("DatosEnvolventeTermica").Descendants("Capa"), c => c.Element("Material").Value == "Aislante");
         Assert.Single(xml.Element("DatosEnvolventeTermica").Element("HuecosyLucernarios").Elements());
         Assert.Equal(6, xml.Element("DatosEnvolventeTermica").Element("PuentesTermicos").Elements().Count());

@@ -82,8 +82,7 @@ public static class DatosGeneralesyGeometriaCollector
             foreach (var z in modelo.Zonas.Where(z => z.EsHabitable))
             {
                 totalVolumeAccumulated += z.Volumen;
-                // Only renH is summed here, not renH times volume, unlike the table loop above.
-                totalRatioVolumeAccumulated += z.renH;
+                totalRatioVolumeAccumulated += z.renH * z.Volumen;
             }
             dg.VentilacionUsoResidencial = Math.Round(totalRatioVolumeAccumulated / totalVolumeAccumulated, 2);
         }
