@@ -27,6 +27,21 @@ public class SistemasTests
         $"BranchList,{nombre} Demanda,{nombre} Rama Demanda;\nBranch,{nombre} Rama Demanda,,{demanda};\n";
 
     [Fact]
+    public void ElAguaCalienteRecogeUnaVezLoQueLaAlimentaAguasArriba()
+    {
+        // Taps fed through an exchanger from a boiler loop, which a solar loop preheats through a
+        // second exchanger.
+        var idf = Leer(
+            Circuito("ACS", "HeatExchanger:FluidToFluid,Intercambiador ACS,a,b", "WaterUse:Connections,Grifos,c,d") +
+            Circuito("Primario", "Boiler:HotWater,Caldera,e,f,HeatExchanger:FluidToFluid,Intercambiador Solar,g,h", "HeatExchanger:FluidToFluid,Intercambiador ACS,i,j") +
+            Circuito("Solar", "SolarCollector:FlatPlate:Water,Captador,k,l", "HeatExchanger:FluidToFluid,Intercambiador Solar,m,n"));
+
+        var acs = new PlantLoops(idf).ACSPlantLoops.Single();
+
+        Assert.Equal(["Captador", "Caldera"], acs.SupplyEquipment.Select(c => c.Name));
+    }
+
+    [Fact]
     public void ElCircuitoSolarQueCompartePorDepositoSeRecorreUnaVez()
     {
         // A solar loop with its collector on the demand side and the hot water tank among its

@@ -142,9 +142,9 @@ namespace OBRAVAN.Reporting.Resultados
                     // feeds it.
                     if (loop3.DemandEquipment.Select(x => x.Name).ContainsIgnoreCase(component.Name))
                     {
+                        AguasArriba(supplyEquipment, loop3);
                         foreach (Component componentOfLoop3 in loop3.SupplyEquipment)
                         {
-                            AguasArriba(supplyEquipment, loop3);
                             supplyEquipment.Add(componentOfLoop3);
                         }
                         continue;
