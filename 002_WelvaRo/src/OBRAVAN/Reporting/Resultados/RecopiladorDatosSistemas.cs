@@ -885,8 +885,8 @@ namespace OBRAVAN.Reporting.Resultados
             foreach (var equipment in vrfEquipments)
             {
                 var name = equipment.Name;
-                // Field 36 is read here as the terminal list name. The same field is tested
-                // against "Yes" for RecuperacionEnergia.
+                // Field 36 is the terminal list name; field 37, tested against "Yes" for
+                // RecuperacionEnergia, the waste heat recovery.
                 var terminales = Idf["ZoneTerminalUnitList"].GetByName(equipment[36].Value).Fields.Skip(1);
                 var zonas = terminales.Select(f => EquiposZonales[f.Value]).ToArray();
                 // VRF capacities and efficiencies are stored under the unit name with the suffix
@@ -905,7 +905,7 @@ namespace OBRAVAN.Reporting.Resultados
                     TipoControl = "Temperatura",
                     Tipo = IdfClassTranslator.Translate(equipment),
                     ZonaAsociada = string.Join(',', zonas),
-                    RecuperacionEnergia = string.Equals(equipment[36].Value, "Yes", StringComparison.OrdinalIgnoreCase) ? "Si" : "No",
+                    RecuperacionEnergia = string.Equals(equipment[37].Value, "Yes", StringComparison.OrdinalIgnoreCase) ? "Si" : "No",
                     EnfriamientoGratuito = "No",
                     EnfriamientoEvaporativo = "No"
                 });
