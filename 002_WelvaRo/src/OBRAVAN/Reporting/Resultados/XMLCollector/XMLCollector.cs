@@ -623,7 +623,7 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
                 // gives 0 instead of dividing.
                 sistema.ConsumoFinalCalefaccionKWh = vector.Calefaccion == 0 ? 0 : (100 * sistema.ConsumoFinalCalefaccionKWh / (vector.Calefaccion * _global.Area));
                 sistema.ConsumoFinalACSKWh = vector.ACS == 0 ? 0 : (100 * sistema.ConsumoFinalACSKWh / (vector.ACS * _global.Area));
-                sistema.ConsumoFinalRefrigeracion = vector.Refrigeracion == 0 ? 0 : (sistema.ConsumoFinalRefrigeracion / (vector.Refrigeracion * _global.Area));
+                sistema.ConsumoFinalRefrigeracion = vector.Refrigeracion == 0 ? 0 : (100 * sistema.ConsumoFinalRefrigeracion / (vector.Refrigeracion * _global.Area));
                 sistema.DemandaACSKWh = Demanda.EdificioObjeto.ACS == 0 ? 0 : (100 * sistema.DemandaACSKWh / (Demanda.EdificioObjeto.ACS * _global.Area));
             }
 
