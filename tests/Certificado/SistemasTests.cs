@@ -93,4 +93,13 @@ public class SistemasTests
         Assert.Equal(200 + 500, medioambiente.Total());
         Assert.Equal(["BC1", "BC2"], recopilador.EnergiasRenovables.Termica.Select(t => t.Nombre));
     }
+
+    [Fact]
+    public void LaPotenciaDeACSDejaFueraLaNoAplicable()
+    {
+        // The substitute hot water boiler carries the sentinel (GeneradorDemandaACS).
+        var instalaciones = new InstalacionesTermicas { InstalacionesACS = [new() { PotenciaNominal = 12000 }, new() { PotenciaNominal = InstalacionesTermicas.ValorNoAplicable }] };
+
+        Assert.Equal(12, instalaciones.InstalacionesACSSum);
+    }
 }

@@ -119,7 +119,7 @@ namespace Informes.Xml
 
         public double InstalacionesACSSum
         {
-            get { return InstalacionesACS.Sum(x => x.PotenciaNominal); }
+            get { return InstalacionesACS.Where(x => x.PotenciaNominal != ValorNoAplicable).Sum(x => x.PotenciaNominal); }
         }
         public double InstalacionesACSCount
         {
