@@ -45,14 +45,17 @@ public class SistemasTests
     public void ElCircuitoSolarQueCompartePorDepositoSeRecorreUnaVez()
     {
         // A solar loop with its collector on the demand side and the hot water tank among its
-        // supply.
+        // supply; and a heating loop beside the taps.
         var idf = Leer(
             Circuito("ACS", "WaterHeater:Mixed,Deposito,a,b", "WaterUse:Connections,Grifos,c,d") +
-            Circuito("Solar", "WaterHeater:Mixed,Deposito,e,f,WaterHeater:Stratified,Acumulador Solar,g,h", "SolarCollector:FlatPlate:Water,Captador,i,j"));
+            Circuito("Solar", "WaterHeater:Mixed,Deposito,e,f,WaterHeater:Stratified,Acumulador Solar,g,h", "SolarCollector:FlatPlate:Water,Captador,i,j") +
+            Circuito("Calefaccion", "WaterHeater:Mixed,Deposito Calefaccion,k,l", "WaterUse:Connections,Grifos Aseo,m,n,Coil:Heating:Water,Bateria,o,p"));
 
         var acs = new RecopiladorACS(idf).GetACSPlantLoops().ToDictionary(l => l.Name);
 
         Assert.Contains("Acumulador Solar", acs["ACS"].SupplyEquipment.Select(e => e.Name));
+        Assert.True(acs["ACS"].soloGrifos);
+        Assert.False(acs["Calefaccion"].soloGrifos);
     }
 
     private const string Bombas = """

@@ -151,7 +151,7 @@ namespace OBRAVAN.Reporting.Sistemas
         /// </summary>
         public Equipment GetTanque => SupplyEquipment.First(x => x.Type.EqualsIgnoreCase("WaterHeater:Mixed") || x.Type.EqualsIgnoreCase("WaterHeater:Stratified"));
         public bool soloTanque => SupplyEquipment.Count == 1;
-        public bool soloGrifos => DemandEquipment.Any(x => !x.Equals("WaterUse:Connections"));
+        public bool soloGrifos => DemandEquipment.All(x => x.Type.EqualsIgnoreCase("WaterUse:Connections"));
     }
 
     public class Equipment
