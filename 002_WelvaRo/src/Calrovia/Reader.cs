@@ -13,7 +13,8 @@ namespace Calrovia
         {
             // Reads balance_m2.B.ren from a JSON file and prints it. This throws if any of those
             // keys is missing.
-            Console.WriteLine(((double)JObject.ReadFrom(new JsonTextReader(new StreamReader(path)))["balance_m2"]["B"]["ren"]).ToText());
+            using (var lector = new JsonTextReader(new StreamReader(path)))
+                Console.WriteLine(((double)JObject.ReadFrom(lector)["balance_m2"]["B"]["ren"]).ToText());
            
            
             // Blocks until a key is pressed, so this only suits a console session.

@@ -26,7 +26,7 @@ namespace OBRAVAN.Reporting.Resultados
                 // Field 4 of the loop names its branch list, and First throws when none matches.
                 // Skip(1) drops the list's own name, leaving branch names.
                 List<string> branches = Idf["BranchList"].First(x => string.Equals(x[0].Value, loop[4].Value, StringComparison.OrdinalIgnoreCase)).Fields.Select(f => f.Value).Skip(1).ToList();
-                var z = Idf["Branch"].Where(x => branches.Contains(x[0].Value));
+                var z = Idf["Branch"].Where(x => branches.ContainsIgnoreCase(x[0].Value));
 
                 AirLoop model = new AirLoop
                 {
