@@ -107,8 +107,9 @@ namespace OBRAVAN
 
         private static void Absorcion06()
         {
-            // The last layer name of each multi-layer construction. These are the outer layers
-            // whose absorptances get reset.
+            // The last layer name of each multi-layer construction. A construction lists its
+            // layers from the outside in, so these are the inner layers whose absorptances get
+            // reset; the outer layers keep their own.
             var reflectanciaEnConstruction = Idf["Construction"]
                 .Where(o => o.Count > 2)
                 .Select(o => o.Last().Value)
