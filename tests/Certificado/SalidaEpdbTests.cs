@@ -13,14 +13,7 @@ namespace WelvaRo.Tests.Certificado;
 public class SalidaEpdbTests
 {
     // One month: fans 4000 kWh, 1000 kWh of on-site electricity, 500 kWh from a solar collector.
-    private const string Eso = """
-        Program Version,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
-        1,5,Environment Title[],Latitude[deg],Longitude[deg],Time Zone[],Elevation[m]
-        2,8,Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],Hour[],StartMinute[],EndMinute[],DayType
-        3,5,Cumulative Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],DayType  ! When Daily Report Variables Requested
-        4,2,Cumulative Days of Simulation[],Month[]  ! When Monthly Report Variables Requested
-        5,1,Cumulative Days of Simulation[] ! When Run Period Report Variables Requested
-        6,2,Cumulative Days of Simulation[],Year[]  ! When Annual Report Variables Requested
+    private const string Eso = EpNet.EsoReaderTests.Cabecera + """
         7,9,Fans:Electricity [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
         8,9,ElectricityProduced:Facility [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
         9,9,Colector,Solar Collector Heat Transfer Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]

@@ -58,14 +58,7 @@ public class SistemasTests
         Assert.False(acs["Calefaccion"].soloGrifos);
     }
 
-    private const string Bombas = """
-        Program Version,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
-        1,5,Environment Title[],Latitude[deg],Longitude[deg],Time Zone[],Elevation[m]
-        2,8,Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],Hour[],StartMinute[],EndMinute[],DayType
-        3,5,Cumulative Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],DayType  ! When Daily Report Variables Requested
-        4,2,Cumulative Days of Simulation[],Month[]  ! When Monthly Report Variables Requested
-        5,1,Cumulative Days of Simulation[] ! When Run Period Report Variables Requested
-        6,2,Cumulative Days of Simulation[],Year[]  ! When Annual Report Variables Requested
+    private const string Bombas = EpNet.EsoReaderTests.Cabecera + """
         7,9,BC1,Heat Pump Electricity Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
         8,9,BC1,Heat Pump Load Side Heat Transfer Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]
         9,9,BC2,Heat Pump Electricity Energy [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]

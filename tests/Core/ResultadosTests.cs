@@ -50,16 +50,7 @@ public class ResultadosTests
     /// </summary>
     private static EsoReader Eso(params (string Componente, string Variable, double[] Meses)[] series)
     {
-        var eso = new StringBuilder("""
-            Program Version,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
-            1,5,Environment Title[],Latitude[deg],Longitude[deg],Time Zone[],Elevation[m]
-            2,8,Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],Hour[],StartMinute[],EndMinute[],DayType
-            3,5,Cumulative Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],DayType  ! When Daily Report Variables Requested
-            4,2,Cumulative Days of Simulation[],Month[]  ! When Monthly Report Variables Requested
-            5,1,Cumulative Days of Simulation[] ! When Run Period Report Variables Requested
-            6,2,Cumulative Days of Simulation[],Year[]  ! When Annual Report Variables Requested
-
-            """);
+        var eso = new StringBuilder(EpNet.EsoReaderTests.Cabecera);
         for (int i = 0; i < series.Length; i++)
             eso.AppendLine($"{10 + i},9,{(series[i].Componente == null ? "" : series[i].Componente + ",")}{series[i].Variable} [J] !Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]");
         eso.AppendLine("End of Data Dictionary").AppendLine("1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0");

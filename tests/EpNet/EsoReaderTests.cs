@@ -6,7 +6,7 @@ namespace WelvaRo.Tests.EpNet;
 
 public class EsoReaderTests
 {
-    private const string Cabecera = """
+    internal const string Cabecera = """
         Program Version,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
         1,5,Environment Title[],Latitude[deg],Longitude[deg],Time Zone[],Elevation[m]
         2,8,Day of Simulation[],Month[],Day of Month[],DST Indicator[1=yes 0=no],Hour[],StartMinute[],EndMinute[],DayType
