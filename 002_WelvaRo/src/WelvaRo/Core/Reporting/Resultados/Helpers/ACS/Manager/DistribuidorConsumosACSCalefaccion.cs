@@ -169,11 +169,12 @@ internal class DistribuidorConsumosACSCalefaccion
     private static void ActualizaRenovablesConBiomasa(Vector vector, List<SistemaTermica> renovables, List<Generador> generadoresLoop, Dictionary<Vector, ResultSet> demandaACSPorVectores, Dictionary<Vector, ResultSet> consumoACSPorVectores)
     {
         // Spreads the vector's ACS demand and consumption across the renewable systems of that
-        // vector, in proportion to each generator's total demand.
+        // vector, in proportion to each generator's total demand and consumption.
         if (consumoACSPorVectores.Keys.Contains(vector))
         {
             List<Generador> generadoresConVector = generadoresLoop.Where(g => g.VectorEnergetico == vector).ToList();
             var demandaGeneradores = generadoresConVector.Sum(g => g.DemandaTotal);
+            var consumoGeneradores = generadoresConVector.Sum(g => g.ConsumoTotal);
             foreach (SistemaTermica renovable in renovables.Where(r => r.Vector == vector))
             {
                 if (generadoresConVector.Contains(renovable.Generador))
@@ -183,9 +184,7 @@ internal class DistribuidorConsumosACSCalefaccion
                     if (generadoresConVector.Select(g => g.Nombre).Contains(renovable.Nombre))
                     {
                         renovable.DemandaACSKWh += demandaACSPorVectores[vector].Total() * renovable.Generador.DemandaTotal / demandaGeneradores;
-                        // The divisor here is generator demand, not consumption, so a generator's
-                        // share scales by ConsumoTotal/demandaGeneradores.
-                        renovable.ConsumoFinalACSKWh += demandaACSPorVectores[vector].Total() * renovable.Generador.ConsumoTotal / demandaGeneradores;
+                        renovable.ConsumoFinalACSKWh += consumoACSPorVectores[vector].Total() * renovable.Generador.ConsumoTotal / consumoGeneradores;
                     }
                 }
             }
