@@ -37,4 +37,14 @@ public static class Entorno
         Directory.CreateDirectory(carpeta);
         return carpeta;
     }
+
+    /// <summary>
+    /// Writes the text to a file of that name in a new folder and returns its path.
+    /// </summary>
+    public static string Escribir(string nombre, string texto)
+    {
+        var ruta = Path.Combine(NuevaCarpeta(), nombre);
+        File.WriteAllText(ruta, texto);
+        return ruta;
+    }
 }

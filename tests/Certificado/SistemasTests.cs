@@ -76,9 +76,7 @@ public class SistemasTests
     [Fact]
     public void LaEnergiaAmbienteSumaLaDeCadaBombaDeCalor()
     {
-        var ruta = Path.Combine(Entorno.NuevaCarpeta(), "eplusout.eso");
-        File.WriteAllText(ruta, Bombas);
-        var eso = new EsoReader(ruta);
+        var eso = new EsoReader(Entorno.Escribir("eplusout.eso", Bombas));
         var recopilador = new RecopiladorDatosSistemas(null, eso, (TableReader)null);
 
         // Seasonal performance 3 and 3.5, as the heat pump helpers pass them.

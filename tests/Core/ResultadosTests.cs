@@ -31,13 +31,6 @@ public class ResultadosTests
         WaterHeater:Mixed,Deposito,0.2,Consigna,2,82,Cycle,2000,,,,Electricity,1;
         """;
 
-    private static string Escribir(string nombre, string texto)
-    {
-        var ruta = Path.Combine(Entorno.NuevaCarpeta(), nombre);
-        File.WriteAllText(ruta, texto);
-        return ruta;
-    }
-
     private static IdfReader Idf(string texto)
     {
         var idf = new IdfReader(false);
@@ -60,7 +53,7 @@ public class ResultadosTests
             for (int i = 0; i < series.Length; i++)
                 eso.AppendLine(FormattableString.Invariant($"{10 + i},{series[i].Meses[mes]},0,1,1,0,{series[i].Meses[mes]},1,1,0"));
         }
-        return new EsoReader(Escribir("eplusout.eso", eso.AppendLine("End of Data").ToString()));
+        return new EsoReader(Entorno.Escribir("eplusout.eso", eso.AppendLine("End of Data").ToString()));
     }
 
     private static double[] Meses(double valor) => Enumerable.Repeat(valor, 12).ToArray();
@@ -78,7 +71,7 @@ public class ResultadosTests
             columnas += ",User-Specified Rated Total Cooling Capacity (gross) [W],User-Specified Rated Total Heating Capacity [W]";
             valores += ",12000,12000";
         }
-        var tabla = Escribir("eplustbl.csv", $"AirConditioner:VariableRefrigerantFlow\n\n,,{columnas}\n,VRF,{valores}\n");
+        var tabla = Entorno.Escribir("eplustbl.csv", $"AirConditioner:VariableRefrigerantFlow\n\n,,{columnas}\n,VRF,{valores}\n");
         var eso = Eso(("VRF", "VRF Heat Pump Cooling Electricity Rate", Meses(1)), ("VRF", "VRF Heat Pump Total Cooling Rate", Meses(3)),
             ("VRF", "VRF Heat Pump Heating Electricity Rate", Meses(1)), ("VRF", "VRF Heat Pump Total Heating Rate", Meses(3.5)));
         var recopilador = new RecopiladorDatosSistemas(Idf("AirConditioner:VariableRefrigerantFlow,VRF,,Autosize,3.2,,,,,,,,,,,,,Autosize,1,3.5;"), eso, new TableReader(tabla))

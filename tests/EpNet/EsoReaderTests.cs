@@ -40,14 +40,7 @@ public class EsoReaderTests
         End of Data
         """;
 
-    private static string Escribir(string texto)
-    {
-        var ruta = Path.Combine(Entorno.NuevaCarpeta(), "eplusout.eso");
-        File.WriteAllText(ruta, texto);
-        return ruta;
-    }
-
-    private static EsoReader Leer() => new EsoReader(Escribir(Resultados));
+    private static EsoReader Leer() => new EsoReader(Entorno.Escribir("eplusout.eso", Resultados));
 
     [Fact]
     public void LeeSeriesConSuFrecuencia()
@@ -118,7 +111,7 @@ public class EsoReaderTests
     [Fact]
     public void LeeDosEsoDelMismoModelo()
     {
-        var eso = new EsoReader(Escribir(Resultados), Escribir(Resultados.Replace("7,20.5", "7,30.5")));
+        var eso = new EsoReader(Entorno.Escribir("eplusout.eso", Resultados), Entorno.Escribir("eplusout.eso", Resultados.Replace("7,20.5", "7,30.5")));
         var segunda = eso.Results.Single(r => r.ResultDescriptor.Environment == "1RUN PERIOD 1" && r.Match("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly));
 
         Assert.Equal(["RUN PERIOD 1", "1RUN PERIOD 1"], eso.Environments);
@@ -136,7 +129,7 @@ public class EsoReaderTests
     public void ElHorarioDeVeranoNoCambiaLaSerieAlPasarlaADiaria()
     {
         var horas = Enumerable.Range(1, 24);
-        var eso = new EsoReader(Escribir(Cabecera + "7,1,Zona1,Zone Mean Air Temperature [C] !Hourly\nEnd of Data Dictionary\n1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0\n"
+        var eso = new EsoReader(Entorno.Escribir("eplusout.eso", Cabecera + "7,1,Zona1,Zone Mean Air Temperature [C] !Hourly\nEnd of Data Dictionary\n1,RUN PERIOD 1, 40.0, -3.7, 1.0, 600.0\n"
             + string.Concat(horas.Select(h => $"2,1,1,1,{(h < 10 ? 0 : 1)},{h},0.00,60.00,Tuesday\n7,{h}\n")) + "End of Data\n"));
         var serie = eso.First("Zona1", "Zone Mean Air Temperature", Frequencies.Hourly);
 
@@ -170,7 +163,7 @@ public class EsoReaderTests
     /// </summary>
     private static EsoReader Procesar(params string[] lineas)
     {
-        var ruta = Escribir(Luces);
+        var ruta = Entorno.Escribir("eplusout.eso", Luces);
         var carpeta = Path.GetDirectoryName(ruta);
         File.WriteAllText(Path.Combine(carpeta, "in.idf"), """
             Version,9.4;

@@ -6,17 +6,10 @@ namespace WelvaRo.Tests.EpNet;
 
 public class TablasTests
 {
-    private static string Escribir(string nombre, string texto)
-    {
-        var ruta = Path.Combine(Entorno.NuevaCarpeta(), nombre);
-        File.WriteAllText(ruta, texto);
-        return ruta;
-    }
-
     [Fact]
     public void LeeTablaDelInformeIndicado()
     {
-        var ruta = Escribir("eplustbl.csv", """
+        var ruta = Entorno.Escribir("eplustbl.csv", """
             Program Version:,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
             Tabular Output Report in Format: ,Comma
 
@@ -56,7 +49,7 @@ public class TablasTests
     [Fact]
     public void LeeTablaDelEio()
     {
-        var ruta = Escribir("eplusout.eio", """
+        var ruta = Entorno.Escribir("eplusout.eio", """
             Program Version,EnergyPlus, Version 9.4.0-998c4b761e, YMD=2024.01.01 00:00
             ! <WindowConstruction>,Construction Name,Index,#Layers,Roughness,Conductance {W/m2-K},SHGC,Solar Transmittance at Normal Incidence,Visible Transmittance at Normal Incidence
              WindowConstruction,VIDRIO,1,1,VerySmooth,5.7,0.8,0.75,0.85
@@ -77,7 +70,7 @@ public class TablasTests
     [Fact]
     public void LeeTablaSeparadaPorPuntoYComaIgualEnCadaLectura()
     {
-        var ruta = Escribir("eplustbl.csv", """
+        var ruta = Entorno.Escribir("eplustbl.csv", """
             REPORT:;Annual Building Utility Performance Summary
             End Uses
 
