@@ -16,9 +16,6 @@ namespace MahApps.Metro.Controls
         public static readonly DependencyProperty TargetPageTypeProperty =
             DependencyProperty.Register(nameof(TargetPageType), typeof(Type), typeof(HamburgerMenuItem), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty TagProperty =
-            DependencyProperty.Register(nameof(Tag), typeof(object), typeof(HamburgerMenuItem), new PropertyMetadata(null));
-
         public string Label
         {
             get => (string)GetValue(LabelProperty);
@@ -29,12 +26,6 @@ namespace MahApps.Metro.Controls
         {
             get => (Type)GetValue(TargetPageTypeProperty);
             set => SetValue(TargetPageTypeProperty, value);
-        }
-
-        public object Tag
-        {
-            get => GetValue(TagProperty);
-            set => SetValue(TagProperty, value);
         }
 
         /// <summary>Shown by a list that has no item template.</summary>

@@ -9,31 +9,23 @@ namespace MahApps.Metro.Controls.Dialogs
     /// <summary>
     /// Drives an open progress dialog. Every member may be called from any thread; changes are
     /// passed to the dialog's dispatcher. Cancel (button, or closing the window while cancelable)
-    /// sets IsCanceled and raises Canceled on the dispatcher thread; the caller closes the dialog
-    /// with CloseAsync.
+    /// raises Canceled on the dispatcher thread; the caller closes the dialog with CloseAsync.
     /// </summary>
     public class ProgressDialogController
     {
         private readonly ProgressDialogWindow _window;
         private volatile bool _isOpen = true;
-        private volatile bool _isCanceled;
 
         internal ProgressDialogController(ProgressDialogWindow window)
         {
             _window = window;
-            _window.CancelRequested += (sender, e) =>
-            {
-                _isCanceled = true;
-                Canceled?.Invoke(this, EventArgs.Empty);
-            };
+            _window.CancelRequested += (sender, e) => Canceled?.Invoke(this, EventArgs.Empty);
             _window.Closed += (sender, e) => _isOpen = false;
         }
 
         public event EventHandler Canceled;
 
         public bool IsOpen => _isOpen;
-
-        public bool IsCanceled => _isCanceled;
 
         public double Minimum
         {
