@@ -66,10 +66,10 @@ internal static class InstaladorPlugin
         // never rewritten, so a copy that is currently in use does not cause an error.
         if (File.Exists(destinationFilePath))
         {
-            var destino = CalculateMD5(sourceFilePath);
-            var origen = CalculateMD5(destinationFilePath);
+            var origen = CalculateMD5(sourceFilePath);
+            var destino = CalculateMD5(destinationFilePath);
 
-            if (!string.Equals(destino, origen, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(origen, destino, StringComparison.OrdinalIgnoreCase))
             {
                 //Sólo se modifica si el archivo ha cambiado
                 try
