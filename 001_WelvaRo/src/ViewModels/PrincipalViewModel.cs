@@ -318,16 +318,16 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
         // 100.
         _progresoSimulacion.Clear(); // Aseguramos que el diccionario está vacío
 
-        bool existenResultados = true;
+        bool simular = true;
         if (ExistenResultadosHE1())
         {
             // Answering "No" skips the simulation and reuses the existing Qsol output.
-            existenResultados = await PreguntarUsuarioSiSimular();
+            simular = await PreguntarUsuarioSiSimular();
         }
 
         try
         {
-            if (existenResultados)
+            if (simular)
             {
                 _controller = await CreateProgressDialogAsync("Iniciando cálculos", "Por favor, espere...", 100);
                 _controller.SetTitle("Creando modelo Qsol...");
