@@ -687,15 +687,15 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
         }
         else if (mensaje.IndexOf("MESSAGE:", StringComparison.OrdinalIgnoreCase) >= 0)
         {
-            string simulationTitle = mensaje.Replace("MESSAGE:", "").Trim();
+            string textoMensaje = mensaje.Replace("MESSAGE:", "").Trim();
 
             // Long EnergyPlus messages are cut to fit the dialog. A 70-character message shows its
             // first 50 characters followed by "...".
-            if (simulationTitle.Length > 50)
+            if (textoMensaje.Length > 50)
             {
-                simulationTitle = simulationTitle.Substring(0, 50) + "...";
+                textoMensaje = textoMensaje.Substring(0, 50) + "...";
             }
-            _controller.SetMessage(simulationTitle);
+            _controller.SetMessage(textoMensaje);
         }
     }
     #endregion
