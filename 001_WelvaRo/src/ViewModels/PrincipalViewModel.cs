@@ -106,8 +106,8 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
     [RelayCommand]
     private async Task AbrirAsync()
     {
-        IdfFileService _file = new IdfFileService();
-        if (_file.Open()) // Abre el fichero
+        IdfFileService idfFileService = new IdfFileService();
+        if (idfFileService.Open()) // Abre el fichero
         {
             var idf = _global.ProjectIdf;
 
@@ -157,10 +157,10 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
     [RelayCommand]
     private void Guardar()
     {
-        IdfFileService _file = new IdfFileService();
+        IdfFileService idfFileService = new IdfFileService();
         // Results are rechecked after saving because the output file names depend on
         // ProjectIdfFile.
-        if (_file.Save()) // Guarda el fichero
+        if (idfFileService.Save()) // Guarda el fichero
         {
             ActualizaTituloVentana(_global.ProjectIdfFile);
             HayResultados = ExistenResultados();
