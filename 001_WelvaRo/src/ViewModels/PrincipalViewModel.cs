@@ -517,8 +517,8 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
             var tarea = Task.Run(() =>
             {
                 RegeneraEdificio();
-                InformesHE c = new InformesHE(EdificioFactory.ObjetoModel);
-                return c.GenerarInformeHE1();
+                InformesHE informesHE = new InformesHE(EdificioFactory.ObjetoModel);
+                return informesHE.GenerarInformeHE1();
             }, _cts.Token);
 
             // Esperamos que la tarea se complete O que se dispare el timeout
@@ -619,9 +619,9 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
             // The current list is published to the global before collecting, because measures
             // loaded or deleted in the view live only in MedidaList.
             _global.ListaMedidas = this.MedidaList;
-            XMLCollector c = new XMLCollector(EdificioFactory.ObjetoModel);
+            XMLCollector colector = new XMLCollector(EdificioFactory.ObjetoModel);
             // This decides whether the improvement measures are included.
-            return await c.Generar(guardarMejora);
+            return await colector.Generar(guardarMejora);
         }
         catch (Exception ex)
         {
