@@ -103,10 +103,10 @@ namespace WelvaRo.Services
             }
 
             // ---------- Cálculo principal ----------
-            double[] demandaMivel = DistribuyeMes(demandaA60);
+            double[] demandaMes = DistribuyeMes(demandaA60);
 
             double[] demandaOtraTemp =
-                Convierte(demandaMivel, temperaturasMensuales, 60, tempImpulsion);
+                Convierte(demandaMes, temperaturasMensuales, 60, tempImpulsion);
 
             double resultado = Suma(demandaOtraTemp);
 
