@@ -108,9 +108,7 @@ namespace WelvaRo.Services
             double[] demandaOtraTemp =
                 Convierte(demandaMes, temperaturasMensuales, 60, tempImpulsion);
 
-            double resultado = Suma(demandaOtraTemp);
-
-            return resultado;
+            return Suma(demandaOtraTemp);
 
         }
     }
