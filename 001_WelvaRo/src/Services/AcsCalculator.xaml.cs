@@ -58,7 +58,7 @@ namespace WelvaRo.Services
                 demandaAnual = demandaAnual + diasPorMes[i] * (demandaA60 * (60 - temperaturasMensuales[i]) / (tempImpulsion - temperaturasMensuales[i]));
             }
 
-            double resultado2 = CalculaDemandaAOtraTemp2(demandaA60, tempImpulsion);
+            double resultado2 = CalculaDemandaAOtraTempPorMeses(demandaA60, tempImpulsion);
 
 
 
@@ -68,7 +68,7 @@ namespace WelvaRo.Services
         /// Spreads the daily input over the months by days/365 and sums the converted values. This
         /// gives the same number as CalculaDemandaAOtraTemp.
         /// </summary>
-        double CalculaDemandaAOtraTemp2(double demandaA60, double tempImpulsion)
+        double CalculaDemandaAOtraTempPorMeses(double demandaA60, double tempImpulsion)
         {
             // ---------- Helpers ----------
             double[] Convierte(double[] demandaMes, double[] temps, double tOrigen, double tDestino)
