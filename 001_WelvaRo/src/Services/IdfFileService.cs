@@ -30,9 +30,7 @@ public class IdfFileService : IIdfFileService
         {
             _global.ProjectIdfFile = openFileDialog.FileName;
 
-            var idf = new IdfReader(_global.ProjectIdfFile);
-
-            _global.ProjectIdf = idf;
+            _global.ProjectIdf = new IdfReader(_global.ProjectIdfFile);
 
             CreateFolders();
 

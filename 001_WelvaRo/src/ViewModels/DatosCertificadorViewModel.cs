@@ -153,8 +153,7 @@ public partial class DatosCertificadorViewModel : ObservableValidator, INavigati
         _global = Global.Instance;
 
         // First throws if the shared data holds no regions, provinces or towns.
-        var localidades = _global.Localidades;
-        Comunidades = new ObservableCollection<ComunidadAutonoma>(localidades);
+        Comunidades = new ObservableCollection<ComunidadAutonoma>(_global.Localidades);
         // Order matters: Provincias reads Comunidad and Localidades reads Provincia, so each must
         // be set before the next.
         Comunidad = Comunidades.First();
