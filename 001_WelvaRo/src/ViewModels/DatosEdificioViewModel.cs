@@ -270,24 +270,24 @@ public partial class DatosEdificioViewModel : ObservableValidator, INavigationAw
     private void CargarImagenOPlano(bool esImagen = true)
     {
         // Open dialog in pictures folder to only allow png/jpg files
-        OpenFileDialog file = new OpenFileDialog();
-        file.Filter = "Image Files (*.png;*.jpg;*.jpeg)|*.png;*.jpg;*.jpeg";
-        file.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
-        file.Multiselect = false;
-        file.Title = "Elige una imagen";
+        OpenFileDialog openFileDialog = new OpenFileDialog();
+        openFileDialog.Filter = "Image Files (*.png;*.jpg;*.jpeg)|*.png;*.jpg;*.jpeg";
+        openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+        openFileDialog.Multiselect = false;
+        openFileDialog.Title = "Elige una imagen";
         // The dialog result is not checked; a cancel leaves FileName empty, and the test below
         // skips that case, so the previous path stays.
-        file.ShowDialog();
+        openFileDialog.ShowDialog();
 
-        if (!string.Equals(file.FileName, "", StringComparison.OrdinalIgnoreCase))
+        if (!string.Equals(openFileDialog.FileName, "", StringComparison.OrdinalIgnoreCase))
         {
             if (esImagen)
             {
-                Imagen = file.FileName;
+                Imagen = openFileDialog.FileName;
             }
             else
             {
-                Plano = file.FileName;
+                Plano = openFileDialog.FileName;
             }
         }
     }
