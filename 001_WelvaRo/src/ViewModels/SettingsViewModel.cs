@@ -130,8 +130,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EPTotalRED1"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -145,8 +144,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EPTotalRED2"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -160,8 +158,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EPNoRenovableRED1"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -175,8 +172,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EPNoRenovableRED2"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -189,8 +185,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EmisionesCO2RED1"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -204,8 +199,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EmisionesCO2RED2"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -219,8 +213,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EPTotalElectricidad"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -234,8 +227,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EPNoRenovableElectricidad"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
@@ -248,8 +240,7 @@ public partial class SettingsViewModel : ObservableObject, INavigationAware
         get { return GetDoubleProperty("EmisionesCO2Electricidad"); }
         set
         {
-            double valueAsDouble;
-            if (!double.TryParse(value, out valueAsDouble))
+            if (!double.TryParse(value, out _))
             {
                 value = "1";
             }
