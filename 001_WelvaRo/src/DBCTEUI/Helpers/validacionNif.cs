@@ -19,50 +19,50 @@ namespace DBCTEUI.Helpers
             }
         }
 
-        private string CalculaNIF(string strA)
+        private string CalculaNIF(string nif)
         {
-            int Total = default, Cociente = default, Resto = default, I = default;
+            int Total = default, Cociente = default, Resto = default, numero = default;
 
-            StringBuilder Aux = new StringBuilder();
-            strA = Microsoft.VisualBasic.Strings.Trim(strA);
-            if (Microsoft.VisualBasic.Strings.Len(strA) == 0)
+            StringBuilder digitos = new StringBuilder();
+            nif = Microsoft.VisualBasic.Strings.Trim(nif);
+            if (Microsoft.VisualBasic.Strings.Len(nif) == 0)
             {
                 return "";
             }
 
-            for (int n = 0; n <= strA.Length - 1; n++)
+            for (int n = 0; n <= nif.Length - 1; n++)
             {
-                if ("0123456789".IndexOf(strA[n]) > -1)
+                if ("0123456789".IndexOf(nif[n]) > -1)
                 {
-                    Aux.Append(strA[n]);
+                    digitos.Append(nif[n]);
                 }
             }
 
-            strA = Aux.ToString();
+            nif = digitos.ToString();
 
             Total = 0;
 
-            // A number too large for I is no NIF: the empty result fails the comparison.
-            if (Microsoft.VisualBasic.Conversion.Val(strA) > int.MaxValue)
+            // A number too large for an int is no NIF: the empty result fails the comparison.
+            if (Microsoft.VisualBasic.Conversion.Val(nif) > int.MaxValue)
             {
                 return "";
             }
 
-            I = Convert.ToInt32(Microsoft.VisualBasic.Conversion.Val(strA));
+            numero = Convert.ToInt32(Microsoft.VisualBasic.Conversion.Val(nif));
             do
             {
-                Cociente = Convert.ToInt32(Microsoft.VisualBasic.Conversion.Int(I / 24d));
-                Resto = I - 24 * Cociente;
+                Cociente = Convert.ToInt32(Microsoft.VisualBasic.Conversion.Int(numero / 24d));
+                Resto = numero - 24 * Cociente;
                 Total += Resto;
-                I = Cociente;
+                numero = Cociente;
             }
             while (Cociente != 0);
 
             Cociente = Convert.ToInt32(Microsoft.VisualBasic.Conversion.Int(Total / 23d));
             Resto = Total - 23 * Cociente;
-            // Mid counts from 1, so the remainder 0..22 is shifted by one. strA keeps any leading
-            // zeros of the input.
-            return strA + Microsoft.VisualBasic.Strings.Mid("TRWAGMYFPDXBNJZSQVHLCKE", Convert.ToInt32(Resto + 1), 1);
+            // Mid counts from 1, so the remainder 0..22 is shifted by one. The digits keep any
+            // leading zeros of the input.
+            return nif + Microsoft.VisualBasic.Strings.Mid("TRWAGMYFPDXBNJZSQVHLCKE", Convert.ToInt32(Resto + 1), 1);
         }
 
         public bool Verificar_NIF(string valor)
