@@ -716,7 +716,7 @@ public partial class PrincipalViewModel : ObservableObject, INavigationAware
     }
 
 
-    // Método para abrir un IDF
+    // Método para importar los datos del certificador de otro IDF
     [RelayCommand]
     private void ImportarDatos()
     {
