@@ -70,11 +70,11 @@ namespace OBRAVAN.Reporting.Sistemas
                     // next type, and so on.
                     for (int i = 2; i < b.Count; i += 4)
                     {
-                        string name = b[i].Value;
+                        string tipo = b[i].Value;
                         // Pipes and pumps move water but heat nothing, so they are left out of the
                         // equipment lists.
-                        if (name.ContainsIgnoreCase("Pipe") || name.StartsWithIgnoreCase("Pump:")) continue;
-                        plantLoop.SupplyEquipment.Add(new() { Name = b[i + 1].Value, Type = name });
+                        if (tipo.ContainsIgnoreCase("Pipe") || tipo.StartsWithIgnoreCase("Pump:")) continue;
+                        plantLoop.SupplyEquipment.Add(new() { Name = b[i + 1].Value, Type = tipo });
                     }
                 }
                 foreach (var branch in Loop[16].Match("BranchList").Skip(1))
@@ -82,9 +82,9 @@ namespace OBRAVAN.Reporting.Sistemas
                     var b = branch.Match("Branch");
                     for (int i = 2; i < b.Count; i += 4)
                     {
-                        string name = b[i].Value;
-                        if (name.ContainsIgnoreCase("Pipe") || name.StartsWithIgnoreCase("Pump:")) continue;
-                        plantLoop.DemandEquipment.Add(new() { Name = b[i + 1].Value, Type = name });
+                        string tipo = b[i].Value;
+                        if (tipo.ContainsIgnoreCase("Pipe") || tipo.StartsWithIgnoreCase("Pump:")) continue;
+                        plantLoop.DemandEquipment.Add(new() { Name = b[i + 1].Value, Type = tipo });
                     }
                 }
                 PlantLoops.Add(plantLoop);
