@@ -1327,20 +1327,20 @@ namespace OBRAVAN.Reporting.Resultados
                     double potencia = row[2].ToNumber();
                     string iluminancia = z.ReadData("Iluminancia");
                     string veei = z.ReadData("VEEI");
-                    var villa = new Espacio();
-                    villa.Nombre = z.Name;
-                    villa.PotenciaInstalada = potencia;
+                    var espacio = new Espacio();
+                    espacio.Nombre = z.Name;
+                    espacio.PotenciaInstalada = potencia;
                     double area = z[9].Number;
                     areaTotal += area;
                     // The total is area-weighted. Example: 10 W/m² over 50 m² and 5 W/m² over 150
                     // m² give (500 + 750) / 200 = 6.25.
                     potenciaTotal += potencia * area;
-                    villa.IluminanciaMedia = "".EqualsIgnoreCase(iluminancia) ? 0.0 : iluminancia.ToNumber();
+                    espacio.IluminanciaMedia = "".EqualsIgnoreCase(iluminancia) ? 0.0 : iluminancia.ToNumber();
                     // VEEI = power × 100 / illuminance. Example: 10 and 500 lux give 2. It is 0
                     // when either input is blank.
-                    villa.VEEI = "".EqualsIgnoreCase(veei) || villa.IluminanciaMedia == 0 ? 0.0 : potencia * 100 / iluminancia.ToNumber();
-                    villa.ModoDeObtencion = "Usuario";
-                    InstalacionesIluminacion.Espacios.Add(villa);
+                    espacio.VEEI = "".EqualsIgnoreCase(veei) || espacio.IluminanciaMedia == 0 ? 0.0 : potencia * 100 / iluminancia.ToNumber();
+                    espacio.ModoDeObtencion = "Usuario";
+                    InstalacionesIluminacion.Espacios.Add(espacio);
                 }
             }
             // With no lighting rows the area is 0 and the result is NaN.
