@@ -16,7 +16,7 @@ namespace OBRAVAN.Reporting.Resultados
         /// Source of the simulation results and the ACS biomass percentages written into the
         /// metadata.
         /// </summary>
-        private RecopiladorDatosSistemas pr;
+        private RecopiladorDatosSistemas _sistemas;
         private Global _global;
         /// <summary>
         /// Per-area on-site electricity production. Its emissions, at the electricity CO2 factor,
@@ -29,7 +29,7 @@ namespace OBRAVAN.Reporting.Resultados
         /// <param name="sistemas">Información general de los sistemas</param>
         public GeneradorSalidaEPDB(RecopiladorDatosSistemas sistemas)
         {
-            pr = sistemas;
+            _sistemas = sistemas;
             // Starts empty. Generar only appends, so calling it again on the same instance keeps
             // the earlier entries and writes them again.
             ResultadosEPDB = [];
@@ -51,7 +51,7 @@ namespace OBRAVAN.Reporting.Resultados
             // The shared settings (area, region flags, file paths, seasonal efficiencies) are read
             // at call time, so they must be set before Generar runs.
             _global=Global.Instance;
-            Resultados = pr.Eso;
+            Resultados = _sistemas.Eso;
             Epdb = new Calrovia.Writer();
             // Must run before AddMeta, because the metadata writes DemandaACSkWh.
             CalcularACS();
@@ -101,8 +101,8 @@ namespace OBRAVAN.Reporting.Resultados
             _meta.CTE_RED2(_global.RED2);
             _meta.CTE_COGEN(_global.COGEN);
             _meta.CTE_ACS_DEMANDA_ANUAL(this.DemandaACSkWh);
-            _meta.CTE_DEMANDA_ACS_PCT_BIOMASA(pr.CTE_DEMANDA_ACS_PCT_BIOMASA);
-            _meta.CTE_DEMANDA_ACS_PCT_BIOMASADENSIFICADA(pr.CTE_DEMANDA_ACS_PCT_BIOMASADENSIFICADA);
+            _meta.CTE_DEMANDA_ACS_PCT_BIOMASA(_sistemas.CTE_DEMANDA_ACS_PCT_BIOMASA);
+            _meta.CTE_DEMANDA_ACS_PCT_BIOMASADENSIFICADA(_sistemas.CTE_DEMANDA_ACS_PCT_BIOMASADENSIFICADA);
         }
 
         /// <summary>
