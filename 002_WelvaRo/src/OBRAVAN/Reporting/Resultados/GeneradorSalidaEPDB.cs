@@ -155,12 +155,12 @@ namespace OBRAVAN.Reporting.Resultados
             Consumo = AsignarConsumoconFactoresPaso();
             // Ideal-loads and district heating reach the balance in the ConsumoCalefaccion series
             // (DistribuidorConsumosACSCalefaccion), read in the loop below.
-            var results1 = Resultados.Results.Where(c => string.Equals(c.ReportType, "Zone Ideal Loads Supply Air Total Cooling Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Monthly);
-            if (results1.Any())
+            var refrigeracionIdeal = Resultados.Results.Where(c => string.Equals(c.ReportType, "Zone Ideal Loads Supply Air Total Cooling Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Monthly);
+            if (refrigeracionIdeal.Any())
             {
                 // Ideal-load cooling delivered becomes electricity consumed through the cooling
                 // seasonal efficiency. For example, 6000 kWh / 3.0 gives 2000 kWh of electricity.
-                var _out = results1.Sum() / _global.RtoEstacionalSuplementarioFrio;
+                var _out = refrigeracionIdeal.Sum() / _global.RtoEstacionalSuplementarioFrio;
                 ResultadosEPDB.Add(new Calrovia.ResultadoEPDB
                 {
                     Vector = Calrovia.Vector.ELECTRICIDAD,
@@ -174,10 +174,10 @@ namespace OBRAVAN.Reporting.Resultados
                 Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Refrigeracion = _chillerSupl, Global = _chillerSupl, Nombre = Calrovia.Vector.ELECTRICIDAD });
             }
 
-            var results3 = Resultados.Results.Where(c => string.Equals(c.ReportType, "District Cooling Chilled Water Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Monthly);
-            if (results3.Count() > 0)
+            var refrigeracionDistrito = Resultados.Results.Where(c => string.Equals(c.ReportType, "District Cooling Chilled Water Energy", StringComparison.OrdinalIgnoreCase) && c.Frequency == Frequencies.Monthly);
+            if (refrigeracionDistrito.Count() > 0)
             {
-                var _out = results3.Sum();
+                var _out = refrigeracionDistrito.Sum();
                 ResultadosEPDB.Add(new Calrovia.ResultadoEPDB
                 {
                     Vector = Calrovia.Vector.RED2,
