@@ -187,8 +187,8 @@ namespace OBRAVAN.Reporting.Resultados
                     Valores = _out,
                     Comentario = "District Cooling"
                 });
-                var _chillerSupl = _out.Total() / _global.Area;
-                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Refrigeracion = _chillerSupl, Global = _chillerSupl, Nombre = Calrovia.Vector.RED2 });
+                var value = _out.Total() / _global.Area;
+                Consumo.Vectores.Add(new Informes.Xml.Consumo.Vector { Refrigeracion = value, Global = value, Nombre = Calrovia.Vector.RED2 });
             }
 
 
