@@ -56,11 +56,11 @@ public static class DatosGeneralesyGeometriaCollector
         double totalRatioVolumeAccumulated = 0.0;
         // Picks the residential or tertiary CSV output. Columns 4 to 7 are summed and weighted by
         // the volume in column 3.
-        var reader2 = new TableReader(global.CsvTipoFile(reportType), ',');
-        var result2 = reader2.GetTable("Average Outdoor Air During Occupied Hours");
+        var lector = new TableReader(global.CsvTipoFile(reportType), ',');
+        var tabla = lector.GetTable("Average Outdoor Air During Occupied Hours");
         totalVolumeAccumulated = 0.0;
         totalRatioVolumeAccumulated = 0.0;
-        foreach (var row in result2.Rows)
+        foreach (var row in tabla.Rows)
         {
             double volume = row[3].ToNumber();
             totalVolumeAccumulated = totalVolumeAccumulated + volume;
