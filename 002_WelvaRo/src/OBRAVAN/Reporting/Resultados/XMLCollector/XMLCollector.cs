@@ -129,11 +129,11 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
             procesador.Procesar(ResultadosJson);
             EmisionesCO2 = procesador.EmisionesCO2m2;
             Consumo = procesador.Consumom2;
-            var consumo2 = _generadorSalidaEPDB.Consumo;
+            var consumoEpdb = _generadorSalidaEPDB.Consumo;
             // The vectors and conversion factors come from the EPDB generator and replace whatever
             // the processor put on Consumo, while the rest of Consumo stays from the processor.
-            Consumo.Vectores = consumo2.Vectores;
-            Consumo.FactoresdePaso = consumo2.FactoresdePaso;
+            Consumo.Vectores = consumoEpdb.Vectores;
+            Consumo.FactoresdePaso = consumoEpdb.FactoresdePaso;
             EFinalPorServicio = procesador.EFinalPorServicio;
             FactoresConversion = procesador.FactoresConversion;
             PorcentajeRenovableACS = procesador.PorcentajeRenovableACS;
