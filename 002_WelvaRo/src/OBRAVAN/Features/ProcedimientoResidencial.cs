@@ -205,7 +205,7 @@ namespace OBRAVAN.Features
         private static void InfiltracionesYNocturnasHabitables()
         {
             var zonasHabitables = _modelo.Zonas.Habitables;
-            var ventNat_YloAdd_NoHabitables = new Dictionary<string, double>();
+            var ventNat_YloAdd_PorZonaHabitable = new Dictionary<string, double>();
             double volHabitables = 0;
             double cauElemVentNatHabitables = 0.0;
             foreach (string zona in zonasHabitables)
@@ -217,7 +217,7 @@ namespace OBRAVAN.Features
                 double cauElemVentNat = z.GetOutdoorAirFlow();
                 cauElemVentNatHabitables += cauElemVentNat;
                 double ventNat = cauElemVentNat * 3600 / vol;
-                ventNat_YloAdd_NoHabitables.Add(zona, ventNat);
+                ventNat_YloAdd_PorZonaHabitable.Add(zona, ventNat);
             }
             // This is a whole-dwelling air change rate weighted by volume; for example, 0.05 m3/s
             // over 300 m3 gives 0.05*3600/300 = 0.6 per hour. It is zero volume divides by zero
@@ -239,7 +239,7 @@ namespace OBRAVAN.Features
             Idf.Load($"Schedule:Compact,Nocturna, Any Number, Through: 05/31, For:AllDays, Until:24:00,0,Through: 09/30, For:AllDays, Until:08:00,1,Until:24:00,0,Through: 12/31, For:AllDays,Until:24:00,0;");
             foreach (string zona in zonasHabitables)
             {
-                double ventNat_YloAdd = ventNat_YloAdd_NoHabitables[zona];
+                double ventNat_YloAdd = ventNat_YloAdd_PorZonaHabitable[zona];
                 // Night ventilation makes up the rest of 4 air changes per hour after infiltration
                 // and this zone's own ventilation elements; for example, 4 - 0.5 - 0.6 = 2.9.
                 // Nothing is added when the result is not positive.
