@@ -328,11 +328,11 @@ namespace OBRAVAN
             // The default ordinal comparer is used, so Provincia must match a key exactly,
             // including case and accents. Otherwise this throws KeyNotFoundException.
             var temps = _temperaturasACS[Provincia];
-            var maxima = temps[0];
+            var altitudReferencia = temps[0];
             List<double> rs = new();
             for (var i = 1; i < 13; i++)
             {
-                var a = Altitud - maxima;
+                var a = Altitud - altitudReferencia;
                 var b = .0033;
                 if (i is < 4 or > 9) b = .0066;
                 rs.Add(temps[i] - (b * a));
