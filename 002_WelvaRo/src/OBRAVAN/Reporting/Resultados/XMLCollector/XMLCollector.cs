@@ -549,13 +549,13 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
             var energiarefrigeracionm2 = (global_refrigeracion / _global.RtoEstacionalSuplementarioFrio) * MeterProvider.FactorDePaso(Vector.ELECTRICIDAD, TipoFactorDePaso.Epnren);
             var energiaACSm2 = (acs * MeterProvider.FactorDePaso(Vector.ELECTRICIDAD, TipoFactorDePaso.Epnren)) * (1 - coberturasolaracs);
             var energiailuminacionm2 = (iluminacion * MeterProvider.FactorDePaso(Vector.ELECTRICIDAD, TipoFactorDePaso.Epnren));
-            var energiaglobalkwh = energiacalefaccionm2 + energiarefrigeracionm2 + energiaACSm2 + energiailuminacionm2;
-            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.A = energiaglobalkwh * 0.4;
-            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.B = energiaglobalkwh * 0.65;
-            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.C = energiaglobalkwh * 1.0;
-            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.D = energiaglobalkwh * 1.3;
-            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.E = energiaglobalkwh * 1.6;
-            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.F = energiaglobalkwh * 2.0;
+            var energiaglobalm2 = energiacalefaccionm2 + energiarefrigeracionm2 + energiaACSm2 + energiailuminacionm2;
+            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.A = energiaglobalm2 * 0.4;
+            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.B = energiaglobalm2 * 0.65;
+            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.C = energiaglobalm2 * 1.0;
+            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.D = energiaglobalm2 * 1.3;
+            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.E = energiaglobalm2 * 1.6;
+            Calificacion.EnergiaPrimariaNoRenovable.EscalaGlobal.F = energiaglobalm2 * 2.0;
 
 
             Calificacion.EnergiaPrimariaNoRenovable.EscalaCalefaccion.A = energiacalefaccionm2 * 0.4;
