@@ -603,7 +603,7 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
         {
             var emisionesrenovables = 0d;
 
-            var ereferencia = 0d;
+            var reduccionenergianorenovable = 0d;
 
             EnergiasRenovables = DatosSistemas.EnergiasRenovables;
 
@@ -613,7 +613,7 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
                 // overwritten with ratios, so it must stay first in the loop.
                 var produccion = sistema.ConsumoFinalCalefaccionKWh + sistema.ConsumoFinalRefrigeracion + sistema.ConsumoFinalACSKWh;
                 emisionesrenovables += (produccion * MeterProvider.FactorDePaso(sistema.Vector, TipoFactorDePaso.CO2));
-                ereferencia += (produccion * MeterProvider.FactorDePaso(sistema.Vector, TipoFactorDePaso.Epnren));
+                reduccionenergianorenovable += (produccion * MeterProvider.FactorDePaso(sistema.Vector, TipoFactorDePaso.Epnren));
                 sistema.Produccion = produccion;
 
                 // Throws if a thermal system's vector is missing from Consumo.Vectores.
@@ -635,7 +635,7 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
             {
                 sistema.Produccion = sistema.EnergiaGeneradaAutoconsumida;
                 emisionesrenovables += (sistema.EnergiaGeneradaAutoconsumida * MeterProvider.FactorDePaso(Vector.ELECTRICIDAD, TipoFactorDePaso.CO2));
-                ereferencia += (sistema.EnergiaGeneradaAutoconsumida * MeterProvider.FactorDePaso(Vector.ELECTRICIDAD, TipoFactorDePaso.Epnren));
+                reduccionenergianorenovable += (sistema.EnergiaGeneradaAutoconsumida * MeterProvider.FactorDePaso(Vector.ELECTRICIDAD, TipoFactorDePaso.Epnren));
                 // The total self-consumed energy is shared out in proportion to each system's
                 // generation. For example, systems with 300 and 100 and a total of 200 get 150 and
                 // 50. Emissions and primary energy above use the value before rescaling.
@@ -643,7 +643,7 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
             }
 
             EnergiasRenovables.ReduccionGlobalEmisionesCO2 = emisionesrenovables;
-            EnergiasRenovables.ReduccionGlobalEnergiaPrimariaNoRenovable = ereferencia;
+            EnergiasRenovables.ReduccionGlobalEnergiaPrimariaNoRenovable = reduccionenergianorenovable;
 
         }
 
