@@ -229,17 +229,17 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
         private int ClasificarValor(double valor, double[] valores, int numGrupos)
         {
             var valoresOrdenados = valores.OrderBy(v => v).ToArray();
-            var grupos = new double[numGrupos - 1];
+            var puntosDeCorte = new double[numGrupos - 1];
             for (int i = 1; i < numGrupos; i++)
             {
                 // Integer division rounds the position down, so with fewer values than groups
                 // several cut points can be the same value and some groups stay empty.
-                grupos[i - 1] = valoresOrdenados[valoresOrdenados.Length * i / numGrupos];
+                puntosDeCorte[i - 1] = valoresOrdenados[valoresOrdenados.Length * i / numGrupos];
             }
 
-            for (int i = 0; i < grupos.Length; i++)
+            for (int i = 0; i < puntosDeCorte.Length; i++)
             {
-                if (valor <= grupos[i])
+                if (valor <= puntosDeCorte[i])
                 {
                     return i + 1;
                 }
