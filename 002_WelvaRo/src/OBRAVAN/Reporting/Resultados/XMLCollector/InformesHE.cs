@@ -207,32 +207,32 @@ public class InformesHE
         var QsolComponente =
             eso[["Surface Outside Face Incident Solar Radiation Rate per Area"]].GetRunPeriod().ByComponentSingle();
         double QsolTemp = 0;
-        Dictionary<string, double> De = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, double> gglPorVentana = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
         foreach (var componente in DatosPorComponente.Keys)
         {
             // This dictionary is rebuilt on every iteration even though it never changes. A
             // repeated window name throws here. A component with no matching opening throws at the
             // lookup below.
-            var ventana = _modelo.Huecos.ToDictionary(h => h.Nombre,
+            var areaVidrioPorHueco = _modelo.Huecos.ToDictionary(h => h.Nombre,
                 h => h.IdfObject.GetNetGlassArea(), StringComparer.OrdinalIgnoreCase); //Area de cristal del hueco
 
-            double DeRatio = ventana[componente];
+            double areaVidrio = areaVidrioPorHueco[componente];
             // The gain is transmittance × incident irradiance × net glass area. For example, 0.6 ×
             // 200 × 2 m² = 240, which is then divided by the habitable area.
-            QsolTemp += DatosPorComponente[componente] * QsolComponente[componente] * DeRatio;
-            De.Add(componente, DatosPorComponente[componente]);
+            QsolTemp += DatosPorComponente[componente] * QsolComponente[componente] * areaVidrio;
+            gglPorVentana.Add(componente, DatosPorComponente[componente]);
         }
 
         _global.QSol = QsolTemp / _global.Area;
 
         // The stored Ggl per window is the raw run-period transmittance itself.
-        _global.GglVentanas = De;
+        _global.GglVentanas = gglPorVentana;
     }
 
     private void CalculateGglDeprecated(EsoReader eso)
     {
         var GGL = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
-        var ventana = _modelo.Huecos.ToDictionary(h => h.Nombre, h => h.IdfObject.GetNetGlassArea(), StringComparer.OrdinalIgnoreCase); //Area de cristal del hueco
+        var areaVidrioPorHueco = _modelo.Huecos.ToDictionary(h => h.Nombre, h => h.IdfObject.GetNetGlassArea(), StringComparer.OrdinalIgnoreCase); //Area de cristal del hueco
 
         var QsolPorComponente =
             eso[["Surface Outside Face Incident Solar Radiation Rate per Area"]].GetRunPeriod().GetTimestep().ToList(); //Incidencia en cada fachada
@@ -254,7 +254,7 @@ public class InformesHE
             HWindow = 0;
             HWindowQsol = 0;
             var W = k.Component;
-            var DeRatio = ventana[W];
+            var areaVidrio = areaVidrioPorHueco[W];
 
             var hWindow = QHueco.First(r => string.Equals(r.Component, W, StringComparison.OrdinalIgnoreCase));
             var hFrame = WinFrame.FirstOrDefault(r => string.Equals(r.Component, W, StringComparison.OrdinalIgnoreCase));
@@ -267,7 +267,7 @@ public class InformesHE
             {
                 if (k[i] > 0)
                 {
-                    HWindowQsol += k[i] * DeRatio;
+                    HWindowQsol += k[i] * areaVidrio;
                     HWindow += hWindow[i];
                     if (hFrame != null)
                     {
