@@ -157,27 +157,27 @@ public class Hueco : IdfObjectExtender
             double rSi = 0.17;
             double areaTotal = 0;
             double baseCalculoFijo = 0;
-            double fAreaALuminio = IdfObject.GetFrameArea(true);
-            double fAreaPerimetroLuminio = IdfObject.GetDividerArea(true);
+            double areaMarco = IdfObject.GetFrameArea(true);
+            double areaDivisor = IdfObject.GetDividerArea(true);
             var fdl = IdfObject.IdfReader["WindowProperty:FrameAndDivider"]
                 .FirstOrDefault(f => f.Name.Equals(IdfObject[6].Value, StringComparison.OrdinalIgnoreCase));
             if (fdl != null)
             {
-                var uPerimetro = fdl[15].Number; // Uedge 
-                if (fAreaPerimetroLuminio > 0 && uPerimetro > 0)
+                var uDivisor = fdl[15].Number; // Udivider
+                if (areaDivisor > 0 && uDivisor > 0)
                 {
-                    var rPerimetroCompleto = 1 / uPerimetro + rSi;
-                    baseCalculoFijo += fAreaPerimetroLuminio / rPerimetroCompleto;
-                    areaTotal += fAreaPerimetroLuminio;
+                    var rDivisorCompleto = 1 / uDivisor + rSi;
+                    baseCalculoFijo += areaDivisor / rDivisorCompleto;
+                    areaTotal += areaDivisor;
                 }
 
                 var uFrame = fdl[4].Number; //Uframe
 
-                if (fAreaALuminio > 0 && uFrame > 0)
+                if (areaMarco > 0 && uFrame > 0)
                 {
                     var rTotalFrame = (1 / uFrame + rSi);
-                    baseCalculoFijo += fAreaALuminio / rTotalFrame;
-                    areaTotal += fAreaALuminio;
+                    baseCalculoFijo += areaMarco / rTotalFrame;
+                    areaTotal += areaMarco;
                 }
             }
 
@@ -194,8 +194,8 @@ public class Hueco : IdfObjectExtender
         double rSi = 0.17;
         double areaTotal = 0;
         double baseCalculoFijo = 0;
-        double fAreaALuminio = IdfObject.GetFrameArea(true);
-        double fAreaPerimetroLuminio = IdfObject.GetDividerArea(true);
+        double areaMarco = IdfObject.GetFrameArea(true);
+        double areaDivisor = IdfObject.GetDividerArea(true);
         var areaAcristalMenor = IdfObject.GetNetGlassArea(true);
 
         areaTotal += areaAcristalMenor;
@@ -207,21 +207,21 @@ public class Hueco : IdfObjectExtender
             .FirstOrDefault(f => f.Name.Equals(IdfObject[6].Value, StringComparison.OrdinalIgnoreCase));
         if (fdl != null)
         {
-            var uPerimetro = fdl[15].Number; // Uedge 
-            if (fAreaPerimetroLuminio > 0 && uPerimetro > 0)
+            var uDivisor = fdl[15].Number; // Udivider
+            if (areaDivisor > 0 && uDivisor > 0)
             {
-                var rPerimetroCompleto = 1 / uPerimetro + rSi;
-                baseCalculoFijo += fAreaPerimetroLuminio / rPerimetroCompleto;
-                areaTotal += fAreaPerimetroLuminio;
+                var rDivisorCompleto = 1 / uDivisor + rSi;
+                baseCalculoFijo += areaDivisor / rDivisorCompleto;
+                areaTotal += areaDivisor;
             }
 
             var uFrame = fdl[4].Number; //Uframe
 
-            if (fAreaALuminio > 0 && uFrame > 0)
+            if (areaMarco > 0 && uFrame > 0)
             {
                 var rTotalFrame = (1 / uFrame + rSi);
-                baseCalculoFijo += fAreaALuminio / rTotalFrame;
-                areaTotal += fAreaALuminio;
+                baseCalculoFijo += areaMarco / rTotalFrame;
+                areaTotal += areaMarco;
             }
         }
 
