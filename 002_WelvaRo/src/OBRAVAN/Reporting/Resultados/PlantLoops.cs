@@ -135,36 +135,36 @@ namespace OBRAVAN.Reporting.Resultados
             {
                 Component component = loop.SupplyEquipment[i];
 
-                foreach (PlantLoop loop3 in AllPlantLoops)
+                foreach (PlantLoop otherLoop in AllPlantLoops)
                 {
 
-                    // The component is demand equipment of loop3, so loop3's supply equipment
+                    // The component is demand equipment of otherLoop, so otherLoop's supply equipment
                     // feeds it.
-                    if (loop3.DemandEquipment.Select(x => x.Name).ContainsIgnoreCase(component.Name))
+                    if (otherLoop.DemandEquipment.Select(x => x.Name).ContainsIgnoreCase(component.Name))
                     {
-                        AguasArriba(supplyEquipment, loop3);
-                        foreach (Component componentOfLoop3 in loop3.SupplyEquipment)
+                        AguasArriba(supplyEquipment, otherLoop);
+                        foreach (Component otherComponent in otherLoop.SupplyEquipment)
                         {
-                            supplyEquipment.Add(componentOfLoop3);
+                            supplyEquipment.Add(otherComponent);
                         }
                         continue;
                     }
 
                     // AllPlantLoops includes loop itself, so collectors on its own demand side are
                     // found here too.
-                    if (loop3.SupplyEquipment.Select(x => x.Name).ContainsIgnoreCase(component.Name))
+                    if (otherLoop.SupplyEquipment.Select(x => x.Name).ContainsIgnoreCase(component.Name))
                     {
-                        foreach (Component componentOfLoop3 in loop3.DemandEquipment)
+                        foreach (Component otherComponent in otherLoop.DemandEquipment)
                         {
-                            if (componentOfLoop3.Type.IndexOf("SolarCollector:FlatPlate:Water", StringComparison.OrdinalIgnoreCase) >= 0)
+                            if (otherComponent.Type.IndexOf("SolarCollector:FlatPlate:Water", StringComparison.OrdinalIgnoreCase) >= 0)
                             {
-                                supplyEquipment.Add(componentOfLoop3);
+                                supplyEquipment.Add(otherComponent);
 
-                                // Items on loop3's supply side become solar tanks rather than
+                                // Items on otherLoop's supply side become solar tanks rather than
                                 // plain heating tanks.
                                 foreach (Component item in supplyEquipment)
                                 {
-                                    if (loop3.SupplyEquipment.Select(o => o.Name).Contains(item.Name))
+                                    if (otherLoop.SupplyEquipment.Select(o => o.Name).Contains(item.Name))
                                     {
                                         item.EsTanqueAcsOCalefaccion = false;
                                         item.EsTanqueSolar = true;
