@@ -39,11 +39,11 @@ namespace OBRAVAN.Reporting.Resultados
                     // of each group, type and name, are read.
                     for (int i = 2; i < y.Count; i += 4)
                     {
-                        Component etiqueta = new Component();
+                        Component component = new Component();
 
-                        etiqueta.Type = y[i].Value;
-                        etiqueta.Name = y[i + 1].Value;
-                        model.Components.Add(etiqueta);
+                        component.Type = y[i].Value;
+                        component.Name = y[i + 1].Value;
+                        model.Components.Add(component);
                     }
                 }
 

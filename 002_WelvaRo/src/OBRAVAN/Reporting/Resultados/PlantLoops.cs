@@ -40,12 +40,12 @@ namespace OBRAVAN.Reporting.Resultados
                         // Pipes and pumps are skipped, so only equipment is listed.
                         if (type.ContainsIgnoreCase("Pipe") || type.StartsWithIgnoreCase("Pump:")) continue;
 
-                        Component etiqueta = new Component();
+                        Component component = new Component();
 
-                        etiqueta.Name = branch[i + 1].Value;
-                        etiqueta.Type = type;
+                        component.Name = branch[i + 1].Value;
+                        component.Type = type;
 
-                        model.SupplyEquipment.Add(etiqueta);
+                        model.SupplyEquipment.Add(component);
                     }
                 }
 
@@ -60,12 +60,12 @@ namespace OBRAVAN.Reporting.Resultados
 
                         if (type.ContainsIgnoreCase("Pipe") || type.StartsWithIgnoreCase("Pump:")) continue;
 
-                        Component etiqueta = new Component();
+                        Component component = new Component();
 
-                        etiqueta.Name = branch[i + 1].Value;
-                        etiqueta.Type = type;
+                        component.Name = branch[i + 1].Value;
+                        component.Type = type;
 
-                        model.DemandEquipment.Add(etiqueta);
+                        model.DemandEquipment.Add(component);
                     }
                 }
 
