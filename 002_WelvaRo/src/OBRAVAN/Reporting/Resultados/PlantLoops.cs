@@ -98,10 +98,10 @@ namespace OBRAVAN.Reporting.Resultados
 
             foreach (var loop in loops)
             {
-                PlantLoop temporalLoop = new PlantLoop { Name = loop.Name };
+                PlantLoop acsLoop = new PlantLoop { Name = loop.Name };
 
                 // The demand list is shared with the original loop, not copied.
-                temporalLoop.DemandEquipment = loop.DemandEquipment;
+                acsLoop.DemandEquipment = loop.DemandEquipment;
 
                 // The same Component objects are shared with AllPlantLoops, so the flag set below
                 // shows there too.
@@ -112,16 +112,16 @@ namespace OBRAVAN.Reporting.Resultados
                         equipment.EsTanqueAcsOCalefaccion = true;
                     }
 
-                    temporalLoop.SupplyEquipment.Add(equipment);
+                    acsLoop.SupplyEquipment.Add(equipment);
                 }
 
-                AguasArriba(temporalLoop.SupplyEquipment, loop);
+                AguasArriba(acsLoop.SupplyEquipment, loop);
 
                 // Removal runs after the walk, so exchangers and tempering valves brought in from
                 // upstream loops are dropped as well.
-                temporalLoop.SupplyEquipment.RemoveAll(r => r.Type.EqualsIgnoreCase("HeatExchanger:FluidToFluid") || r.Type.EqualsIgnoreCase("TemperingValve"));
+                acsLoop.SupplyEquipment.RemoveAll(r => r.Type.EqualsIgnoreCase("HeatExchanger:FluidToFluid") || r.Type.EqualsIgnoreCase("TemperingValve"));
 
-                ACSPlantLoops.Add(temporalLoop);
+                ACSPlantLoops.Add(acsLoop);
             }
         }
 
