@@ -26,23 +26,23 @@ namespace OBRAVAN.Reporting.Resultados
                 // Field 4 of the loop names its branch list, and First throws when none matches.
                 // Skip(1) drops the list's own name, leaving branch names.
                 List<string> branches = Idf["BranchList"].First(x => string.Equals(x[0].Value, loop[4].Value, StringComparison.OrdinalIgnoreCase)).Fields.Select(f => f.Value).Skip(1).ToList();
-                var z = Idf["Branch"].Where(x => branches.ContainsIgnoreCase(x[0].Value));
+                var ramas = Idf["Branch"].Where(x => branches.ContainsIgnoreCase(x[0].Value));
 
                 AirLoop model = new AirLoop
                 {
                     Name = loop.Name,
                 };
 
-                foreach (var y in z)
+                foreach (var rama in ramas)
                 {
                     // Components start at field 2 and repeat in groups of four; only the first two
                     // of each group, type and name, are read.
-                    for (int i = 2; i < y.Count; i += 4)
+                    for (int i = 2; i < rama.Count; i += 4)
                     {
                         Component component = new Component();
 
-                        component.Type = y[i].Value;
-                        component.Name = y[i + 1].Value;
+                        component.Type = rama[i].Value;
+                        component.Name = rama[i + 1].Value;
                         model.Components.Add(component);
                     }
                 }
