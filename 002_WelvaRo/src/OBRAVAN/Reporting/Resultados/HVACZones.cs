@@ -33,17 +33,17 @@ namespace OBRAVAN.Reporting.Resultados
                 for (int i = 2; i < nList.Count; i += 6)
                 {
                     string specificEquipment = nList[i + 1].Value;
-                    string key = nList[i].Value;
+                    string tipo = nList[i].Value;
 
                     // An air distribution unit is reported as the object held in its fields 2 and
                     // 3 instead.
                     if (unidades.TryGetValue(specificEquipment, out var adu))
                     {
-                        key = tipos[specificEquipment];
+                        tipo = tipos[specificEquipment];
                         specificEquipment = adu;
                     }
 
-                    model.Equipment.Add(new Component { Name = specificEquipment, Type = key });
+                    model.Equipment.Add(new Component { Name = specificEquipment, Type = tipo });
                 }
 
 
