@@ -71,7 +71,7 @@ namespace OBRAVAN.Reporting.Resultados
 
                 //We add the tanks of heat pump water heaters as supply equipment.
 
-                List<Component> tempList = new List<Component>();
+                List<Component> tanquesBombaCalor = new List<Component>();
                 foreach (var component in model.SupplyEquipment)
                 {
                     if (component.Type.StartsWith("WaterHeater:HeatPump:", StringComparison.OrdinalIgnoreCase))
@@ -79,10 +79,10 @@ namespace OBRAVAN.Reporting.Resultados
                         // Throws when no heat pump water heater of either condenser type has this
                         // name.
                         var wh = Idf[new string[] { "WaterHeater:HeatPump:PumpedCondenser", "WaterHeater:HeatPump:WrappedCondenser" }].First(o => string.Equals(o.Name, component.Name, StringComparison.OrdinalIgnoreCase));
-                        tempList.Add(new Component { Name = wh["Tank Name"].Value, Type = wh["Tank Object Type"], EsTanqueAcsOCalefaccion = true });
+                        tanquesBombaCalor.Add(new Component { Name = wh["Tank Name"].Value, Type = wh["Tank Object Type"], EsTanqueAcsOCalefaccion = true });
                     }
                 }
-                model.SupplyEquipment.AddRange(tempList);
+                model.SupplyEquipment.AddRange(tanquesBombaCalor);
 
                 AllPlantLoops.Add(model);
 
