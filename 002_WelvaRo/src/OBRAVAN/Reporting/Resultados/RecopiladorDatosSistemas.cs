@@ -1281,34 +1281,34 @@ namespace OBRAVAN.Reporting.Resultados
         }
         private double GetPotenciaFromHeatingDesignCapacity(IdfObject idf, bool cooling = false)
         {
-            string a = "Heating";
+            string servicio = "Heating";
             if (cooling)
-                a = "Cooling";
-            if (idf[a + " Design Capacity"].Value.EqualsIgnoreCase("autosize"))
+                servicio = "Cooling";
+            if (idf[servicio + " Design Capacity"].Value.EqualsIgnoreCase("autosize"))
             {
                 // An autosized capacity takes the zone's sensible design load from the tabular
                 // results.
-                return Csv.GetTable("Zone Sensible " + a, "").GetData(0, 1)[GetZonaFromEquipo(idf[0].Value)];
+                return Csv.GetTable("Zone Sensible " + servicio, "").GetData(0, 1)[GetZonaFromEquipo(idf[0].Value)];
             }
-            return idf[a + " Design Capacity"].Number;
+            return idf[servicio + " Design Capacity"].Number;
         }
         private double GetPotenciaFromCapacityPerFloorArea(IdfObject idf, bool cooling = false)
         {
-            string a = "Heating";
+            string servicio = "Heating";
             if (cooling)
-                a = "Cooling";
-            double potenciaArea = idf[a + " Design Capacity Per Floor Area"].Number;
+                servicio = "Cooling";
+            double potenciaArea = idf[servicio + " Design Capacity Per Floor Area"].Number;
             // Field 9 of the Zone object is used as its floor area.
             double area = Idf["Zone"].First(x => string.Equals(x[0].Value, GetZonaFromEquipo(idf[0].Value), StringComparison.OrdinalIgnoreCase))[9].Number;
             return potenciaArea * area;
         }
         private double GetPotenciaFromFractionOfAutosizedCapacity(IdfObject idf, bool cooling = false)
         {
-            string a = "Heating";
+            string servicio = "Heating";
             if (cooling)
-                a = "Cooling";
-            double fraccion = idf["Fraction of Autosized " + a + " Design Capacity"].Number;
-            var autosized = Csv.GetTable("Zone Sensible " + a, "").GetData(0, 1);
+                servicio = "Cooling";
+            double fraccion = idf["Fraction of Autosized " + servicio + " Design Capacity"].Number;
+            var autosized = Csv.GetTable("Zone Sensible " + servicio, "").GetData(0, 1);
             return fraccion * autosized[GetZonaFromEquipo(idf[0].Value)];
         }
         private void Iluminacion()
