@@ -625,23 +625,23 @@ namespace OBRAVAN.Reporting.Resultados
             {
                 Potencias.Add(result.Key, result.Value);
             }
-            var data = Csv.GetTable("AirTerminal:SingleDuct:ConstantVolume:CooledBeam", "");
-            if (data.Rows.Count > 0)
+            var tablaVigasFrias = Csv.GetTable("AirTerminal:SingleDuct:ConstantVolume:CooledBeam", "");
+            if (tablaVigasFrias.Rows.Count > 0)
             {
                 // Chilled-water temperature rise per beam is field 12 minus field 11.
                 var CW = Idf["AirTerminal:SingleDuct:ConstantVolume:CooledBeam"].ToDictionary(k => k.Name, v => v[12].Number - v[11].Number, StringComparer.OrdinalIgnoreCase);
-                foreach (var result in data.GetData(0, "Maximum Total Chilled Water Flow Rate [m3/s]"))
+                foreach (var result in tablaVigasFrias.GetData(0, "Maximum Total Chilled Water Flow Rate [m3/s]"))
                 {
                     // Capacity = water volumetric heat capacity (4184 J/kg·K × 1000 kg/m³) × ΔT ×
                     // flow. Example: 0.0005 m³/s at 5 K gives 4 184 000 × 5 × 0.0005 = 10 460 W.
                     Potencias.Add(result.Key, 4184000 * CW[result.Key] * result.Value);
                 }
             }
-            var data2 = Csv.GetTable("ZoneHVAC:HighTemperatureRadiant", "");
-            if (data2.Rows.Count > 0)
+            var tablaRadiantes = Csv.GetTable("ZoneHVAC:HighTemperatureRadiant", "");
+            if (tablaRadiantes.Rows.Count > 0)
             {
                 var RT = Idf["ZoneHVAC:HighTemperatureRadiant"].GetData(0, 8);
-                foreach (var result in data2.GetData(0, 1))
+                foreach (var result in tablaRadiantes.GetData(0, 1))
                 {
                     Potencias.Add(result.Key, result.Value);
                     // High-temperature radiant units take one IDF field as both their nominal and
