@@ -874,12 +874,12 @@ namespace OBRAVAN.Reporting.Resultados
             foreach (var equipmentconnection in Idf["ZoneHVAC:EquipmentConnections"])
             {
                 var zona = equipmentconnection.Name;
-                var connection = Idf["ZoneHVAC:EquipmentList"].GetByName((string)equipmentconnection[1]);
+                var equipmentList = Idf["ZoneHVAC:EquipmentList"].GetByName((string)equipmentconnection[1]);
                 // Equipment list entries start at field 2 and take 6 fields each, with the
                 // equipment name second. A piece of equipment listed in two zones makes Add throw.
-                for (int i = 2; i < connection.Count; i += 6)
+                for (int i = 2; i < equipmentList.Count; i += 6)
                 {
-                    EquiposZonales.Add((string)connection[i + 1], zona);
+                    EquiposZonales.Add((string)equipmentList[i + 1], zona);
                 }
             }
             foreach (var equipment in vrfEquipments)
