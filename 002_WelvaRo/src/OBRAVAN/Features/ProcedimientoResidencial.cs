@@ -422,12 +422,11 @@ namespace OBRAVAN.Features
             {
                 // Field 10 of a WindowShadingControl holds the shade material name; it is looked
                 // up by name first and then mapped to the surviving duplicate.
-                var match = toNameShades.TryGetValue(d[10].Value, out var temp);
-                if (match)
+                if (toNameShades.TryGetValue(d[10].Value, out var shade))
                 {
-                    if (dColapse.TryGetValue(temp, out var temp2))
+                    if (dColapse.TryGetValue(shade, out var shadeConservado))
                     {
-                        d[10].Value = temp2.Name;
+                        d[10].Value = shadeConservado.Name;
                     }                    
                 }
             }
