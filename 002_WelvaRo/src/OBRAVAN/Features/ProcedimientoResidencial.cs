@@ -129,16 +129,16 @@ namespace OBRAVAN.Features
             foreach (var water in Idf["WaterUse:Equipment"])
             {
                 water[3].Value = "ACSResidencial";
-                var unitsProp = water.ReadData("ACS");
+                var caudalACS = water.ReadData("ACS");
                 // An empty ACS value keeps the existing field 2 and shows a warning; it is shown
                 // once for each such WaterUse:Equipment object.
-                if (string.Equals(unitsProp, "", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(caudalACS, "", StringComparison.OrdinalIgnoreCase))
                 {
                     WeakReferenceMessenger.Default.Send(new ActivateDialogMessage("Aviso", "En Residencial, con el modo HVAC Detallado: 2-Datos de HVAC Detallado, tan solo se utiliza el caudal máximo de la Salida de agua.\r\n\r\nLa programación será sobreescrita por la correspondiente a ACS Residencial", true));
                 }
                 else
                 {
-                    water[2].Value = unitsProp;
+                    water[2].Value = caudalACS;
                 }
             }
         }
