@@ -110,7 +110,7 @@ namespace OBRAVAN
             // The last layer name of each multi-layer construction. A construction lists its
             // layers from the outside in, so these are the inner layers whose absorptances get
             // reset; the outer layers keep their own.
-            var reflectanciaEnConstruction = Idf["Construction"]
+            var capasInteriores = Idf["Construction"]
                 .Where(o => o.Count > 2)
                 .Select(o => o.Last().Value)
                 .ToHashSet();
@@ -118,7 +118,7 @@ namespace OBRAVAN
             bool RefMat = string.Equals(Idf.ReadData("RefMat"), "No", StringComparison.OrdinalIgnoreCase);
             foreach (var mat in Idf["Material"])
             {
-                if (RefMat || reflectanciaEnConstruction.Contains(mat.Name))
+                if (RefMat || capasInteriores.Contains(mat.Name))
                 {
                     mat[7].Value = "0.6";
                     mat[8].Value = "0.6";
@@ -129,7 +129,7 @@ namespace OBRAVAN
             }
             foreach (var mat in Idf["Material:NoMass"])
             {
-                if (RefMat || reflectanciaEnConstruction.Contains(mat.Name))
+                if (RefMat || capasInteriores.Contains(mat.Name))
                 {
                     mat[4].Value = "0.6";
                     mat[5].Value = "0.6";
