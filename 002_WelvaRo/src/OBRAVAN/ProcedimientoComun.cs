@@ -47,16 +47,16 @@ namespace OBRAVAN
         private static void TimeStepAMinimo6()
         {
             // SingleOrDefault throws if the file has more than one Timestep object.
-            IdfObject n = Idf["Timestep"].SingleOrDefault();
-            if (n == null || n.Count == 0)
+            IdfObject timestep = Idf["Timestep"].SingleOrDefault();
+            if (timestep == null || timestep.Count == 0)
             {
                 return;
             }
 
             // Raises the step count to at least 6 per hour. Higher values are kept.
-            if (n[0].Number < 6)
+            if (timestep[0].Number < 6)
             {
-                n[0].Number = 6;
+                timestep[0].Number = 6;
             }
         }
 
@@ -68,17 +68,17 @@ namespace OBRAVAN
             // method must have run first.
             foreach (var item in _modelo.Zonas.Where(z => z.EsNoHabitable))
             {
-                foreach (var len in lights.Where(l => string.Equals(l[1].Value, item.Nombre, StringComparison.OrdinalIgnoreCase)))
+                foreach (var light in lights.Where(l => string.Equals(l[1].Value, item.Nombre, StringComparison.OrdinalIgnoreCase)))
                 {
                     // Switching to a level-based method with level 0 zeroes the load whatever
                     // method was used before.
-                    len[3].Value = "LightingLevel";
-                    len[4].Number = 0;
+                    light[3].Value = "LightingLevel";
+                    light[4].Number = 0;
                 }
-                foreach (var pln in people.Where(l => string.Equals(l[1].Value, item.Nombre, StringComparison.OrdinalIgnoreCase)))
+                foreach (var person in people.Where(l => string.Equals(l[1].Value, item.Nombre, StringComparison.OrdinalIgnoreCase)))
                 {
-                    pln[3].Value = "People";
-                    pln[4].Number = 0;
+                    person[3].Value = "People";
+                    person[4].Number = 0;
                 }
             }
         }
@@ -95,12 +95,12 @@ namespace OBRAVAN
             // Only reflectance entries for site shading are set to 0.2. Building shading is left
             // as it is.
             var sombraSite = Idf["Shading:Site:Detailed"].Select(o => o[0].Value).ToHashSet();
-            foreach (var mat in Idf["ShadingProperty:Reflectance"])
+            foreach (var reflectancia in Idf["ShadingProperty:Reflectance"])
             {
-                if (sombraSite.Contains(mat[0].Value))
+                if (sombraSite.Contains(reflectancia[0].Value))
                 {
-                    mat[1].Value = "0.2";
-                    mat[2].Value = "0.2";
+                    reflectancia[1].Value = "0.2";
+                    reflectancia[2].Value = "0.2";
                 }
             }
         }
