@@ -152,19 +152,19 @@ namespace OBRAVAN.Models
             if(!error.Error && !string.Equals(_tipo, "", System.StringComparison.OrdinalIgnoreCase) && RecogerResultados)
             {
 
-                var pathMotorCompleto = _global.EsoTipoFile(_tipo);
-                var pathSimulacionCompleto = _global.CsvTipoFile(_tipo);
+                var pathEsoResultados = _global.EsoTipoFile(_tipo);
+                var pathCsvResultados = _global.CsvTipoFile(_tipo);
 
                 var pathEplusEso = _global.EsoResultFile(_tipo);
                 var pathEplusCsv = _global.CsvResultFile(_tipo); ;
                 if (File.Exists(pathEplusEso))
                 {
                     // Overwrites the copy from an earlier run of the same type.
-                    File.Copy(pathEplusEso, pathMotorCompleto, true);
+                    File.Copy(pathEplusEso, pathEsoResultados, true);
                 }
                 if (File.Exists(pathEplusCsv))
                 {
-                    File.Copy(pathEplusCsv, pathSimulacionCompleto, true);
+                    File.Copy(pathEplusCsv, pathCsvResultados, true);
                 }
                 
             }
