@@ -217,11 +217,11 @@ namespace OBRAVAN.Reporting.Resultados
                         });
                         // One summary entry per carrier. A later series of the same carrier adds
                         // to that entry instead of creating a new one.
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == _vec);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == _vec);
+                        if (existente != null)
                         {
-                            _temp.Calefaccion += value;
-                            _temp.Global += value;
+                            existente.Calefaccion += value;
+                            existente.Global += value;
                         }
                         else
                         {
@@ -244,11 +244,11 @@ namespace OBRAVAN.Reporting.Resultados
                     var value = item.Total() / _global.Area;
                     if (value != 0)
                     {
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == _vec);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == _vec);
+                        if (existente != null)
                         {
-                            _temp.Refrigeracion += value;
-                            _temp.Global += value;
+                            existente.Refrigeracion += value;
+                            existente.Global += value;
                         }
                         else
                         {
@@ -271,11 +271,11 @@ namespace OBRAVAN.Reporting.Resultados
                             Valores = item,
                             Comentario = "Agua caliente sanitaria"
                         });
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == _vec);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == _vec);
+                        if (existente != null)
                         {
-                            _temp.ACS += value;
-                            _temp.Global += value;
+                            existente.ACS += value;
+                            existente.Global += value;
                         }
                         else
                         {
@@ -298,11 +298,11 @@ namespace OBRAVAN.Reporting.Resultados
                             Valores = item,
                             Comentario = "Iluminación interior"
                         });
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
+                        if (existente != null)
                         {
-                            _temp.Iluminacion += value;
-                            _temp.Global += value;
+                            existente.Iluminacion += value;
+                            existente.Global += value;
                         }
                         else
                         {
@@ -325,10 +325,10 @@ namespace OBRAVAN.Reporting.Resultados
                             Valores = item,
                             Comentario = "Ventiladores"
                         });
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
+                        if (existente != null)
                         {
-                            _temp.Global += value;
+                            existente.Global += value;
                         }
                         else
                         {
@@ -370,10 +370,10 @@ namespace OBRAVAN.Reporting.Resultados
                             Comentario = "Humidificación"
                         });
 
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
+                        if (existente != null)
                         {
-                            _temp.Global += value;
+                            existente.Global += value;
                         }
                         else
                         {
@@ -396,10 +396,10 @@ namespace OBRAVAN.Reporting.Resultados
                             Valores = item,
                             Comentario = "Bombas"
                         });
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
+                        if (existente != null)
                         {
-                            _temp.Global += value;
+                            existente.Global += value;
                         }
                         else
                         {
@@ -422,10 +422,10 @@ namespace OBRAVAN.Reporting.Resultados
                             Valores = item,
                             Comentario = "Torres de refrigeración"
                         });
-                        var _temp = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
-                        if (_temp != null)
+                        var existente = Consumo.Vectores.FirstOrDefault(v => v.Nombre == Calrovia.Vector.ELECTRICIDAD);
+                        if (existente != null)
                         {
-                            _temp.Global += value;
+                            existente.Global += value;
                         }
                         else
                         {
