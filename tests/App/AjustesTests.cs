@@ -35,7 +35,7 @@ public class AjustesTests
         {
             global.AppProperties = restaurados;
             Assert.False(global.DebugMode);
-            Assert.True(global.AgregarSumplementarios);
+            Assert.True(global.AgregarSuplementarios);
             Assert.Equal(3, global.COGEN.Split(',').Length);
             foreach (var (red, sufijo) in new[] { (global.RED1, "RED1"), (global.RED2, "RED2") })
                 Assert.Equal(string.Join(",", new[] { "EPTotal", "EPNoRenovable", "EmisionesCO2" }

@@ -152,7 +152,7 @@ namespace OBRAVAN
         /// at the point of reading.
         /// </summary>
         public bool DebugMode => (bool)AppProperties["DebugMode"];
-        public bool AgregarSumplementarios => (bool)AppProperties["AgregarSuplementarios"];
+        public bool AgregarSuplementarios => (bool)AppProperties["AgregarSuplementarios"];
         /// <summary>
         /// The three values are joined with commas, and each number is formatted in invariant
         /// culture.

@@ -14,7 +14,7 @@ namespace OBRAVAN.Features
         public static void Agregar(ModeloEdificio modelo)
         {
             IdfReader idf = modelo.Idf;
-            if(!Global.Instance.AgregarSumplementarios)
+            if(!Global.Instance.AgregarSuplementarios)
                 return;
             var zonas = modelo.Zonas;
             var infZCEs = idf["ZoneHVAC:EquipmentConnections"];
