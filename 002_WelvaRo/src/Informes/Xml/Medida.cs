@@ -113,10 +113,10 @@ namespace Informes.Xml
         /// Each element is cast to Medida. A non-Medida element throws InvalidCastException, null
         /// elements are kept as null, and a null argument throws.
         /// </summary>
-        public Medidas(IEnumerable Medida)
+        public Medidas(IEnumerable lista)
         {
             medidas = new List<Medida>();
-            foreach (Medida medida in Medida)
+            foreach (Medida medida in lista)
                 Add(medida);
         }
 
