@@ -87,7 +87,7 @@ public class Hueco : IdfObjectExtender
         // An empty ClaseVent means class 2. Non-numeric text makes int.Parse throw.
         get =>
             IdfObject.ReadData("ClaseVent").Equals(String.Empty, StringComparison.OrdinalIgnoreCase)
-                ? (int)2
+                ? 2
                 : int.Parse(IdfObject.ReadData("ClaseVent"));
     }
 
