@@ -83,8 +83,7 @@ namespace OBRAVAN.Reporting.Resultados
         /// </summary>
         private JObject GetEpdbJson()
         {
-            var jsonresult = JObject.Parse(File.ReadAllText(_global.EpdbJsonTipoFile));
-            return jsonresult;
+            return JObject.Parse(File.ReadAllText(_global.EpdbJsonTipoFile));
         }
 
         /// <summary>
@@ -128,7 +127,7 @@ namespace OBRAVAN.Reporting.Resultados
             // new instance.
             if (acsumes.Count() > 0)
             {
-                DemandaACSkWh = (double)acsumes.Sum().Total();
+                DemandaACSkWh = acsumes.Sum().Total();
             }
         }
 
