@@ -363,8 +363,6 @@ namespace OBRAVAN
 
         internal static void VentilacionNoHabitables(ModeloEdificio modelo)
         {
-            var noHabitables = modelo.Zonas.NoHabitables;
-
             foreach (var item in modelo.Zonas.Where(z => z.EsNoHabitable))
             {
                 // The infiltration rate comes from each zone's "Est" data. It runs after
