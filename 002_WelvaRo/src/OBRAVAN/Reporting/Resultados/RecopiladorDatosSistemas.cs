@@ -405,8 +405,7 @@ namespace OBRAVAN.Reporting.Resultados
         }
         private void RecopilarRendimientos()
         {
-            BoilerHelper BoilerRecopilador = new BoilerHelper();
-            BoilerRecopilador.Boiler(this);
+            new BoilerHelper().Boiler(this);
             ChillerHelper.Chiller(this);
             ChillerHelper.AbsorptionChiller(this);
             DistrictHelper.Cooling(this);
@@ -417,8 +416,7 @@ namespace OBRAVAN.Reporting.Resultados
             WaterCoilHelper.HeatingCoil(this);
             FuelCoilHelper.FuelCoil(this);
             ElectricCoilHelper.ElectricCoil(this);
-            Helpers.ACS.Manager.DWHManager DomesticWaterRecopilador = new Helpers.ACS.Manager.DWHManager();
-            DomesticWaterRecopilador.Procesar(this);
+            new Helpers.ACS.Manager.DWHManager().Procesar(this);
             CogeneracionHelper.Cogeneracion(this);
             PV();
             Eolica();
@@ -978,14 +976,13 @@ namespace OBRAVAN.Reporting.Resultados
         private void GenerarReheat(string unitType, bool withFan = true)
         {
             string nombre = "Impulsión de aire con recalentamiento";
-            string idfClass = unitType;
-            var all = Idf[idfClass];
+            var all = Idf[unitType];
             if (all.Count == 0) return;
             // All terminals of one class are merged into a single row, with capacities summed and
             // zones joined.
             var potenciaCalor = all.Sum(o => GetPotencia(o["Reheat Coil Name"]));
             var zonas = string.Join(", ", all.Select(o => GetZonaFromEquipo(o.Name)).ToArray());
-            var Tipo = IdfClassTranslator.Translate(idfClass);
+            var Tipo = IdfClassTranslator.Translate(unitType);
             SistemasSecundarios.Add(new SistemaSecundario
             {
                 Nombre = nombre,
@@ -1016,9 +1013,8 @@ namespace OBRAVAN.Reporting.Resultados
         }
         private void GenerarInductores()
         {
-            const string idfName = "AirTerminal:SingleDuct:ConstantVolume:FourPipeInduction";
+            const string idfClass = "AirTerminal:SingleDuct:ConstantVolume:FourPipeInduction";
             string nombre = "Inducción de aire con atemperamiento";
-            string idfClass = idfName;
             var all = Idf[idfClass];
             if (all.Count == 0) return;
             var potenciaCalor = all.Sum(o => GetPotencia(o["Heating Coil Name"]));
@@ -1045,9 +1041,8 @@ namespace OBRAVAN.Reporting.Resultados
         }
         private void GenerarVigasFrias()
         {
-            const string idfName = "AirTerminal:SingleDuct:ConstantVolume:CooledBeam";
+            const string idfClass = "AirTerminal:SingleDuct:ConstantVolume:CooledBeam";
             string nombre = "Inducción de aire con atemperamiento";
-            string idfClass = idfName;
             var all = Idf[idfClass];
             if (all.Count == 0) return;
             var potenciaFrio = all.Sum(o => GetPotencia(o.Name));
@@ -1349,7 +1344,6 @@ namespace OBRAVAN.Reporting.Resultados
         private void SistemasSuplementarios()
         {
             int count = 1;
-            var electric = Vector.ELECTRICIDAD;
             var suplementalHeating = Eso.Results.Where(r => "Zone Ideal Loads Supply Air Total Heating Energy".EqualsIgnoreCase(r.ReportType)
                                         && r.Frequency == Frequencies.Monthly);
             foreach (var heatingResults in suplementalHeating)
@@ -1385,7 +1379,7 @@ namespace OBRAVAN.Reporting.Resultados
                     generador.PotenciaNominal = Informes.Xml.InstalacionesTermicas.ValorNoAplicable;
                     generador.RendimientoNominal = _global.RtoNominalSuplementarioFrio * 100;
                     generador.RendimientoEstacional = _global.RtoEstacionalSuplementarioFrio * 100;
-                    generador.VectorEnergetico = electric;
+                    generador.VectorEnergetico = Vector.ELECTRICIDAD;
                     generador.ModoDeObtencion = "Usuario";
                     GeneradoresDeRefrigeracion.Add(generador);
                     count++;
