@@ -1359,7 +1359,7 @@ namespace OBRAVAN.Reporting.Resultados
                     generador.PotenciaNominal = Informes.Xml.InstalacionesTermicas.ValorNoAplicable;
                     generador.RendimientoNominal = _global.RtoNominalSuplementarioCalor * 100;
                     generador.RendimientoEstacional = _global.RtoEstacionalSuplementarioCalor * 100;
-                    generador.VectorEnergetico = _global.EsResidencial ? Vector.GASNATURAL : Vector.GASOLEO;
+                    generador.VectorEnergetico = _global.VectorSuplementarioCalor;
                     generador.ModoDeObtencion = "Usuario";
                     GeneradoresDeCalefaccion.Add(generador);
                     count++;
