@@ -19,11 +19,9 @@ namespace OBRAVAN.Reporting.Resultados
 
             foreach (var epq in Idf["ZoneHVAC:EquipmentConnections"])
             {
-                string Zone = epq.Name;
-
                 HVACZone model = new HVACZone
                 {
-                    Name = Zone,
+                    Name = epq.Name,
                 };
 
                 // Field 1 of the connections object names the zone's equipment list.

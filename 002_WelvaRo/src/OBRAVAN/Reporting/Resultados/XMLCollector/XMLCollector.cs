@@ -592,8 +592,7 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
 
         private void GenerarInformesHE()
         {
-            var informeshe = new InformesHE(Modelo);
-            informeshe.GenerarInformesHE(this);
+            new InformesHE(Modelo).GenerarInformesHE(this);
         }
 
         /// <summary>
