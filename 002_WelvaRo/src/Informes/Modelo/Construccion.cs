@@ -18,7 +18,6 @@ namespace Informes.Modelo
             {
                 List<DatosEnvolventeTermica.Elemento.Capa> capas = new List<DatosEnvolventeTermica.Elemento.Capa>();
                 List<IdfObject> materiales = Idf["Material"];
-                double resistenciaTermicaCapas = 0;
                 for (int j=(IdfObject.IdfClass.Equals("Construction:InternalSource", StringComparison.OrdinalIgnoreCase) ? 6 : 1); j< this.IdfObject.Count;j++)
                 {
                     
@@ -49,7 +48,6 @@ namespace Informes.Modelo
                     }
                     else
                     {
-                        resistenciaTermicaCapas += material[2].Number / material[3].Number;
                         DatosEnvolventeTermica.Elemento.Capa capa = new DatosEnvolventeTermica.Elemento.Capa();
                         capa.Material = material[0].Value;
                         // Material fields used: 2 thickness, 3 conductivity, 4 density, 5 specific
