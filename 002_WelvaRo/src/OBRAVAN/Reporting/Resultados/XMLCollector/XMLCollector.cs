@@ -456,8 +456,8 @@ namespace OBRAVAN.Reporting.Resultados.XMLCollector
             Calificacion.EnergiaPrimariaNoRenovable.Global = Consumo.EnergiaPrimariaNoRenovable.Global;
             Calificacion.EnergiaPrimariaNoRenovable.Calefaccion = Consumo.EnergiaPrimariaNoRenovable.Calefaccion;
             Calificacion.EnergiaPrimariaNoRenovable.Refrigeracion = Consumo.EnergiaPrimariaNoRenovable.Refrigeracion;
-            Calificacion.EnergiaPrimariaNoRenovable.ACS = Calificacion.EnergiaPrimariaNoRenovable.ACS;
-            Calificacion.EnergiaPrimariaNoRenovable.Iluminacion = Calificacion.EnergiaPrimariaNoRenovable.Iluminacion;
+            Calificacion.EnergiaPrimariaNoRenovable.ACS = Consumo.EnergiaPrimariaNoRenovable.ACS;
+            Calificacion.EnergiaPrimariaNoRenovable.Iluminacion = Consumo.EnergiaPrimariaNoRenovable.Iluminacion;
         }
 
         /// <summary>
