@@ -355,7 +355,7 @@ namespace OBRAVAN
         {
             var runPeriod = Idf["RunPeriod"].First();
             // The run period covers the whole year, from 1 January to 31 December.
-            runPeriod[1].Value = "1"; ;
+            runPeriod[1].Value = "1";
             runPeriod[2].Value = "1";
             runPeriod[5].Value = "31";
             runPeriod[4].Value = "12";

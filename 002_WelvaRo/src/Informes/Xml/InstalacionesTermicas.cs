@@ -101,7 +101,7 @@ namespace Informes.Xml
         {
             // Generators carrying the sentinel are left out, so one unknown power does not inflate
             // the total by 1e8.
-            get { return GeneradoresDeCalefaccion.Where(x=> x.PotenciaNominal != ValorNoAplicable).Sum( x=>x.PotenciaNominal);; }
+            get { return GeneradoresDeCalefaccion.Where(x=> x.PotenciaNominal != ValorNoAplicable).Sum( x=>x.PotenciaNominal); }
         }
 
         public bool HayTorres
@@ -111,7 +111,7 @@ namespace Informes.Xml
         public List<Generador> GeneradoresDeRefrigeracion { get; set; }
         public double GeneradoresDeRefrigeracionSum
         {
-            get { return GeneradoresDeRefrigeracion.Where(x => x.PotenciaNominal != ValorNoAplicable).Sum( x => x.PotenciaNominal);; }
+            get { return GeneradoresDeRefrigeracion.Where(x => x.PotenciaNominal != ValorNoAplicable).Sum( x => x.PotenciaNominal); }
         }
 
 

@@ -156,7 +156,7 @@ namespace OBRAVAN.Models
                 var pathCsvResultados = _global.CsvTipoFile(_tipo);
 
                 var pathEplusEso = _global.EsoResultFile(_tipo);
-                var pathEplusCsv = _global.CsvResultFile(_tipo); ;
+                var pathEplusCsv = _global.CsvResultFile(_tipo);
                 if (File.Exists(pathEplusEso))
                 {
                     // Overwrites the copy from an earlier run of the same type.

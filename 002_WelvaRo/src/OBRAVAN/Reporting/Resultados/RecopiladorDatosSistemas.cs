@@ -698,7 +698,7 @@ namespace OBRAVAN.Reporting.Resultados
                     var sistema = new Sistema();
                     sistema.Nombre = name;
                     sistema.Tipo = IdfClassTranslator.Translate(pump);
-                    sistema.ServicioAsociado = GetPumpServices(loop); ;
+                    sistema.ServicioAsociado = GetPumpServices(loop);
                     sistema.ConsumoDeEnergia = consumo;
                     VentilacionyBombeo.Add(sistema);
                 }
