@@ -86,10 +86,10 @@ public class InformesHE
     
     internal Dictionary<string, List<double>> ProcesarResultadosEPDB(XMLCollector xmlcollector)
     {
-        // 2. Agrupar por Vector
+        // Agrupar por Vector
         var ResultadosEpDBAgrupados = xmlcollector._generadorSalidaEPDB.ResultadosEPDB.GroupBy(r => r.Vector);
 
-        // 3. Generar el nuevo diccionario con la key formateada
+        // Generar el nuevo diccionario con la key formateada
         var dict = new Dictionary<string, List<double>>();
 
 
