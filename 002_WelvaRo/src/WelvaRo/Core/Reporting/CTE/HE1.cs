@@ -24,15 +24,15 @@ namespace WelvaRo.Core.Reporting.CTE
     /// </summary>
     internal class HE1
     {
-        private readonly ModeloEdificio ale;
+        private readonly ModeloEdificio modelo;
 
         public HE1(ModeloEdificio modelo)
         {
-            this.ale = modelo;
+            this.modelo = modelo;
 
             // Compactness is computed once, here. The n50 limit and the K limit both read this
             // value, so it must be set before either calculation runs.
-            this.Compacidad = new EnvolventeProcessor(this.ale).Compacidad();
+            this.Compacidad = new EnvolventeProcessor(this.modelo).Compacidad();
             this.Construcciones = new Dictionary<string, List<Capa>>();
         }
 
@@ -116,16 +116,16 @@ namespace WelvaRo.Core.Reporting.CTE
 
             // Only habitable facades and roofs count toward the opaque area. Floors, party walls
             // and other types are left out.
-            double At = ale.Cerramientos
+            double At = modelo.Cerramientos
                 .Where(c => c.Habitable && (c.Tipo == TipoCerramiento.Fachada || c.Tipo == TipoCerramiento.Cubierta))
                 .Sum(f => f.AreaNeta);
 
             // Doors are excluded. Each window's area is weighted by its own C value.
-            double Ah = ale.Huecos
+            double Ah = modelo.Huecos
                 .Where(h => h.Habitable && !h.EsPuerta)
                 .Sum(h => h.Area * h.C);
 
-            double V = ale.Zonas.Where(z => z.EsHabitable).Sum(z => z.Volumen);
+            double V = modelo.Zonas.Where(z => z.EsHabitable).Sum(z => z.Volumen);
 
             // If there is no habitable volume, V is 0 and the double division gives infinity or
             // NaN instead of throwing.
@@ -232,7 +232,7 @@ namespace WelvaRo.Core.Reporting.CTE
                 sumArea += item.Area;
             }
 
-            this.PuentesTermicos = RecopiladorPuentes.Recopilar(this.ale);
+            this.PuentesTermicos = RecopiladorPuentes.Recopilar(this.modelo);
 
             //Puentes Térmicos
             K += PuentesTermicos.Sum(p => p.Longitud * p.Transmitancia);
@@ -252,7 +252,7 @@ namespace WelvaRo.Core.Reporting.CTE
         /// </summary>
         public void GenerarCerramientos(List<CerramientoHE1> cerramientos, Tabla311 Tabla)
         {
-            var grupos = this.ale.EnvolventeOpaca
+            var grupos = this.modelo.EnvolventeOpaca
             .GroupBy(c => new
             {
                 c.Tipo,
@@ -267,7 +267,7 @@ namespace WelvaRo.Core.Reporting.CTE
             {
                 // Groups in non-habitable zones are skipped before any lookup, so their
                 // constructions are never added to Construcciones.
-                if (this.ale.Zonas.NoHabitables.Contains(g.Key.Zona))
+                if (this.modelo.Zonas.NoHabitables.Contains(g.Key.Zona))
                 {
                     continue;
                 }
@@ -277,7 +277,7 @@ namespace WelvaRo.Core.Reporting.CTE
                 var U = g.Key.Transmitancia;
                 // The layers are looked up by the first member's Nombre. A missing key makes the
                 // dictionary indexer throw.
-                var capas =  this.ale.Construcciones[g.First().Nombre].Capas;
+                var capas =  this.modelo.Construcciones[g.First().Nombre].Capas;
                 var construccion = g.Key.Name;
                 var tipo = g.Key.Tipo;
 
@@ -315,7 +315,7 @@ namespace WelvaRo.Core.Reporting.CTE
 
             // FF, g and EsPuerta are not part of the group key, so each group takes them from its
             // first window.
-            var gruposHuecos = this.ale.Huecos
+            var gruposHuecos = this.modelo.Huecos
             .GroupBy(h => new
             {
                 h.Transmitancia,
@@ -332,7 +332,7 @@ namespace WelvaRo.Core.Reporting.CTE
 
                 foreach (var g in gruposHuecos)
                 {
-                if(this.ale.Zonas.NoHabitables.Contains(g.Key.Zona))
+                if(this.modelo.Zonas.NoHabitables.Contains(g.Key.Zona))
                 {
                     continue;
                 }
