@@ -13,11 +13,11 @@ namespace WelvaRo.Core.Reporting.CTE.Tablas
     /// </summary>
     internal class Tabla311
     {
-        private double ana;
+        private double compacidad;
 
         public Tabla311(double compacidad)
         {
-            this.ana = compacidad;
+            this.compacidad = compacidad;
         }
 
         /// <summary>
@@ -105,9 +105,9 @@ namespace WelvaRo.Core.Reporting.CTE.Tablas
 
             if (tipoDeObra == TipoDeAplicacion.Nuevo || tipoDeObra == TipoDeAplicacion.Ampliacion)
             {
-                return CalcularKlim(this.ana, anaBaseReforma[idx], anaPrimeraVariacionReforma[idx]);
+                return CalcularKlim(this.compacidad, anaBaseReforma[idx], anaPrimeraVariacionReforma[idx]);
             }
-            return  CalcularKlim(this.ana, anabaseNuevos[idx], anaPrimeraVariacionNuevo[idx]);
+            return  CalcularKlim(this.compacidad, anabaseNuevos[idx], anaPrimeraVariacionNuevo[idx]);
         }
 
         private double klimNoResidencial()
@@ -116,7 +116,7 @@ namespace WelvaRo.Core.Reporting.CTE.Tablas
             double[] resiBaseReforma = { 1.12, 0.98, 0.92, 0.82, 0.70, 0.59 };
 
             int idx = IndiceZona();
-            return CalcularKlim(this.ana, resiBaseNuevos[idx], resiBaseReforma[idx]);
+            return CalcularKlim(this.compacidad, resiBaseNuevos[idx], resiBaseReforma[idx]);
         }
 
 
