@@ -94,10 +94,10 @@ namespace WelvaRo.Core.Reporting.CTE.Tablas
 
         private double klimResidencial()
         {
-            double[] anaBaseReforma = { 0.67, 0.60, 0.58, 0.53, 0.48, 0.43 };
-            double[] anaPrimeraVariacionReforma = { 0.86, 0.80, 0.77, 0.72, 0.67, 0.62 };
-            double[] anabaseNuevos = { 1.00, 0.87, 0.83, 0.73, 0.63, 0.54 };
-            double[] anaPrimeraVariacionNuevo = { 1.07, 0.94, 0.90, 0.81, 0.70, 0.62 };
+            double[] nuevosCompacidad1 = { 0.67, 0.60, 0.58, 0.53, 0.48, 0.43 };
+            double[] nuevosCompacidad4 = { 0.86, 0.80, 0.77, 0.72, 0.67, 0.62 };
+            double[] reformaCompacidad1 = { 1.00, 0.87, 0.83, 0.73, 0.63, 0.54 };
+            double[] reformaCompacidad4 = { 1.07, 0.94, 0.90, 0.81, 0.70, 0.62 };
 
 
             TipoDeAplicacion tipoDeObra = Global.Instance.TipoDeAplicacion;
@@ -105,18 +105,18 @@ namespace WelvaRo.Core.Reporting.CTE.Tablas
 
             if (tipoDeObra == TipoDeAplicacion.Nuevo || tipoDeObra == TipoDeAplicacion.Ampliacion)
             {
-                return CalcularKlim(this.compacidad, anaBaseReforma[idx], anaPrimeraVariacionReforma[idx]);
+                return CalcularKlim(this.compacidad, nuevosCompacidad1[idx], nuevosCompacidad4[idx]);
             }
-            return  CalcularKlim(this.compacidad, anabaseNuevos[idx], anaPrimeraVariacionNuevo[idx]);
+            return  CalcularKlim(this.compacidad, reformaCompacidad1[idx], reformaCompacidad4[idx]);
         }
 
         private double klimNoResidencial()
         {
-            double[] resiBaseNuevos = { 0.96, 0.81, 0.76, 0.65, 0.54, 0.43 };
-            double[] resiBaseReforma = { 1.12, 0.98, 0.92, 0.82, 0.70, 0.59 };
+            double[] compacidad1 = { 0.96, 0.81, 0.76, 0.65, 0.54, 0.43 };
+            double[] compacidad4 = { 1.12, 0.98, 0.92, 0.82, 0.70, 0.59 };
 
             int idx = IndiceZona();
-            return CalcularKlim(this.compacidad, resiBaseNuevos[idx], resiBaseReforma[idx]);
+            return CalcularKlim(this.compacidad, compacidad1[idx], compacidad4[idx]);
         }
 
 
