@@ -21,7 +21,7 @@ internal class DWHManager
         recopilador.TiposDeTanque = generador.GenerarTiposDeTanque(_plantLoops);
         var generadorDemanda = new GeneradorDemandaACS();
         // Unmet ACS demand and consumption are passed on for the final ACS totals.
-        var (demandaACSkWh, demandaInsatisfechakWh) = generadorDemanda.CalcularDemandaACS60CYDemandaInsatisfechakWh(idf, recopilador);
+        var (demandaInsatisfechakWh, consumoInsatisfechokWh) = generadorDemanda.CalcularDemandaACS60CYDemandaInsatisfechakWh(idf, recopilador);
         var generadorSolar = new GeneradorACSyCalefaccionSolar();
         generadorSolar.GenerarProduccionSolar(_plantLoops, recopilador.Idf, recopilador.Eso);
         HVAC.WaterHeatersHelper.WaterHeater(recopilador);
@@ -29,7 +29,7 @@ internal class DWHManager
         var generadorbombas = new GeneradorTanquesYMedioambienteBombas();
         generadorbombas.GenerarTanquesYMedioambienteBombas(recopilador);
         var distribuidor = new DistribuidorConsumosACSCalefaccion();
-        distribuidor.DistribuirConsumosACSCalefaccion(recopilador, _plantLoops, demandaACSkWh, demandaInsatisfechakWh);
+        distribuidor.DistribuirConsumosACSCalefaccion(recopilador, _plantLoops, demandaInsatisfechakWh, consumoInsatisfechokWh);
     }
 
 }
