@@ -30,9 +30,9 @@ internal class DistribuidorConsumosACSCalefaccion
         // below, so what remains is treated as heating only.
         Dictionary<Vector, ResultSet> consumosCalefaccionYACSPorVectores = GenerarConsumoCalefaccionyAcsPorVectores(eso);
         var demandaACSmes = eso[ "Water Use Connections Plant Hot Water Energy"].GetMonthly().ToList();
-        foreach (PlantLoop tanque in plantloops.ACSPlantLoops)
+        foreach (PlantLoop acsLoop in plantloops.ACSPlantLoops)
         {
-            var tanqueACS = tanque.SupplyEquipment.FirstOrDefault(equipment => equipment.EsTanqueAcsOCalefaccion);
+            var tanqueACS = acsLoop.SupplyEquipment.FirstOrDefault(equipment => equipment.EsTanqueAcsOCalefaccion);
             if (tanqueACS != null)
             {
                 // Tank lookup tries Nombre first and then NombreTanque, both ignoring case; if
@@ -48,12 +48,12 @@ internal class DistribuidorConsumosACSCalefaccion
                 }
                 Dictionary<Vector, ResultSet> consumoPorVectores = new();
                 Dictionary<Vector, ResultSet> demandaPorVectores = new();
-                List<Generador> generadoresLoop = CalcularConsumoYDemandaPorVectoresParaGeneradores(recopilador, tanque, consumoPorVectores, demandaPorVectores);
+                List<Generador> generadoresLoop = CalcularConsumoYDemandaPorVectoresParaGeneradores(recopilador, acsLoop, consumoPorVectores, demandaPorVectores);
                 // Runs after the generators so the tank's own fuel is added to the same per-vector
                 // totals.
                 CalcularConsumoYDemandaPorVectoresParaElTanque(tanqueInfo, consumoPorVectores, demandaPorVectores);
                 ResultSet demandaACS = null;
-                foreach (Component equipment in tanque.DemandEquipment)
+                foreach (Component equipment in acsLoop.DemandEquipment)
                 {
                     if (string.Equals(equipment.Type, "WaterUse:Connections", System.StringComparison.OrdinalIgnoreCase))
                     {
