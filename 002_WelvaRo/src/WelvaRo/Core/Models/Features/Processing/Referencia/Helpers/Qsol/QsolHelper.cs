@@ -81,21 +81,21 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
             shadowCalculation[2].Value = "31";
 
             // coger los datos del calculo total 
-            Dictionary<string, string> IdToWindow = new ();
-            Dictionary<string, string> IdToWall = new ();
+            Dictionary<string, string> WindowToWall = new ();
+            Dictionary<string, string> WallToZone = new ();
             var Fenestrations = idf["FenestrationSurface:Detailed"];
             foreach (var Fenestration in Fenestrations)
             {
                 // Maps each window to the surface it sits on. Add throws on a duplicate name, so
                 // surface names must be unique.
-                IdToWindow.Add (Fenestration[0].Value, Fenestration[3].Value);
+                WindowToWall.Add (Fenestration[0].Value, Fenestration[3].Value);
             }
 
             foreach (var Wall in idf["BuildingSurface:Detailed"])
             {
                 // Maps each wall to its zone, so a window can be traced through its host wall to a
                 // zone.
-                IdToWall.Add (Wall[0].Value, Wall[3].Value);
+                WallToZone.Add (Wall[0].Value, Wall[3].Value);
             }
 
             // Habitable zones are read here, before the thermostats and zones are removed further
@@ -112,11 +112,11 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
                 var nombreFenestration = Fenestration[0].Value;
                 // Throws KeyNotFoundException if a window's host surface is not a
                 // BuildingSurface:Detailed.
-                var nombreWall = IdToWall[IdToWindow[nombreFenestration]];
+                var nombreZona = WallToZone[WindowToWall[nombreFenestration]];
 
                 // A window is kept only if its zone is habitable, its type is Window, and field 4
                 // (the outside boundary object) is blank.
-                if (!Habitables.Contains (nombreWall) || 
+                if (!Habitables.Contains (nombreZona) || 
                     !Fenestration[1].Value.EqualsIgnoreCase ("Window") ||
                     !string.Equals(Fenestration[4].Value, "", StringComparison.OrdinalIgnoreCase))
                 {
