@@ -184,12 +184,12 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
             // Borrar todas las zonas existentes
             idf.RemoveAll (o => o.IdfClass.EqualsIgnoreCase("Zone"));
             // Crear una zona con el nombre de la primera que había
-            var termostatos = idf["ZoneControl:Thermostat"].First()[1].Value;
+            var zonaUnica = idf["ZoneControl:Thermostat"].First()[1].Value;
             // Borrar todos los termostatos del idf
             idf.RemoveAll (x => x.IdfClass.ContainsIgnoreCase("Thermostat"));
-            // Push ZoneControl:Thermostat, TermostatoUnico , termostatos, 0, Dual setpoint with deadband -> to a single zone (termostatos)
+            // Push ZoneControl:Thermostat, TermostatoUnico , zonaUnica, 0, Dual setpoint with deadband -> to a single zone (zonaUnica)
             idf.Load (
-                $"ZoneControl:Thermostat,termostato,{termostatos},siempredual,ThermostatSetpoint:DualSetpoint, Dual Setpoint;");
+                $"ZoneControl:Thermostat,termostato,{zonaUnica},siempredual,ThermostatSetpoint:DualSetpoint, Dual Setpoint;");
             idf.Load (
                 "ThermostatSetpoint:DualSetpoint, Dual Setpoint,Heating Sch,Cooling Sch;");
             // Control type 4 means a dual setpoint with deadband, here with heating at 20 °C and
@@ -198,14 +198,14 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
             idf.Load ("Schedule:Compact,Heating Sch,Temperature,Through:31 Dec,For:AllDays,Until:24:00,20;");
             idf.Load ("Schedule:Compact,Cooling Sch,Temperature,Through:31 Dec,For:AllDays,Until:24:00,25;");
             // Push Zone, NombreUnico,0,0,0,0,1,1,5999,+sup+, + vol + ,TARP ,,Yes;
-            idf.Load ($"Zone,{termostatos},0,0,0,0,1,1,,{volumenTotal.ToText()},{areaTotal.ToText()},TARP,,Yes;");
+            idf.Load ($"Zone,{zonaUnica},0,0,0,0,1,1,,{volumenTotal.ToText()},{areaTotal.ToText()},TARP,,Yes;");
             // This writes into the first zone read earlier, which has already been removed from
             // the model.
             zonas[0][6].Number = 1;
             zonas[0][8].Number=volumenTotal;
             zonas[0][9].Number=areaTotal;
             // Push Floor:GroundContact, SingleFloor ,Concrete, termostato, 90 ,180 ,0 ,0 ,0 ,ALSol,ALSol;
-            idf.Load ($"Floor:GroundContact,SingleFloor,Concrete,{termostatos},90,180,0,0,0,{Suelo},{Suelo}");
+            idf.Load ($"Floor:GroundContact,SingleFloor,Concrete,{zonaUnica},90,180,0,0,0,{Suelo},{Suelo}");
             // recorrer las superficies
             // Delete all the surfaces that are not floor or exterior walls
             foreach (var Superficie in idf["BuildingSurface:Detailed"])
@@ -222,20 +222,20 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
                     continue;
                 }
 
-                Superficie[3].Value = termostatos;
+                Superficie[3].Value = zonaUnica;
                 Superficie[2].Value = "Concrete";
             }
 
             // The ideal loads system supplies air between 50 °C and 13 °C, with no heating or
             // cooling capacity limit.
-            idf.Load ($"ZoneHVAC:IdealLoadsAirSystem,{termostatos} Ideal Loads System, , {termostatos} Ideal Loads Supply Inlet,,, 50, 13, 0.0156, 0.0077, NoLimit,,,NoLimit,,,,,None,,None;");
-            idf.Load ($"ZoneHVAC:EquipmentList,{termostatos} Equipment,SequentialLoad,ZoneHVAC:IdealLoadsAirSystem,{termostatos} Ideal Loads System,1,1,,;");
-            idf.Load ($"ZoneHVAC:EquipmentConnections,{termostatos},{termostatos} Equipment,{termostatos} Ideal Loads Supply Inlet,,{termostatos}AirNode,{termostatos}ReturnNode;");
+            idf.Load ($"ZoneHVAC:IdealLoadsAirSystem,{zonaUnica} Ideal Loads System, , {zonaUnica} Ideal Loads Supply Inlet,,, 50, 13, 0.0156, 0.0077, NoLimit,,,NoLimit,,,,,None,,None;");
+            idf.Load ($"ZoneHVAC:EquipmentList,{zonaUnica} Equipment,SequentialLoad,ZoneHVAC:IdealLoadsAirSystem,{zonaUnica} Ideal Loads System,1,1,,;");
+            idf.Load ($"ZoneHVAC:EquipmentConnections,{zonaUnica},{zonaUnica} Equipment,{zonaUnica} Ideal Loads Supply Inlet,,{zonaUnica}AirNode,{zonaUnica}ReturnNode;");
             // Push qsol shading
             foreach (var shade in idf["WindowShadingControl"])
             {
                 // Every shading control is moved to the single zone and kept permanently on.
-                shade[1].Value = termostatos;
+                shade[1].Value = zonaUnica;
                 shade[5].Value = "AlwaysOn";
             }
 
