@@ -91,11 +91,11 @@ public class CFICalculator
 
     private static void LeeResultados()
     {
-        // Keyed by zone name, taking the zone's ninth data field as the divisor for its index.
-        var oHours = Idf["Zone"].GetData(0, 9);
+        // Keyed by zone name, taking the zone's floor area (field 9) as the divisor for its index.
+        var areas = Idf["Zone"].GetData(0, 9);
 
         var eso = new EsoReader(_global.EsoResultFile(_tipo));
-        double totalHours = 0, CFI = 0;
+        double areaTotal = 0, CFI = 0;
         foreach (var result in eso.Results)
         {
             // Only meters named "<zone>:InteriorEquipment..." are used; the prefix before that
@@ -106,10 +106,10 @@ public class CFICalculator
             var zone = result.Component.Substring(0, end);
             var zoneSim = _global.ProjectIdf["Zone"].First(x => x.Name.EqualsIgnoreCase(zone));
             var zoneData = CalculaCFI(result);
-            var oHour = oHours[zone];
+            var area = areas[zone];
             // Example: a zone value of 24 with a divisor of 2 gives 12.00, rated "Muy Alta".
-            var valor = Math.Round(zoneData / oHour, 2);
-            totalHours += oHour;
+            var valor = Math.Round(zoneData / area, 2);
+            areaTotal += area;
             CFI += zoneData;
 
             zoneSim.WriteData("CFI", valor.ToText());
@@ -124,7 +124,7 @@ public class CFICalculator
         }
 
         // Throws nothing on zero total, but yields NaN or infinity if no meter matched.
-        Idf.WriteData("CFI", Math.Round(CFI / totalHours, 2).ToText(), false);
+        Idf.WriteData("CFI", Math.Round(CFI / areaTotal, 2).ToText(), false);
     }
 
     /// <summary>
