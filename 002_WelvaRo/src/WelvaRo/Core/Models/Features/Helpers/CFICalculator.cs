@@ -135,7 +135,7 @@ public class CFICalculator
     {
         var count = 1;
         double sum = 0;
-        var satisfacedHours = new List<double>();
+        var weeklyAverages = new List<double>();
 
         foreach (double element in resultado)
         {
@@ -149,7 +149,7 @@ public class CFICalculator
             else
             {
                 sum += element;
-                satisfacedHours.Add(sum / 7);
+                weeklyAverages.Add(sum / 7);
                 count = 1;
                 sum = 0;
             }
@@ -157,12 +157,12 @@ public class CFICalculator
 
         // Ties in frequency keep the first average reached in the sequence; with no full week the
         // result is zero.
-        var mostSatisfiedHours = satisfacedHours.GroupBy(n => n)
+        var mostFrequentAverage = weeklyAverages.GroupBy(n => n)
             .OrderByDescending(g => g.Count())
             .Select(g => g.Key)
             .FirstOrDefault();
 
-        return mostSatisfiedHours / 86400;
+        return mostFrequentAverage / 86400;
     }
 
 
