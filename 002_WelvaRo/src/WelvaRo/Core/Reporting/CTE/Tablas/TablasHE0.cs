@@ -1,6 +1,5 @@
 using System;
 using EpNet;
-using vb = OBRAVAN;
 
 namespace WelvaRo.Core.Reporting.CTE.Tablas;
 
@@ -16,17 +15,17 @@ public static class TablasHE0
 
         // Each array holds six values indexed by Tabla311.IndiceZona(), so that index must stay
         // within 0..5.
-        double[] nuevos = (noRenovable) ? [Math.Round(20.0, 0), Math.Round(25.0, 0), 28.0, Math.Round(32.0, 0), 38.0, 43.0]
-                                         : [Math.Round(40.0, 0), 50.0, 56.0, 64.0, 76.0, 86.0];
-        double[] cambioReforma = (noRenovable) ? [Math.Round(40.0, 0), 50.0, 55.0, 65.0, 70.0, 80.0]
-                                        : [Math.Round(55.0, 0), 75.0, 80.0, 90.0, 105.0, 115.0];
-        double[] fijoT = (noRenovable) ? [Math.Round(70.0, 0), 55.0, 50.0, 35.0, 20.0, 10.0]
-                                           : [Math.Round(165.0, 0), 155.0, 150.0, 140.0, 130.0, 120.0];
+        double[] nuevos = (noRenovable) ? [20.0, 25.0, 28.0, 32.0, 38.0, 43.0]
+                                         : [40.0, 50.0, 56.0, 64.0, 76.0, 86.0];
+        double[] cambioReforma = (noRenovable) ? [40.0, 50.0, 55.0, 65.0, 70.0, 80.0]
+                                        : [55.0, 75.0, 80.0, 90.0, 105.0, 115.0];
+        double[] fijoT = (noRenovable) ? [70.0, 55.0, 50.0, 35.0, 20.0, 10.0]
+                                           : [165.0, 155.0, 150.0, 140.0, 130.0, 120.0];
         // Tertiary limit is fijo[zona] + variableT * CFI, e.g. zone 0 non-renewable with CFI 2: 70
         // + 8*2 = 86.
         int variableT = (noRenovable) ? 8 : 9;
 
-        if (!vb.Global.Instance.EsResidencial)
+        if (!OBRAVAN.Global.Instance.EsResidencial)
         {
             return CalculaCeprnrlimTerciario(modelo, fijoT, variableT);
         }
@@ -65,7 +64,6 @@ public static class TablasHE0
         double cfi = modelo.Idf.ReadData("CFI").ToNumber();
 
         var glob = OBRAVAN.Global.Instance;
-        var tipoApp = glob.TipoDeAplicacion;
 
         int zona = Tablas.Tabla311.IndiceZona();
 
