@@ -43,7 +43,7 @@ public static class TablasHE0
         int zona = Tablas.Tabla311.IndiceZona();
 
         // Non-peninsular factor for residential, e.g. 40 * 1.25 = 50 for new building in zone 0.
-        double factorNoRenovable = (noRenovable) ? 1.25 : 1.15;
+        double factorExtrapeninsular = (noRenovable) ? 1.25 : 1.15;
         // Only new buildings and extensions use the stricter table; every other type of work falls
         // to cambioReforma.
         double limite = (tipoApp is Informes.IdentificacionEdificio.TipoDeAplicacion.Nuevo or Informes.IdentificacionEdificio.TipoDeAplicacion.Ampliacion)
@@ -53,7 +53,7 @@ public static class TablasHE0
         {
             return limite;
         }
-        return factorNoRenovable * limite;
+        return factorExtrapeninsular * limite;
     }
 
     internal static double CalculaCeprnrlimTerciario(Informes.Modelo.ModeloEdificio modelo, double[] fijo, double variable)
@@ -67,8 +67,8 @@ public static class TablasHE0
 
         int zona = Tablas.Tabla311.IndiceZona();
 
-        double temp = fijo[zona] + variable * cfi;
+        double limite = fijo[zona] + variable * cfi;
         // Non-peninsular tertiary limits are multiplied by 1.4 regardless of the renewable flag.
-        return (glob.EsPeninsular) ? temp : 1.4 * temp;
+        return (glob.EsPeninsular) ? limite : 1.4 * limite;
     }
 }
