@@ -183,7 +183,6 @@ namespace WelvaRo.Core.Reporting.CTE
             K = 0;
             Ktabla = 0;
             double sumArea = 0;
-            Global datosGlobales = Global.Instance;
 
             Dictionary<string, ZonaHE1> zonasHE1Dic = new Dictionary<string, ZonaHE1>();
             Tabla311 Tabla = new Tabla311(Compacidad);

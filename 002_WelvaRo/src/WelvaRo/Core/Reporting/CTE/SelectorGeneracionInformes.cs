@@ -30,8 +30,6 @@ namespace WelvaRo.Core.Reporting.CTE
             }
         }
 
-        private string myProperty;
-
 
     }
 }
