@@ -9,14 +9,14 @@ namespace WelvaRo.Core.Reporting.Modelo
         /// The list passed to these methods and the IDF reader are both edited, keeping the model
         /// objects and the IDF objects in step.
         /// </summary>
-        public DeepRemover(IdfReader _idf)
+        public DeepRemover(IdfReader idf)
         {
-            this.idf = _idf;
+            this.idf = idf;
         }
         public void DeepRemove(List<T> list,T element)
         {
             list.Remove(element);
-            ((List<IdfObject>)idf).Remove(element.IdfObject);
+            idf.Remove(element.IdfObject);
         }
         public void DeepRemoveAll(List<T> list,Predicate<T> match)
         {
@@ -24,7 +24,7 @@ namespace WelvaRo.Core.Reporting.Modelo
             // enumerating it would throw.
             foreach (var item in list.Where(c=>match(c)).ToList())
             {
-                ((List<IdfObject>)idf).Remove(item.IdfObject);
+                idf.Remove(item.IdfObject);
                 list.Remove(item);
             }
         }
