@@ -35,8 +35,8 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
                 var electric = electricity.First(x => x.Component.EqualsIgnoreCase(name));
                 if (recoveredHeat is null)
                     recoveredHeat = demand * 0;
-                var recovery = (double)recoveredHeat.Total();
-                var demandTotal = (double)demand.Total();
+                var recovery = recoveredHeat.Total();
+                var demandTotal = demand.Total();
                 // Thermal efficiency is recovered heat over fuel HHV: 400 over 1000 kWh gives 40.
                 var thermalEfficiency = 100 * (demandTotal == 0 ? 0 : recovery / demandTotal);
                 recopilador.RendimientosEstacionales.Add(name, thermalEfficiency);
@@ -60,7 +60,7 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
                     double electricPower = cogenerator[1].Number;
                     // Scales electric capacity by the heat-to-electricity ratio: 100 kW with 400
                     // heat over 200 electric gives 200 kW. Zero electricity divides by zero.
-                    generador.PotenciaNominal = (double)(electricPower * recovery / electric.Total());
+                    generador.PotenciaNominal = electricPower * recovery / electric.Total();
                     recopilador.GeneradoresDeCalefaccion.Add(generador);
 
                     if (generador.VectorEnergetico.ToString().IndexOf("BIO", System.StringComparison.OrdinalIgnoreCase) >= 0)

@@ -24,7 +24,7 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
                 recopilador.RendimientosEstacionales.Add(name,
                     heatConsumption == 0 ? 0 : 100 * recuperacionCaloe / heatConsumption);
                 // Field 3 is read as a fraction and stored as a percentage.
-                recopilador.RendimientosNominales.Add(name, 100 * (double)coil[3].Number);
+                recopilador.RendimientosNominales.Add(name, 100 * coil[3].Number);
             }
         }
     }
