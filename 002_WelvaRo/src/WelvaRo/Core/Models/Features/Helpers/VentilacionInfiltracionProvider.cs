@@ -256,7 +256,7 @@ namespace WelvaRo.Core.Models.Features.Helpers
 
         private static void UpdateDesignSpecifications(IdfReader Idf)
         {
-            Dictionary<string, double> zonesVolume = null;
+            Dictionary<string, double> zonesArea = null;
             foreach (var airloopData in _airloopOutdoorDataList)
             {
                 // Precedence, last one parsed wins: minimum outdoor flow, then loop flow, then
@@ -285,17 +285,17 @@ namespace WelvaRo.Core.Models.Features.Helpers
                 var deviation = Math.Abs(totalSizingOa - airflow) / airflow;
                 if (airflow != 0 && deviation > AIRFLOWDEVIATION)
                 {
-                    // Zone volumes are read from field 9 once, and only when some loop needs
+                    // Zone floor areas are read from field 9 once, and only when some loop needs
                     // redistributing.
-                    zonesVolume ??= Idf["Zone"].GetData(volume: 9);
+                    zonesArea ??= Idf["Zone"].GetData(volume: 9);
 
-                    double zonesTotalVolume = 0;
+                    double zonesTotalArea = 0;
                     foreach (var zone in airloopData.Zones)
-                        zonesTotalVolume += zonesVolume[zone];
+                        zonesTotalArea += zonesArea[zone];
 
-                    // Spreads the loop flow in proportion to volume; for example 2.0 m³/s over 400
-                    // m³ gives 0.005 per unit volume, written as Flow/Area.
-                    zoneventilationFlow = airflow / zonesTotalVolume;
+                    // Spreads the loop flow in proportion to floor area; for example 2.0 m³/s over
+                    // 400 m² gives 0.005 per unit area, written as Flow/Area.
+                    zoneventilationFlow = airflow / zonesTotalArea;
                 }
 
                 foreach (var zone in airloopData.Zones)
