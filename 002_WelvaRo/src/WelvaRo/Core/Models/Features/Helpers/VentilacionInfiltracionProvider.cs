@@ -144,7 +144,7 @@ namespace WelvaRo.Core.Models.Features.Helpers
                                 // Field 2 of Sizing:System is kept as text and parsed later.
                                 data.SizingFlow = sizingSystem[2].Value;
                                 data.Zones = airloopZones[loop.Name];
-                                FillOudoorData(Idf, component.Name, data);
+                                FillOutdoorData(Idf, component.Name, data);
 
                                 var availibilityField = Idf[c.Type].FirstOrDefault(o => string.Equals(o.Name, c.Name, StringComparison.OrdinalIgnoreCase))["Availability Schedule Name"];
                                 // With no availability field, the data stays in the list with no
@@ -165,34 +165,34 @@ namespace WelvaRo.Core.Models.Features.Helpers
         /// Finds the Controller:OutdoorAir named in the system's controller list and copies its
         /// minimum flow and schedule. Leaves both unset if any link is missing.
         /// </summary>
-        private static void FillOudoorData(IdfReader Idf, string airloopOutdoorAirSystemName, AirloopOutdoorData airloopOutdoorData)
+        private static void FillOutdoorData(IdfReader Idf, string airloopOutdoorAirSystemName, AirloopOutdoorData airloopOutdoorData)
         {
-            var ra = Idf["AirLoopHVAC:OutdoorAirSystem"].FirstOrDefault(o => string.Equals(o.Name, airloopOutdoorAirSystemName, StringComparison.OrdinalIgnoreCase));
+            var outdoorAirSystem = Idf["AirLoopHVAC:OutdoorAirSystem"].FirstOrDefault(o => string.Equals(o.Name, airloopOutdoorAirSystemName, StringComparison.OrdinalIgnoreCase));
 
-            string outdoorControlerName = string.Empty;
+            string outdoorControllerName = string.Empty;
 
-            if (ra is not null)
+            if (outdoorAirSystem is not null)
             {
-                var airlooContorlListName = ra[1].Value;
-                var airlooContorlList = Idf["AirLoopHVAC:ControllerList"].GetByName(airlooContorlListName);
+                var controllerListName = outdoorAirSystem[1].Value;
+                var controllerList = Idf["AirLoopHVAC:ControllerList"].GetByName(controllerListName);
 
-                if (airlooContorlList is not null)
+                if (controllerList is not null)
                 {
-                    for (int i = 0; i < airlooContorlList.Fields.Count; i++)
+                    for (int i = 0; i < controllerList.Fields.Count; i++)
                     {
-                        if (string.Equals(airlooContorlList.Fields[i].Value, "Controller:OutdoorAir", StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(controllerList.Fields[i].Value, "Controller:OutdoorAir", StringComparison.OrdinalIgnoreCase))
                         {
                             // In a controller list, each controller type is followed by its name.
-                            outdoorControlerName = airlooContorlList.Fields[i + 1].Value;
+                            outdoorControllerName = controllerList.Fields[i + 1].Value;
                             break;
                         }
                     }
                 }
             }
 
-            if (!string.IsNullOrEmpty(outdoorControlerName))
+            if (!string.IsNullOrEmpty(outdoorControllerName))
             {
-                var outdoorController = Idf["Controller:OutdoorAir"].GetByName(outdoorControlerName);
+                var outdoorController = Idf["Controller:OutdoorAir"].GetByName(outdoorControllerName);
                 if (outdoorController is not null)
                 {
                     airloopOutdoorData.MinOutdoorFlow = outdoorController["Minimum Outdoor Air Flow Rate"].Value;
