@@ -146,11 +146,11 @@ namespace WelvaRo.Core.Models.Features.Helpers
                                 data.Zones = airloopZones[loop.Name];
                                 FillOutdoorData(Idf, component.Name, data);
 
-                                var availibilityField = Idf[c.Type].FirstOrDefault(o => string.Equals(o.Name, c.Name, StringComparison.OrdinalIgnoreCase))["Availability Schedule Name"];
+                                var availabilityField = Idf[c.Type].FirstOrDefault(o => string.Equals(o.Name, c.Name, StringComparison.OrdinalIgnoreCase))["Availability Schedule Name"];
                                 // With no availability field, the data stays in the list with no
                                 // flow schedule.
-                                if (availibilityField is null) break;
-                                data.AirloopFlowSchedule = availibilityField;
+                                if (availabilityField is null) break;
+                                data.AirloopFlowSchedule = availabilityField;
                                 break;
                             }
                         }
@@ -225,9 +225,9 @@ namespace WelvaRo.Core.Models.Features.Helpers
                 // the fan's availability schedule is used.
                 if (!string.IsNullOrEmpty(fancoil["Outdoor Air Schedule Name"]))
                 {
-                    var availibleSchedule = Idf[fancoil["Supply Air Fan Object Type"]].First(o => string.Equals(o.Name, fancoil["Supply Air Fan Name"], StringComparison.OrdinalIgnoreCase))["Availability Schedule Name"];
+                    var availabilitySchedule = Idf[fancoil["Supply Air Fan Object Type"]].First(o => string.Equals(o.Name, fancoil["Supply Air Fan Name"], StringComparison.OrdinalIgnoreCase))["Availability Schedule Name"];
                     // Throws if no HVAC zone lists this unit as equipment.
-                    AddOrUpdateSchedule(hvacZone.List.First(x => x.Equipment.Select(e => e.Name).Contains(fancoil.Name)).Name, availibleSchedule);
+                    AddOrUpdateSchedule(hvacZone.List.First(x => x.Equipment.Select(e => e.Name).Contains(fancoil.Name)).Name, availabilitySchedule);
                 }
             }
 
@@ -237,8 +237,8 @@ namespace WelvaRo.Core.Models.Features.Helpers
                 // flows is positive.
                 if (equipment["Cooling Outdoor Air Flow Rate"].Number + equipment["Heating Outdoor Air Flow Rate"].Number + equipment["No Load Outdoor Air Flow Rate"].Number > 0.0)
                 {
-                    var availibleSchedule = Idf[equipment["Supply Air Fan Object Type"]].First(o => string.Equals(o.Name, equipment["Supply Air Fan Name"], StringComparison.OrdinalIgnoreCase))["Availability Schedule Name"];
-                    AddOrUpdateSchedule(hvacZone.List.First(x => x.Equipment.Select(e => e.Name).Contains(equipment.Name)).Name, availibleSchedule);
+                    var availabilitySchedule = Idf[equipment["Supply Air Fan Object Type"]].First(o => string.Equals(o.Name, equipment["Supply Air Fan Name"], StringComparison.OrdinalIgnoreCase))["Availability Schedule Name"];
+                    AddOrUpdateSchedule(hvacZone.List.First(x => x.Equipment.Select(e => e.Name).Contains(equipment.Name)).Name, availabilitySchedule);
                 }
             }
         }
@@ -268,8 +268,8 @@ namespace WelvaRo.Core.Models.Features.Helpers
                 if (double.TryParse(airloopData.AirloopFlow, NumberStyles.Any, CultureInfo.InvariantCulture, out var airloopFlow))
                     airflow = airloopFlow;
 
-                if (double.TryParse(airloopData.MinOutdoorFlow, NumberStyles.Any, CultureInfo.InvariantCulture, out var mimoutflow))
-                    airflow = mimoutflow;
+                if (double.TryParse(airloopData.MinOutdoorFlow, NumberStyles.Any, CultureInfo.InvariantCulture, out var minOutdoorFlow))
+                    airflow = minOutdoorFlow;
 
                 double zoneventilationFlow = 0;
                 double totalSizingOa = 0;
