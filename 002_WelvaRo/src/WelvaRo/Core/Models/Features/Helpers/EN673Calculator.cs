@@ -52,9 +52,9 @@ namespace WelvaRo.Core.Models.Features.Helpers
                 if (idf.IdfClass.EqualsIgnoreCase("WindowMaterial:GasMixture"))
                 {
                     s = idf[1].Number;
-                    var num = idf[2].Value.ToInt();
+                    var numGases = idf[2].Value.ToInt();
                     var index = 3;
-                    for (var k = 0; k < num; k++)
+                    for (var k = 0; k < numGases; k++)
                     {
                         SumaPropiedades(idf[index].Value, idf[index + 1].Number);
                         index += 2;
@@ -136,8 +136,8 @@ namespace WelvaRo.Core.Models.Features.Helpers
                 var glasses = new List<Glass>();
                 var gasSpaces = new List<GasSpace>();
                 var firstGlass = true;
-                var hout = 0.837;
-                var hin = 0.837;
+                var eOut = 0.837;
+                var eIn = 0.837;
                 // Layers alternate glass and gas; any layer of the wrong kind for its position is
                 // skipped.
                 for (var i = 1; i < construction.Count; i++)
@@ -148,11 +148,11 @@ namespace WelvaRo.Core.Models.Features.Helpers
                         if (glass != null)
                         {
                             glasses.Add(new Glass(glass));
-                            hout = glass[11].Number;
-                            hin = glass[12].Number;
+                            eOut = glass[11].Number;
+                            eIn = glass[12].Number;
                             firstGlass = false;
                             //Last gap s.e2
-                            if (gasSpaces.Any()) gasSpaces.Last().e2 = hout;
+                            if (gasSpaces.Any()) gasSpaces.Last().e2 = eOut;
                         }
                     }
                     else
@@ -160,7 +160,7 @@ namespace WelvaRo.Core.Models.Features.Helpers
                         var gasMaterial = allGasMaterials.FirstOrDefault(g => construction[i].Value.EqualsIgnoreCase(g.Name));
                         if (gasMaterial != null)
                         {
-                            gasMaterial.e1 = hin; //Gap1 start with previous glass
+                            gasMaterial.e1 = eIn; //Gap1 start with previous glass
                             gasSpaces.Add(gasMaterial);
                             firstGlass = true;
                         }
