@@ -20,15 +20,15 @@ namespace WelvaRo.Core.Models.Features.Puentes
             var Idf = modelo.Idf;
             // Recrear el material No Mass de la idf
 
-            // eliminar material Material:NoMass como Pear
-            var materialExistente1 = Idf["Material:NoMass"].GetByName("MaterialPuente");
-            if (materialExistente1 != null)
-                Idf.Remove (materialExistente1);
+            // eliminar material Material:NoMass
+            var materialExistente = Idf["Material:NoMass"].GetByName("MaterialPuente");
+            if (materialExistente != null)
+                Idf.Remove (materialExistente);
 
-            // eliminar construccion como Pear3
-            var materialExistente2 = Idf["Construction"].GetByName ("CerramientoPuente");
-            if (materialExistente2 != null)
-                Idf.Remove (materialExistente2);
+            // eliminar construccion
+            var construccionExistente = Idf["Construction"].GetByName ("CerramientoPuente");
+            if (construccionExistente != null)
+                Idf.Remove (construccionExistente);
 
             // Insertar el material Material:NoMass con valores exactos
             Idf
