@@ -132,7 +132,7 @@ namespace WelvaRo.Core.Models.Features.Puentes
         {
             // Obtenemos la zona climática
             var contexto = OBRAVAN.Global.Instance;
-            var sistemaPeatones = Idf.ReadData ("SistemaDimensional");
+            var sistemaDimensional = Idf.ReadData ("SistemaDimensional");
             var zona = contexto.ZonaClimaticaInvierno;
             Dictionary<string, double[]> psisResidencial = new Dictionary<string,double[]>();
             // The index order of each array must match the order of the zone's LongitudPuentes
@@ -207,7 +207,7 @@ namespace WelvaRo.Core.Models.Features.Puentes
                                   0.35
                               });
 
-            if (string.Equals (sistemaPeatones, "1", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals (sistemaDimensional, "1", StringComparison.OrdinalIgnoreCase))
                 return psisOficinas[zona];
 
             return psisResidencial[zona];
