@@ -180,7 +180,7 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
             var volumenTotal = zonas.Sum (z => z.GetVolume (true));
             // The single floor is a square with a side of √(total area), rounded. For example, 400
             // m² gives a 20 × 20 floor.
-            var Suelo = Math.Round ( Math.Sqrt  (areaTotal));
+            var ladoSuelo = Math.Round ( Math.Sqrt  (areaTotal));
             // Borrar todas las zonas existentes
             idf.RemoveAll (o => o.IdfClass.EqualsIgnoreCase("Zone"));
             // Crear una zona con el nombre de la primera que había
@@ -205,7 +205,7 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
             zonas[0][8].Number=volumenTotal;
             zonas[0][9].Number=areaTotal;
             // Push Floor:GroundContact, SingleFloor ,Concrete, termostato, 90 ,180 ,0 ,0 ,0 ,ALSol,ALSol;
-            idf.Load ($"Floor:GroundContact,SingleFloor,Concrete,{zonaUnica},90,180,0,0,0,{Suelo},{Suelo}");
+            idf.Load ($"Floor:GroundContact,SingleFloor,Concrete,{zonaUnica},90,180,0,0,0,{ladoSuelo},{ladoSuelo}");
             // recorrer las superficies
             // Delete all the surfaces that are not floor or exterior walls
             foreach (var Superficie in idf["BuildingSurface:Detailed"])
@@ -256,20 +256,20 @@ namespace WelvaRo.Core.Models.Features.Processing.Referencia.Helpers.Qsol
         internal static HashSet<string> ZonasHabitables (IdfReader idf)
         {
             // obtener los nombres de cada idf contenidodo en 
-            var ReturnValue = idf["ZoneControl:Thermostat"]
+            var habitables = idf["ZoneControl:Thermostat"]
                               .Select (o => o[1].Value)
                               .ToHashSet();
             
             foreach (var Zone in idf["Zone"])
             {
-                if (!ReturnValue.Contains (Zone.Name) &&
+                if (!habitables.Contains (Zone.Name) &&
                     !string.Equals (Zone.ReadData ("Ocupada"), "0", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    ReturnValue.Add (Zone.Name);
+                    habitables.Add (Zone.Name);
                 }
             }
 
-            return ReturnValue;
+            return habitables;
         }
     }
 }
