@@ -23,25 +23,25 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager
                     return;
                 }
 
-                foreach (var aclloop in plantloops.ACSPlantLoops)
+                foreach (var acsLoop in plantloops.ACSPlantLoops)
                 {
                     // Recopilar los sumideros de calor del loop. Por una parte la demanda de ACS y por otra la demanda de calefaccion, pues si el suministro es excedentario se utilizará
                     // para calefacción
-                    EpNet.Results.ResultSet solarAcloop = null;
-                    foreach (var equipment in aclloop.SupplyEquipment)
+                    EpNet.Results.ResultSet produccionSolarLoop = null;
+                    foreach (var equipment in acsLoop.SupplyEquipment)
                     {
                             if (equipment.Type.Equals("SolarCollector:FlatPlate:Water", System.StringComparison.OrdinalIgnoreCase))
                             {
-                                solarAcloop += eso["Solar Collector Heat Transfer Energy"].GetFirstMonthly(c => c.Equals(equipment.Name, System.StringComparison.OrdinalIgnoreCase));
+                                produccionSolarLoop += eso["Solar Collector Heat Transfer Energy"].GetFirstMonthly(c => c.Equals(equipment.Name, System.StringComparison.OrdinalIgnoreCase));
                             }
                     }
 
-                    if (solarAcloop == null)
+                    if (produccionSolarLoop == null)
                         continue;
 
                     ResultSet demandaACSloop = null;
                     bool hayCarga = false;
-                    foreach (var equipment in aclloop.DemandEquipment)
+                    foreach (var equipment in acsLoop.DemandEquipment)
                     {
                         if (equipment.Type.Equals("WaterUse:Connections", System.StringComparison.OrdinalIgnoreCase))
                         {
@@ -58,10 +58,10 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager
                     if (demandaACSloop == null)
                         continue;
 
-                    var sumideroResto = solarAcloop - demandaACSloop;
+                    var sumideroResto = produccionSolarLoop - demandaACSloop;
 
-                    List<double> acsloop = new();
-                    List<double> acspreciado = new();
+                    List<double> sobranteCalefaccion = new();
+                    List<double> solarACSAprovechado = new();
                     // The non-short-circuit & evaluates both sides; surplus goes to heating only
                     // when its annual total is positive and the loop has a heating load.
                     if (sumideroResto.Total() > 0 & hayCarga)// generación que rebasa consumo de acs, se tiene carga de calefacción
@@ -73,19 +73,19 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager
                             // 20.
                             if (sumideroResto[i] > 0)
                             {
-                                acsloop.Add(sumideroResto[i]);
-                                acspreciado.Add(demandaACSloop[i]);
+                                sobranteCalefaccion.Add(sumideroResto[i]);
+                                solarACSAprovechado.Add(demandaACSloop[i]);
                             }
                             else// se consume lo generado en ACS
                             {
-                                acsloop.Add(0);// si no hipotetico sobrante
-                                if (solarAcloop[i] > 0)
+                                sobranteCalefaccion.Add(0);// si no hipotetico sobrante
+                                if (produccionSolarLoop[i] > 0)
                                 {
-                                    acspreciado.Add(solarAcloop[i]);
+                                    solarACSAprovechado.Add(produccionSolarLoop[i]);
                                 }
                                 else
                                 {
-                                    acspreciado.Add(0);
+                                    solarACSAprovechado.Add(0);
                                 }
                             }
                         }
@@ -94,29 +94,29 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.ACS.Manager
                     {
                         for (int i = 0; i < 12; i++)
                         {
-                            acsloop.Add(0);
-                            if (solarAcloop[i] > 0)
+                            sobranteCalefaccion.Add(0);
+                            if (produccionSolarLoop[i] > 0)
                             {
-                                acspreciado.Add(solarAcloop[i]);
+                                solarACSAprovechado.Add(produccionSolarLoop[i]);
                             }
                             else
                             {
-                                acspreciado.Add(0);
+                                solarACSAprovechado.Add(0);
                             }
                         }
                     }
 
-                var solarcalefaccionloop = solarAcloop.Clone().SetReportType("CalefaccionSolar").SetComponent(aclloop.Name);
+                var solarcalefaccionloop = produccionSolarLoop.Clone().SetReportType("CalefaccionSolar").SetComponent(acsLoop.Name);
                 // Both copies of the collector output are overwritten month by month with the
                 // ACS and heating shares.
-                var solarACSloop = solarAcloop.Clone().SetReportType("ACSsolar").SetComponent(aclloop.Name);
+                var solarACSloop = produccionSolarLoop.Clone().SetReportType("ACSsolar").SetComponent(acsLoop.Name);
                 for (int i = 0; i < 12; i++)
                 {
                     // Removes from the facility meter the solar credited to ACS and to the loop's
                     // heating, so what is left is solar not yet assigned.
-                    colectoresPlacaPlanaAguaACS.DataSet[i] -= acspreciado[i] + acsloop[i];
-                    solarcalefaccionloop[i] = acsloop[i];
-                    solarACSloop[i] = acspreciado[i];
+                    colectoresPlacaPlanaAguaACS.DataSet[i] -= solarACSAprovechado[i] + sobranteCalefaccion[i];
+                    solarcalefaccionloop[i] = sobranteCalefaccion[i];
+                    solarACSloop[i] = solarACSAprovechado[i];
                 }
                     eso.Add(solarcalefaccionloop);
                     eso.Add(solarACSloop);
