@@ -21,7 +21,7 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
         {
             // Annual sensible cooling is the numerator here, not total cooling, so the ratio
             // excludes latent load.
-            var effectiveness = recopilador.Eso.Results.Where(r =>
+            var sensibleCooling = recopilador.Eso.Results.Where(r =>
                    r.ReportType.EqualsIgnoreCase("Cooling Coil Sensible Cooling Energy")
                    && r.Frequency == Frequencies.Annual);
 
@@ -47,7 +47,7 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
                     if (!coolingCoil.IdfClass.ContainsIgnoreCase("Coil:Cooling:DX:VariableRefrigerantFlow"))
                     {
                         // With annual frequency, First() on the set takes the single yearly value.
-                        var energia = effectiveness.First(x => x.Component.EqualsIgnoreCase(name)).First();
+                        var energia = sensibleCooling.First(x => x.Component.EqualsIgnoreCase(name)).First();
 
                         var elec = electricity.First(x => x.Component.EqualsIgnoreCase(name)).First();
 
@@ -78,21 +78,21 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
         /// Rated COP times sensible heat ratio, as a percentage; e.g. COP 3.2 and SHR 0.75 give
         /// 240. SSH must contain the coil name, or the indexer throws.
         /// </summary>
-        private static double RtoNomCoolingCoil(IdfObject idf, Dictionary<string, double> SSH)
+        private static double RtoNomCoolingCoil(IdfObject coil, Dictionary<string, double> SSH)
         {
-            string idfClass = idf.IdfClass;
+            string idfClass = coil.IdfClass;
             if (idfClass.EqualsIgnoreCase("Coil:Cooling:DX:SingleSpeed")
              || idfClass.EqualsIgnoreCase("Coil:Cooling:DX:TwoSpeed"))
-                return 100 * idf[4].Number * SSH[idf[0].Value];
+                return 100 * coil[4].Number * SSH[coil[0].Value];
             if (idfClass.EqualsIgnoreCase("Coil:Cooling:DX:TwoStageWithHumidityControlMode"))
             {
                 // The two-stage coil takes its COP from the CoilPerformance object named in field
                 // 9.
-                var coilPerformance = idf.IdfReader["CoilPerformance:DX:Cooling"].First(x => x[0].Value.EqualsIgnoreCase(idf[9].Value));
-                return 100 * coilPerformance[3].Number * SSH[idf[0].Value];
+                var coilPerformance = coil.IdfReader["CoilPerformance:DX:Cooling"].First(x => x[0].Value.EqualsIgnoreCase(coil[9].Value));
+                return 100 * coilPerformance[3].Number * SSH[coil[0].Value];
             }
             if (idfClass.EqualsIgnoreCase("Coil:Cooling:WaterToAirHeatPump:EquationFit"))
-                return 100 * idf[9].Number * SSH[idf[0].Value];
+                return 100 * coil[9].Number * SSH[coil[0].Value];
             return 0;
         }
 
@@ -106,7 +106,7 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
         /// <param name="recopilador"></param>
         internal static void HeatingCoil(RecopiladorDatosSistemas recopilador)
         {
-            var effectiveness = recopilador.Eso.Results.Where(r =>
+            var heatingEnergy = recopilador.Eso.Results.Where(r =>
                 r.ReportType.EqualsIgnoreCase("Heating Coil Heating Energy")
                     && r.Frequency == Frequencies.Monthly);
 
@@ -114,13 +114,13 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
                 r.ReportType.EqualsIgnoreCase("Heating Coil Electricity Energy")
                     && r.Frequency == Frequencies.Monthly);
 
-            foreach (var setpoint in recopilador.Idf.Where(x => x.IdfClass.StartsWithIgnoreCase("Coil:Heating")))
+            foreach (var heatingCoil in recopilador.Idf.Where(x => x.IdfClass.StartsWithIgnoreCase("Coil:Heating")))
             {
-                string name = setpoint[0].Value;
-                if (setpoint.IdfClass.EqualsIgnoreCase("Coil:Heating:DX:SingleSpeed")
-                 || setpoint.IdfClass.StartsWithIgnoreCase("Coil:Heating:WaterToAirHeatPump"))
+                string name = heatingCoil[0].Value;
+                if (heatingCoil.IdfClass.EqualsIgnoreCase("Coil:Heating:DX:SingleSpeed")
+                 || heatingCoil.IdfClass.StartsWithIgnoreCase("Coil:Heating:WaterToAirHeatPump"))
                 {
-                    var energia = effectiveness.First(x => x.Component.EqualsIgnoreCase(name));
+                    var energia = heatingEnergy.First(x => x.Component.EqualsIgnoreCase(name));
 
                     var elec = electricity.First(x => x.Component.EqualsIgnoreCase(name));
                     double electricidadAnual = elec.Total();
@@ -130,16 +130,16 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
                     recopilador.RendimientosEstacionales.Add(name, yield);
                     recopilador.AddMedioambiente(name, elec, energia);
                     // En el caso de bomba de calor de agua RTOnom = RTOest
-                    if (setpoint.IdfClass.ContainsIgnoreCase("parameter"))
+                    if (heatingCoil.IdfClass.ContainsIgnoreCase("parameter"))
                     {
                         recopilador.RendimientosNominales.Add(name, yield);
                     }
                     else
                     {
-                        recopilador.RendimientosNominales.Add(name, 100 * setpoint["Gross Rated Heating COP"].Number);
+                        recopilador.RendimientosNominales.Add(name, 100 * heatingCoil["Gross Rated Heating COP"].Number);
                     }
                 }
-                else if (setpoint.IdfClass.ContainsIgnoreCase("water"))
+                else if (heatingCoil.IdfClass.ContainsIgnoreCase("water"))
                 {
                     recopilador.RendimientosEstacionales.Add(name, 100);
                     recopilador.RendimientosNominales.Add(name, 100);
