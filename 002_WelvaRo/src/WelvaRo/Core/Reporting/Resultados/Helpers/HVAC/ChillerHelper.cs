@@ -57,10 +57,10 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.HVAC
             foreach (var chiller in chillers)
             {
                 var name = chiller[0].Value;
-                var generator = chiller["Generator Heat Source Type"].Value;
+                var heatSourceType = chiller["Generator Heat Source Type"].Value;
                 // Any heat source type other than HotWater is treated as steam.
                 var fuel = "Steam";
-                if (generator.EqualsIgnoreCase("HotWater"))
+                if (heatSourceType.EqualsIgnoreCase("HotWater"))
                     fuel = "Hot Water";
                 var consumption = recopilador.Eso.Results.Where(r => r.ReportType.EqualsIgnoreCase("Chiller Source " + fuel + " Energy") && r.Frequency == Frequencies.RunPeriod && r.Component.EqualsIgnoreCase(name)).First().First();
 
