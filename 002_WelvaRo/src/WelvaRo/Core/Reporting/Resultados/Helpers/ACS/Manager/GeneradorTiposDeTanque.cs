@@ -68,12 +68,12 @@ internal class GeneradorTiposDeTanque
 
     private void ProcesarPlantLoopsNoACS(PlantLoop loop, List<TipoTanque> tiposTanque)
     {
-        var tangeACS = loop.SupplyEquipment.FirstOrDefault(equipment => equipment.EsTanqueAcsOCalefaccion);
-        if (tangeACS == null) return;
+        var tanqueCalefaccion = loop.SupplyEquipment.FirstOrDefault(equipment => equipment.EsTanqueAcsOCalefaccion);
+        if (tanqueCalefaccion == null) return;
 
         tiposTanque.Add(new TipoTanque
         {
-            Nombre = tangeACS.Name, DaCalefaccion = true, DaACS = false
+            Nombre = tanqueCalefaccion.Name, DaCalefaccion = true, DaACS = false
         });
     }
 }
