@@ -37,12 +37,12 @@ public static class UyGCalculator
 
     private static void LeeResultados(Global global, IdfReader idf)
     {
-        var single = new EioReader(global.EioDefaultFile(_tipo)).GetTable("WindowConstruction", "WindowConstruction", "Shadowing");
+        var windowConstructions = new EioReader(global.EioDefaultFile(_tipo)).GetTable("WindowConstruction", "WindowConstruction", "Shadowing");
         var uvalues = new EN673Calculator(idf).Uvalues;
 
-        var fenestrations = single.GetData(0, 4);
-        var gvalue = single.GetData(0, 5);
-        var vt = single.GetData(0, 7);
+        var fenestrations = windowConstructions.GetData(0, 4);
+        var gvalue = windowConstructions.GetData(0, 5);
+        var vt = windowConstructions.GetData(0, 7);
 
         foreach (var construccion in idf["Construction"])
         {
@@ -68,20 +68,20 @@ public static class UyGCalculator
         idfuandg["Version"].First()[0].Value = idf["Version"].First()[0].Value;
 
         List<string> materialNames = new();
-        List<IdfObject> material_glasses = new();
+        List<IdfObject> windowMaterials = new();
         foreach (IdfObject material in idf)
         {
             if (material.IdfClass.StartsWith("WindowMaterial", StringComparison.OrdinalIgnoreCase))
             {
-                material_glasses.Add(material);
+                windowMaterials.Add(material);
                 idfuandg.Add(material);
             }
         }
-        foreach (IdfObject material2 in idf["MaterialProperty:GlazingSpectralData"])
+        foreach (IdfObject spectralData in idf["MaterialProperty:GlazingSpectralData"])
         {
-            idfuandg.Add(material2);
+            idfuandg.Add(spectralData);
         }
-        materialNames = material_glasses.Select(x => x[0].Value).ToList();
+        materialNames = windowMaterials.Select(x => x[0].Value).ToList();
         List<IdfObject> constructionGlasses = new();
         foreach (var construction in idf["Construction"])
         {
