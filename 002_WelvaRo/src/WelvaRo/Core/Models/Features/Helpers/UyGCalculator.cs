@@ -67,7 +67,6 @@ public static class UyGCalculator
 
         idfuandg["Version"].First()[0].Value = idf["Version"].First()[0].Value;
 
-        List<string> materialNames = new();
         List<IdfObject> windowMaterials = new();
         foreach (IdfObject material in idf)
         {
@@ -81,8 +80,7 @@ public static class UyGCalculator
         {
             idfuandg.Add(spectralData);
         }
-        materialNames = windowMaterials.Select(x => x[0].Value).ToList();
-        List<IdfObject> constructionGlasses = new();
+        List<string> materialNames = windowMaterials.Select(x => x[0].Value).ToList();
         foreach (var construction in idf["Construction"])
         {
             foreach (var field in construction.Fields)
@@ -90,7 +88,6 @@ public static class UyGCalculator
                 // Matched ignoring case, like the window test in EN673Calculator.
                 if (materialNames.Contains(field.Value, StringComparer.OrdinalIgnoreCase))
                 {
-                    constructionGlasses.Add(construction);
                     idfuandg.Add(construction);
                     break;
                 }
