@@ -51,7 +51,7 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
 
         internal void GenerarMurosTerreno()
         {
-            var rse = 0.13;
+            var rsi = 0.13;
             var rt = 0.25;
             var sdefined = new HashSet<string>();
             var addClons = new List<Cerramiento>();
@@ -69,11 +69,11 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
                     }
                     else
                     {
-                        // Solves U = 1 / (rse + rt + rvirt) for the virtual layer, so the rebuilt
+                        // Solves U = 1 / (rsi + rt + rvirt) for the virtual layer, so the rebuilt
                         // wall reproduces the computed transmittance; e.g. U = 0.5 gives 2 - 0.13
                         // - 0.25 = 1.62. A U of zero yields infinity and a U above about 2.6
                         // yields a negative resistance.
-                        var rvirt = (1 / (cerramiento.Transmitancia) - rse - rt);
+                        var rvirt = (1 / (cerramiento.Transmitancia) - rsi - rt);
                         _modelo.Idf.Load($"Material:NoMass, RvirtMur_{constructionname},Rough,{rvirt.ToText()}, 0.9, 0.6, 0.6;");
                         sdefined.Add(constructionname);
                         // The clone keeps the original construction under its old name in the
@@ -93,7 +93,7 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
         
         internal void GenerarSolerasObjeto()
         {
-            var rse = 0.17;
+            var rsi = 0.17;
             var rt = 0.25;
             var sdefined = new HashSet<string>();
             foreach (var cerramiento in _modelo.Cerramientos)
@@ -109,9 +109,9 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
                     }
                     else
                     {
-                        // Same inversion as for ground walls but with rse 0.17; e.g. U = 0.4 gives
+                        // Same inversion as for ground walls but with rsi 0.17; e.g. U = 0.4 gives
                         // 2.5 - 0.17 - 0.25 = 2.08.
-                        var rvirt = (1/(cerramiento.Transmitancia) - rse - rt);
+                        var rvirt = (1/(cerramiento.Transmitancia) - rsi - rt);
                         _modelo.Idf.Load($"Material:NoMass, Rvirt_{constructionname},Rough,{rvirt.ToText()}, 0.9, 0.6, 0.6;");
                         sdefined.Add(constructionname);
                         _modelo.Idf.Add(cerramiento.Construccion.Clone());
