@@ -54,7 +54,6 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
             var rsi = 0.13;
             var rt = 0.25;
             var sdefined = new HashSet<string>();
-            var addClons = new List<Cerramiento>();
             foreach (var cerramiento in _modelo.Cerramientos)
             {
                 var constructionname = cerramiento.Construccion[0].Value;
@@ -87,8 +86,6 @@ namespace WelvaRo.Core.Reporting.Modelo.Helpers
                 }
             }
 
-            // addClons is never filled in this method, so this adds nothing to the list.
-            _modelo.Cerramientos.AddRange(addClons);
         }
         
         internal void GenerarSolerasObjeto()
