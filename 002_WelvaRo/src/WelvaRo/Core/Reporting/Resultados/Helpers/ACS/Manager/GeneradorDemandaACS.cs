@@ -45,11 +45,10 @@ internal class GeneradorDemandaACS
         // Annual volume converted to litres per day, assuming the volume is in m³: 36.5 m³ gives
         // 1000 * 36.5 / 365 = 100 l/day.
         Global.Instance.DemandaACSa60C_ldia = 1000 * demandaACSDiaria60 / 365;
-        double consumoAnualSustitucion = 0.0;
         // With no water-use equipment there is no backup boiler and both results are 0, though the
         // daily demand above has already been written.
         if (demandaInsatisfecha == null) return (0, 0);
-        consumoAnualSustitucion = GenerarGeneradoresACSSustitucion(recopilador, demandaInsatisfecha);
+        var consumoAnualSustitucion = GenerarGeneradoresACSSustitucion(recopilador, demandaInsatisfecha);
 
         return (demandaInsatisfecha.Total(), consumoAnualSustitucion);
     }
@@ -59,9 +58,9 @@ internal class GeneradorDemandaACS
     {
         // Rescales the delivered volume to the volume of 60 °C water holding the same heat: 1 m³
         // at 45 °C with 15 °C cold water gives 1 * 30 / 45 ≈ 0.67 m³.
-        var resMedio1 = volumenAguaTotalGrifos * (temperaturaObjetivoGrifos - temperaturaAguaFria) /
+        var volumenA60C = volumenAguaTotalGrifos * (temperaturaObjetivoGrifos - temperaturaAguaFria) /
                         ((-temperaturaAguaFria) + 60);
-        return resMedio1.Total();
+        return volumenA60C.Total();
     }
 
     private ResultSet CalcularDemandaInsatisfechakWh(ResultSet temperaturaRealGrifos, ResultSet volumenAguaTotalGrifos,
@@ -69,11 +68,8 @@ internal class GeneradorDemandaACS
     {
         // Volume times temperature shortfall times 4.17 (kJ per litre and K), then divided by 3.6
         // to reach kWh; 1 m³ short by 5 K gives 1 * 5 * 4.17 / 3.6 ≈ 5.8.
-        var demandaInsatisfecha1 =
-            (volumenAguaTotalGrifos * (temperaturaObjetivoGrifos - temperaturaRealGrifos) *
-             4.17).ToFrequency(Frequencies.Monthly);
-        var demandaInsatisfecha = demandaInsatisfecha1 / 3.6;
-        return demandaInsatisfecha;
+        return (volumenAguaTotalGrifos * (temperaturaObjetivoGrifos - temperaturaRealGrifos) *
+                4.17).ToFrequency(Frequencies.Monthly) / 3.6;
     }
 
     private double GenerarGeneradoresACSSustitucion(RecopiladorDatosSistemas recopilador, ResultSet demandaInsatisfecha)
