@@ -36,7 +36,7 @@ internal class JsonProcessor
     
     private void ProcesarJson(JObject jObject)
     {
-        var NombreNivelesEnergeticos = new Dictionary<string, string>()
+        var NombresServicios = new Dictionary<string, string>()
         {
             { "CAL", "Calefacción" },
             { "REF", "Refrigeración" },
@@ -49,14 +49,14 @@ internal class JsonProcessor
             { "NDEF", "Otros" }
         };
 
-        var jObjectBalanceEPriEP = (JObject)jObject["balance"]["used_EPB_byuse"];
+        var jObjectBalanceEFinalPorServicio = (JObject)jObject["balance"]["used_EPB_byuse"];
         EFinalPorServicio = new Dictionary<string, double>();
 
-        foreach (var item in jObjectBalanceEPriEP)
+        foreach (var item in jObjectBalanceEFinalPorServicio)
         {
             // A service key missing from this table throws KeyNotFoundException, and Add throws on
             // a repeated service name.
-            EFinalPorServicio.Add(NombreNivelesEnergeticos[item.Key], (double)item.Value);
+            EFinalPorServicio.Add(NombresServicios[item.Key], (double)item.Value);
         }
 
         //Balance Energia
@@ -90,17 +90,17 @@ internal class JsonProcessor
 
         foreach (var item in jObjectFactoresConversion.ToList())
         {
-            JObject obj = (JObject)item;
+            JObject factor = (JObject)item;
             // Factors whose destination is A_RED are left out of the list.
-            if (string.Equals((string)obj["dest"], "A_RED", StringComparison.OrdinalIgnoreCase)) continue;
+            if (string.Equals((string)factor["dest"], "A_RED", StringComparison.OrdinalIgnoreCase)) continue;
 
             Energia energia = new Energia
             {
-                Carrier = (string)obj["carrier"],
-                Source = (string)obj["source"],
-                Ren = (double)obj["ren"],
-                NRen = (double)obj["nren"],
-                CO2 = (double)obj["co2"]
+                Carrier = (string)factor["carrier"],
+                Source = (string)factor["source"],
+                Ren = (double)factor["ren"],
+                NRen = (double)factor["nren"],
+                CO2 = (double)factor["co2"]
             };
 
             FactoresConversion.Add(energia);
