@@ -42,12 +42,12 @@ namespace WelvaRo.Core.Reporting.Resultados.Helpers.Results
         /// Loads one variable per distinct fuel found in the class; if no object of that class
         /// exists, nothing is added.
         /// </summary>
-        private static void AddAnnualFuel(string component, string result, int field)
+        private static void AddAnnualFuel(string idfClass, string result, int field)
         {
             List<string> fuelTypes = new List<string>();
-            foreach (var coil in Idf.Where(x => x.IdfClass.EqualsIgnoreCase(component)))
+            foreach (var idfObject in Idf.Where(x => x.IdfClass.EqualsIgnoreCase(idfClass)))
             {
-                fuelTypes.Add(coil[field].Value);
+                fuelTypes.Add(idfObject[field].Value);
             }
             // Distinct is case-sensitive, so "Gas" and "gas" would each add a variable.
             foreach (var fuel in fuelTypes.Distinct())
