@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using OBRAVAN;
 using WelvaRo.Core.Reporting.CTE.Tablas;
-using System.Threading.Tasks;
 using WelvaRo.Core.Properties;
 using Informes;
 using Informes.Xml;
