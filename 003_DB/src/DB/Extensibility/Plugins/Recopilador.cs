@@ -133,13 +133,13 @@ namespace DB.Extensibility.Plugins
 
 
 
-                    // Multiplies IDF zone fields 9 and 6. The product divides the pillar term and
-                    // scales lighting.
-                    double perimeter = IdfZona[9].Number * IdfZona[6].Number;
+                    // Floor area (Zone field 9) times multiplier (field 6). It divides the volume for
+                    // the pillar height and scales lighting.
+                    double superficie = IdfZona[9].Number * IdfZona[6].Number;
 
                     // The zero guard stops a division by zero. Zones with a zero product get no
                     // pillar length.
-                    double colisPerimeter = (perimeter > 0 ? IdfZona[8].Number * (IdfZona[6].Number) / perimeter : 0) * nPilar;
+                    double colisPerimeter = (superficie > 0 ? IdfZona[8].Number * (IdfZona[6].Number) / superficie : 0) * nPilar;
 
 
 
@@ -261,9 +261,9 @@ namespace DB.Extensibility.Plugins
                     //Calculus lighting intensity
 
                     double vEEI = GetTagValue(objectTag, "VEEI").ToNumber();
-                    // VEEI times the field product times illuminance, divided by 100. For example,
+                    // VEEI times the floor area times illuminance, divided by 100. For example,
                     // 3 × 50 × 400 / 100 gives 600.
-                    IdfZona.WriteData("RLight", ((vEEI * perimeter * ef) / 100).ToText());
+                    IdfZona.WriteData("RLight", ((vEEI * superficie * ef) / 100).ToText());
                     IdfZona.WriteData("VEEI", vEEI.ToText());
                     IdfZona.WriteData("Iluminancia", ef.ToText());
                    
