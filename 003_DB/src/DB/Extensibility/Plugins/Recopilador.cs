@@ -139,7 +139,7 @@ namespace DB.Extensibility.Plugins
 
                     // The zero guard stops a division by zero. Zones with a zero product get no
                     // pillar length.
-                    double colisPerimeter = (superficie > 0 ? IdfZona[8].Number * (IdfZona[6].Number) / superficie : 0) * nPilar;
+                    double longitudPilares = (superficie > 0 ? IdfZona[8].Number * (IdfZona[6].Number) / superficie : 0) * nPilar;
 
 
 
@@ -166,7 +166,7 @@ namespace DB.Extensibility.Plugins
 
                         PuenteZona.WallCillLength,
 
-                        colisPerimeter,
+                        longitudPilares,
 
                         PuenteZona.WallGroundFloorLength
 
@@ -203,7 +203,7 @@ namespace DB.Extensibility.Plugins
 
 
                     // In this list the pillar slot holds psiPilar rather than a length, unlike
-                    // lengthsToWrite, which uses colisPerimeter.
+                    // lengthsToWrite, which uses longitudPilares.
                     List<double> converseLength = new List<double>()
 
                     {
