@@ -353,9 +353,9 @@ namespace DB.Extensibility.Plugins
 
             {
 
-                var claseVentana = ventana.GetAttribute("SSEPObjectNameInOP");
+                var nombresIdf = ventana.GetAttribute("SSEPObjectNameInOP");
 
-                if (claseVentana == "")
+                if (nombresIdf == "")
 
                 {
 
@@ -368,13 +368,13 @@ namespace DB.Extensibility.Plugins
                 // One opening can map to several comma-separated IDF fenestration objects. Each of
                 // them gets the same ClaseVent from the opening's tag. Names not in the IDF, as for
                 // zones outside the running scenario, are skipped.
-                string[] clasesVentanaLst = claseVentana.Split(',');
+                string[] listaNombresIdf = nombresIdf.Split(',');
 
-                foreach (string claseVentanaLocal in clasesVentanaLst)
+                foreach (string nombreIdf in listaNombresIdf)
 
                 {
 
-                    var idfVentana = GetByName(idfVentanas, claseVentanaLocal.Trim());
+                    var idfVentana = GetByName(idfVentanas, nombreIdf.Trim());
 
                     idfVentana?.WriteData("ClaseVent", GetTagValue(ventana.GetAttribute("ObjectTag"), "ClaseVent"));
 
