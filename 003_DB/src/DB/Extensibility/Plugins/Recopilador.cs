@@ -254,7 +254,7 @@ namespace DB.Extensibility.Plugins
 
                     // Get lighting level from zone attributes
 
-                    double ef = (double)Zona.GetAttribute("TargetIlluminance1").ToNumber();
+                    double iluminancia = Zona.GetAttribute("TargetIlluminance1").ToNumber();
 
 
 
@@ -263,9 +263,9 @@ namespace DB.Extensibility.Plugins
                     double vEEI = GetTagValue(objectTag, "VEEI").ToNumber();
                     // VEEI times the floor area times illuminance, divided by 100. For example,
                     // 3 × 50 × 400 / 100 gives 600.
-                    IdfZona.WriteData("RLight", ((vEEI * superficie * ef) / 100).ToText());
+                    IdfZona.WriteData("RLight", ((vEEI * superficie * iluminancia) / 100).ToText());
                     IdfZona.WriteData("VEEI", vEEI.ToText());
-                    IdfZona.WriteData("Iluminancia", ef.ToText());
+                    IdfZona.WriteData("Iluminancia", iluminancia.ToText());
                    
 
 
