@@ -121,7 +121,7 @@ namespace DB.Extensibility.Plugins
 
                     // A value starting with "S" (any case, leading blanks ignored) selects the
                     // stored MC lengths instead of the live ones.
-                    bool isPsiRmLongVert = psiRMLong.Trim().StartsWith("S", StringComparison.OrdinalIgnoreCase);
+                    bool usarLongitudesMC = psiRMLong.Trim().StartsWith("S", StringComparison.OrdinalIgnoreCase);
 
                     // EsqEnt is a percentage. For example, 25 gives 0.25, so a wall-wall length of
                     // 40 splits into 30 and 10.
@@ -143,7 +143,7 @@ namespace DB.Extensibility.Plugins
 
 
 
-                    // The order must match psiMapping and converseLength item by item. Wall-wall
+                    // The order must match psiMapping and longitudesMC item by item. Wall-wall
                     // appears twice, as the (1-esqEnt) and esqEnt parts, and both parts share one
                     // psi value.
                     List<double> lengthsToWrite = new List<double>()
@@ -204,7 +204,7 @@ namespace DB.Extensibility.Plugins
 
                     // In this list the pillar slot holds psiPilar rather than a length, unlike
                     // lengthsToWrite, which uses longitudPilares.
-                    List<double> converseLength = new List<double>()
+                    List<double> longitudesMC = new List<double>()
 
                     {
 
@@ -234,7 +234,7 @@ namespace DB.Extensibility.Plugins
 
                     // Both lists hold ten comma-separated values in the same positions as
                     // PsiPuentes.
-                    string puente = string.Join(",", isPsiRmLongVert ? converseLength.Select(l => l.ToText()) : lengthsToWrite.Select(l => l.ToText()));
+                    string puente = string.Join(",", usarLongitudesMC ? longitudesMC.Select(l => l.ToText()) : lengthsToWrite.Select(l => l.ToText()));
 
                     string psipuente = string.Join(",", psiMapping.Select(p => p.ToText()));
 
