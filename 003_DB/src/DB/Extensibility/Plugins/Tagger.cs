@@ -413,18 +413,18 @@ namespace DB.Extensibility.Plugins
 
         private void Run()
         {
-            IdfReader r = new IdfReader(ApiEnvironment.EnergyPlusInputIdfPath);
+            IdfReader idf = new IdfReader(ApiEnvironment.EnergyPlusInputIdfPath);
 
-            _recopilador.Recopilar(r, ActiveBuilding, ApiEnvironment);          
+            _recopilador.Recopilar(idf, ActiveBuilding, ApiEnvironment);          
 
-            r.WriteData("hash", "0", true);
+            idf.WriteData("hash", "0", true);
             // The hash is set to "0" before GenerateHmacSignature is called, so the signature is
             // never taken over a hash left from an earlier signing; the result then replaces the
             // placeholder. Keep Recopilar before both steps so its changes are covered by the
             // signature.
-            r.WriteData("hash", r.GenerateHmacSignature("SyraTix CTE", false, true), false);
+            idf.WriteData("hash", idf.GenerateHmacSignature("SyraTix CTE", false, true), false);
 
-            r.Save(true);
+            idf.Save(true);
         }
 
         #region INotifyPropertyChanged Members
