@@ -229,23 +229,23 @@ namespace DB.Extensibility.Plugins
             // the reset values stay.
             if (objectTag != "UNKNOWN")
             {
-                var tag = objectTag.Split(';');
-                foreach (string st in tag)
+                var entries = objectTag.Split(';');
+                foreach (string entry in entries)
                 {
 
-                    var tagValue = st.Split('=');
+                    var keyValuePair = entry.Split('=');
                     // Entries with no '=' or more than one are skipped. Names match
                     // case-insensitively and unknown names are ignored. For example "A=1;b=2;x"
                     // sets A to "1" and b to "2".
-                    if (tagValue.Length == 2)
+                    if (keyValuePair.Length == 2)
                     {
-                        Tag t = _tags.FirstOrDefault(s => s.TagName.Equals(tagValue[0], StringComparison.OrdinalIgnoreCase));
+                        Tag t = _tags.FirstOrDefault(s => s.TagName.Equals(keyValuePair[0], StringComparison.OrdinalIgnoreCase));
                         if (t != null)
                         {
-                            string newValue = tagValue[1];
+                            string newValue = keyValuePair[1];
                             if (t.Value != newValue)
                             {
-                                t.Value = tagValue[1];
+                                t.Value = keyValuePair[1];
                             }
                         }
                     }
