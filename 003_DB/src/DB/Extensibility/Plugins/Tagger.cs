@@ -104,13 +104,11 @@ namespace DB.Extensibility.Plugins
         {
             get
             {
-                StringBuilder sb = new StringBuilder();
                 // Entries are separated by '*', '>' marks the nesting depth and the text after the
                 // comma is the key passed to Config. Both export entries exist, and
                 // IsMenuItemVisible shows only one, which makes them act as a single checkbox. The
                 // top entry's key matches no case in Config, so pressing it does nothing.
-                sb.Append("*>SyraTix CTE,nohacernada*>>Asignar parámetro CTE,Ecotagear*>>Cargar Longitud Puentes,CargarLongitudPuentes*>>[ ] Exportar IDF para CTE,ActivarCertificacion*>>[X] Exportar IDF para CTE,DesactivarCertificacion");
-                return sb.ToString();
+                return "*>SyraTix CTE,nohacernada*>>Asignar parámetro CTE,Ecotagear*>>Cargar Longitud Puentes,CargarLongitudPuentes*>>[ ] Exportar IDF para CTE,ActivarCertificacion*>>[X] Exportar IDF para CTE,DesactivarCertificacion";
             }
         }
 
