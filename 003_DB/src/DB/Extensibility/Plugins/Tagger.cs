@@ -223,7 +223,7 @@ namespace DB.Extensibility.Plugins
             }
 
 
-            // "UNKNOWN" is what the shown code treats as an absent attribute: no tag stored, so
+            // "UNKNOWN" is what GetAttribute returns for an absent attribute: no tag stored, so
             // the reset values stay.
             if (objectTag != "UNKNOWN")
             {
