@@ -1,18 +1,18 @@
 internal class IddField
 {
 	public string Text { get { return text; } set { text = value; } }
-	internal bool IsAutoSize { get { return isAutoSize; } set { isAutoSize = value; } }
+	internal bool IsAlphanumeric { get { return isAlphanumeric; } set { isAlphanumeric = value; } }
 
 	string text;
-	bool isAutoSize;
+	bool isAlphanumeric;
 
 	internal IddField() { }
 	/// <summary>
 	/// The flag is set from whether the field is alphanumeric rather than numeric.
 	/// </summary>
-	internal IddField(string newItem, bool required)
+	internal IddField(string newItem, bool isAlphanumeric)
 	{
 		Text = newItem;
-		IsAutoSize = required;
+		IsAlphanumeric = isAlphanumeric;
 	}
 }
