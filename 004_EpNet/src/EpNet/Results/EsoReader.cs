@@ -304,17 +304,17 @@ namespace EpNet.Results
                 {
                     break;
                 }
-                int num1 = 0;
+                int recordCode = 0;
                 int index = 0;
-                int startNum1 = 0;
-                // Parses the record code before the first comma. A line with no comma leaves num1
+                int fieldStart = 0;
+                // Parses the record code before the first comma. A line with no comma leaves recordCode
                 // at 0.
                 for (int i = 0; i < line.Length; i++)
                 {
                     if (line[i] == SEPARATOR)
                     {
-                        num1 = int.Parse(line.Substring(startNum1, i - startNum1), CultureInfo.InvariantCulture);
-                        startNum1 = i + 1;
+                        recordCode = int.Parse(line.Substring(fieldStart, i - fieldStart), CultureInfo.InvariantCulture);
+                        fieldStart = i + 1;
                         break;
                     }
                 }
@@ -324,20 +324,20 @@ namespace EpNet.Results
                     // Codes 1 to 5 are environment and period-start records; any other code below
                     // 6 is read as a run-period start. Codes from 6 up are data lines for
                     // dictionary ids.
-                    if (num1 < 6)
+                    if (recordCode < 6)
                     {
                         index = 1;
                         // Nine slots with slot 0 left empty, so envParams[n] lines up with the
                         // n-th field after the code. Up to eight fields are split out, and
                         // whatever follows is kept as one trailing field.
                         string[] envParams = new string[9];
-                        for (int i = startNum1; i < line.Length; i++)
+                        for (int i = fieldStart; i < line.Length; i++)
                         {
                             if (line[i] == SEPARATOR)
                             {
-                                envParams[index] = line.Substring(startNum1, i - startNum1);
+                                envParams[index] = line.Substring(fieldStart, i - fieldStart);
                                 index += 1;
-                                startNum1 = i + 1;
+                                fieldStart = i + 1;
                                 if (index > 7)
                                 {
                                     break;
@@ -347,9 +347,9 @@ namespace EpNet.Results
                         // Stores the field after the last separator that was read. If the line has
                         // more than eight fields, this slot keeps the rest of the line, separators
                         // included.
-                        envParams[index] = line.Substring(startNum1, line.Length - startNum1);
+                        envParams[index] = line.Substring(fieldStart, line.Length - fieldStart);
                         
-                        switch (num1)
+                        switch (recordCode)
                         {
                             case 1:
                                 environment = envParams[1];
@@ -450,46 +450,46 @@ namespace EpNet.Results
                                 break;
                         }
                     }
-                    else if (resultDefinitions_.ContainsKey(num1))
+                    else if (resultDefinitions_.ContainsKey(recordCode))
                     {
                         ResultSet resultSet;
                         // A new series is created on the first value seen for an id in this
                         // environment. It takes the date, frequency and step from the period
                         // record that came just before it.
-                        if (!ResultSets.ContainsKey(environmentOffset + num1))
+                        if (!ResultSets.ContainsKey(environmentOffset + recordCode))
                         {
                             // The dictionary entry serves as a template. Each environment gets its
                             // own cloned descriptor, so setting Environment or StartTime here does
                             // not touch the shared definition.
-                            ResultDescriptor resultDescriptor = resultDefinitions_[num1].Clone("", "", "");
+                            ResultDescriptor resultDescriptor = resultDefinitions_[recordCode].Clone("", "", "");
                             resultDescriptor.Environment = environment;
-                            resultDescriptor.Id = num1;
+                            resultDescriptor.Id = recordCode;
                             resultDescriptor.StartTime = startDate;
                             resultDescriptor.Frequency = frequency;
                             resultDescriptor.TimeStep = timeStep;
-                            this.ResultDescriptors_.Add(environmentOffset + num1, resultDescriptor);
+                            this.ResultDescriptors_.Add(environmentOffset + recordCode, resultDescriptor);
                             resultSet = new ResultSet(resultDescriptor);
-                            ResultSets.Add(environmentOffset + num1, resultSet);
+                            ResultSets.Add(environmentOffset + recordCode, resultSet);
                         }
                         else
                         {
-                            resultSet = ResultSets[environmentOffset + num1];
+                            resultSet = ResultSets[environmentOffset + recordCode];
                         }
                         // Only the first value after the id is stored. Any further fields on the
                         // line, if present, are not read.
                         bool done = false;
-                        for (int i = startNum1; i < line.Length; i++)
+                        for (int i = fieldStart; i < line.Length; i++)
                         {
                             if (line[i] == SEPARATOR)
                             {
-                                resultSet.Add(double.Parse(line.Substring(startNum1, i - startNum1), CultureInfo.InvariantCulture));
+                                resultSet.Add(double.Parse(line.Substring(fieldStart, i - fieldStart), CultureInfo.InvariantCulture));
                                 done = true;
                                 break;
                             }
                         }
                         if (!done)
                         {
-                            resultSet.Add(double.Parse(line.Substring(startNum1, line.Length - startNum1), CultureInfo.InvariantCulture));
+                            resultSet.Add(double.Parse(line.Substring(fieldStart, line.Length - fieldStart), CultureInfo.InvariantCulture));
                         }
                     }
                 }
@@ -497,7 +497,7 @@ namespace EpNet.Results
                 {
                     dataSection = true;
                 }
-                else if (num1 > 6)
+                else if (recordCode > 6)
                 {
                     // Text after '!' is dropped, and the unit is taken from the last bracketed
                     // part before it. A line without '[' makes leftSquare -1, and the Substring
