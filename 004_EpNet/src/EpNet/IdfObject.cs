@@ -525,9 +525,7 @@ namespace EpNet
         /// </remarks>
         public bool EqualsParameters(IdfObject other)
         {
-            // This local hides the field. Below, _allFields means the other object's values and
-            // this._allFields means this object's.
-            var _allFields = other._allFields;
+            var otherFields = other._allFields;
             if (Count != other.Count)
             {
                 return false;
@@ -535,9 +533,9 @@ namespace EpNet
 
             // Starting at position 2 skips both the class name and Name, so objects of different
             // classes or names can match.
-            for (var i = 2; i < this._allFields.Count; i++)
+            for (var i = 2; i < _allFields.Count; i++)
             {
-                if (!this._allFields[i].Equals(_allFields[i], StringComparison.OrdinalIgnoreCase))
+                if (!_allFields[i].Equals(otherFields[i], StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
