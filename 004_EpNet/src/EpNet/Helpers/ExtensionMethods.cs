@@ -34,7 +34,7 @@ namespace EpNet.Helpers
             //If it is Schedule:Year
             if (string.Equals(idfSchedule.IdfClass, "Schedule:Year", StringComparison.OrdinalIgnoreCase))
             {
-                SchuduleYear(idfSchedule, newName);
+                InvertScheduleYear(idfSchedule, newName);
             }
         }
 
@@ -69,7 +69,7 @@ namespace EpNet.Helpers
             schedule.IdfReader.Add(invertSchedule);
         }
 
-        private static void SchuduleYear(IdfObject schedule, string newName)
+        private static void InvertScheduleYear(IdfObject schedule, string newName)
         {
             IdfReader idfReader = schedule.IdfReader;
 
