@@ -1366,26 +1366,26 @@ namespace EpNet.Helpers
                 var flowPerPerson = zoneOAObject[2].Number;
 
                 var zoneArea = idfReader["Zone"].First(a => string.Equals(a.Name, zoneName, StringComparison.OrdinalIgnoreCase)).GetArea(false);
-                var peopleObject1 = idfReader["People"].FirstOrDefault(a => string.Equals(a[1].Value, zoneName, StringComparison.OrdinalIgnoreCase));
+                var peopleObject = idfReader["People"].FirstOrDefault(a => string.Equals(a[1].Value, zoneName, StringComparison.OrdinalIgnoreCase));
                 double peopleFlow;
-                if (peopleObject1 == null)
+                if (peopleObject == null)
                 {
                     peopleFlow = 0;
                 }
                 else
                 {
-                    var method = peopleObject1[3].Value.ToLower();
+                    var method = peopleObject[3].Value.ToLower();
                     if (string.Equals(method, "people/area", StringComparison.OrdinalIgnoreCase))
                     {
-                        peopleFlow = peopleObject1[5].Number * zoneArea * flowPerPerson;
+                        peopleFlow = peopleObject[5].Number * zoneArea * flowPerPerson;
                     }
                     else if (string.Equals(method, "area/person", StringComparison.OrdinalIgnoreCase))
                     {
-                        peopleFlow = zoneArea * flowPerPerson / peopleObject1[6].Number;
+                        peopleFlow = zoneArea * flowPerPerson / peopleObject[6].Number;
                     }
                     else
                     {
-                        peopleFlow = peopleObject1[4].Number * flowPerPerson;
+                        peopleFlow = peopleObject[4].Number * flowPerPerson;
                     }
                 }
 
