@@ -984,7 +984,7 @@ namespace EpNet.Helpers
             {
                 var multiplier = includeMultiplier ? idfObject[7].Number : 1; //"Multipliers" field
                 //Get area of the hole
-                var frameArea = 0d;
+                var dividerArea = 0d;
                 if (!string.Equals(idfObject[6].Value, "", StringComparison.OrdinalIgnoreCase) && idfObject[8].Number == 4) //supposing it is a window, then go find a "WindowProperty:FrameAndDivider"
                 {
                     var frameAndDiv = idfObject.IdfReader["WindowProperty:FrameAndDivider"].FirstOrDefault(a => string.Equals(a.Name, idfObject[6].Value, StringComparison.OrdinalIgnoreCase));
@@ -995,10 +995,10 @@ namespace EpNet.Helpers
                         var numberOfDivider = frameAndDiv[10].Number;
                         // Divider area is (divider width * width + divider height * height) *
                         // number of dividers, with fields 11, 12 and 10.
-                        frameArea = (dividerWidth * geom.Width() + dividerHeight * geom.Height()) * numberOfDivider;
+                        dividerArea = (dividerWidth * geom.Width() + dividerHeight * geom.Height()) * numberOfDivider;
                     }
                 }
-                return Math.Round(multiplier * frameArea, 2);
+                return Math.Round(multiplier * dividerArea, 2);
             }
             return 0;
         }
