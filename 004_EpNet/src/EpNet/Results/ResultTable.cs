@@ -238,20 +238,20 @@ namespace EpNet.Results
             {
                 return false;
             }
-            var val = table.Rows;
-            if (Rows.Count != val.Count)
+            var otherRows = table.Rows;
+            if (Rows.Count != otherRows.Count)
             {
                 return false;
             }
             for (int i = 0; i < Rows.Count; i++)
             {
-                if (Rows[i].Count != val[i].Count)
+                if (Rows[i].Count != otherRows[i].Count)
                 {
                     return false;
                 }
                 for (int j = 0; j < Rows[i].Count; j++)
                 {
-                    if (!string.Equals(Rows[i][j], val[i][j], StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(Rows[i][j], otherRows[i][j], StringComparison.OrdinalIgnoreCase))
                     {
                         return false;
                     }
