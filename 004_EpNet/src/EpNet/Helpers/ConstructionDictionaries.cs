@@ -106,9 +106,9 @@ namespace EpNet.Helpers
 
         private void ConstructionResistance_Get()
         {
-            var ResistanceMap = new Dictionary<string, double>();
-            var InsulationResistanceMap = new Dictionary<string, double>();
-            var resistanceMap = this.MaterialResistance;
+            var resistanceMap = new Dictionary<string, double>();
+            var insulationResistanceMap = new Dictionary<string, double>();
+            var materialResistanceMap = this.MaterialResistance;
 
             var constructionObjectList = this.idfReader["Construction"];
 
@@ -128,7 +128,7 @@ namespace EpNet.Helpers
                 {
                     double resistance;
 
-                    if (resistanceMap.TryGetValue(constructionObject[i].Value,
+                    if (materialResistanceMap.TryGetValue(constructionObject[i].Value,
                                                            out resistance)
                         ) resistanceList.Add(resistance);
                 }
@@ -136,8 +136,8 @@ namespace EpNet.Helpers
                 // Constructions with no known layer are left out of both maps entirely.
                 if (resistanceList.Count != 0)
                 {
-                    ResistanceMap[constructionObject.Name] = resistanceList.Sum();
-                    InsulationResistanceMap[constructionObject.Name] = resistanceList.Max();
+                    resistanceMap[constructionObject.Name] = resistanceList.Sum();
+                    insulationResistanceMap[constructionObject.Name] = resistanceList.Max();
                 }
             }
 
@@ -149,11 +149,11 @@ namespace EpNet.Helpers
                 // instead of being skipped.
                 for (int i = 6; i < constructionObject.Count; i++)
                 {
-                    resistanceList.Add(resistanceMap[constructionObject[i].Value]);
+                    resistanceList.Add(materialResistanceMap[constructionObject[i].Value]);
                 }
 
-                ResistanceMap[constructionObject.Name] = resistanceList.Sum();
-                InsulationResistanceMap[constructionObject.Name] = resistanceList.Max();
+                resistanceMap[constructionObject.Name] = resistanceList.Sum();
+                insulationResistanceMap[constructionObject.Name] = resistanceList.Max();
             }
 
             foreach (var constructionObject in groundFConstructionObjectList)
@@ -177,12 +177,12 @@ namespace EpNet.Helpers
                 }
                 resistance = resistanceTmp;
 
-                ResistanceMap[constructionObject.Name] = resistance;
-                InsulationResistanceMap[constructionObject.Name] = resistance;
+                resistanceMap[constructionObject.Name] = resistance;
+                insulationResistanceMap[constructionObject.Name] = resistance;
 
             }
-            this.ConstructionResistance = ResistanceMap;
-            this.ConstructionInsulationResistance = InsulationResistanceMap;
+            this.ConstructionResistance = resistanceMap;
+            this.ConstructionInsulationResistance = insulationResistanceMap;
         }
     }
 }
