@@ -159,7 +159,6 @@ namespace EpNet.Helpers
             foreach (var constructionObject in groundFConstructionObjectList)
             {
                 double resistance;
-                double resistanceTmp;
                 double coef = constructionObject[1].Number;
                 double area = constructionObject[2].Number;
                 double perm = constructionObject[3].Number;
@@ -167,15 +166,14 @@ namespace EpNet.Helpers
                 {
                     // A zero value in field 3 would divide by zero, so a fixed resistance of 177
                     // is used instead.
-                    resistanceTmp = 177;
+                    resistance = 177;
                 }
                 else
                 {
                     // R = field 2 / (field 1 * field 3); for example, 100 / (0.5 * 40) = 5. The
                     // same value is stored as the insulation resistance.
-                    resistanceTmp = area / (coef * perm);
+                    resistance = area / (coef * perm);
                 }
-                resistance = resistanceTmp;
 
                 resistanceMap[constructionObject.Name] = resistance;
                 insulationResistanceMap[constructionObject.Name] = resistance;
