@@ -13,7 +13,7 @@ namespace EpNet.Results
             var lines = File.ReadLines(file).ToList();
             // The last two lines are dropped unparsed. The invariant list separator is a comma.
             var full = lines.Take(lines.Count - 2).Select(a => a.Split(new[] { CultureInfo.InvariantCulture.TextInfo.ListSeparator[0] })).ToList();
-            var headers = full.First().Select(a => (string) a).ToList();
+            var headers = full.First().ToList();
 
             Dictionary<string, List<double>> result = new Dictionary<string, List<double>>(StringComparer.OrdinalIgnoreCase);
 
