@@ -101,14 +101,14 @@ namespace EpNet.Psychrometrics {
         /// -------------------------------------------
 		public static double RhovFnTdbWPb(double Tdb, double W, double P) {
 			W = Math.Max(W, 0.00001d);
-			return W * P / ((461.52) * (Tdb + 273.15) * (W + 0.62198));
+			return W * P / ((461.52) * (Tdb + KelvinOffset) * (W + 0.62198));
 		}
 
 		/// -------------------------------------------
 		/// RhoAirFnPbTdbW  density of moist air in kg/m3
         /// -------------------------------------------
 		public static double RhoAirFnPbTdbW(double pb, double tdb, double dw) {
-			return pb / (287.0 * (tdb + 273.15) * (1.0 + 1.6077687 * Math.Max(dw, 0.00001d)));
+			return pb / (287.0 * (tdb + KelvinOffset) * (1.0 + 1.6077687 * Math.Max(dw, 0.00001d)));
 		}
 
 		/// -------------------------------------------
