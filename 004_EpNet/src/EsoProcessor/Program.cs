@@ -46,11 +46,11 @@ namespace EsoProcessor
             }
             else if(string.Equals(calculation_type, "by block", StringComparison.OrdinalIgnoreCase) || string.Equals(calculation_type, "by zone", StringComparison.OrdinalIgnoreCase))
             {
-                ProccessBlockTransformation(transformation);
+                ProcessBlockTransformation(transformation);
             }
             else
             {
-                ProccessOtherTransformation(transformation);
+                ProcessOtherTransformation(transformation);
             }
         }
 
@@ -155,7 +155,7 @@ namespace EsoProcessor
             if (transformation.GreaterOrEqual != double.MinValue || transformation.LowerOrEqual != double.MaxValue)
             {
                 // For "filtered" the multiplier is passed into FilterData, and
-                // ProccessOtherTransformation then skips its own scaling to avoid applying it
+                // ProcessOtherTransformation then skips its own scaling to avoid applying it
                 // twice.
                 if(transformation.CalculationType.EqualsIgnoreCase("filtered"))
                 {
@@ -173,7 +173,7 @@ namespace EsoProcessor
 
         #region Block processing
 
-        private void ProccessBlockTransformation(Transform transformation)
+        private void ProcessBlockTransformation(Transform transformation)
         {            
             // "by zone" groups on full zone names; "by block" groups on the text before the first
             // ':' of the first zone field, so "B1:Office" and "B1:Store" form block "B1".
@@ -316,7 +316,7 @@ namespace EsoProcessor
 
         #region Other, single component/report_type processing
 
-        private void ProccessOtherTransformation(Transform transformation)
+        private void ProcessOtherTransformation(Transform transformation)
         {
             List<ResultSet> new_results = new List<ResultSet>();
             foreach (Frequencies frequency in ((Frequencies[])Enum.GetValues(typeof(Frequencies))).Distinct().Reverse())
