@@ -52,15 +52,15 @@ namespace EpNet.Results
         /// </summary>
         private Dictionary<string, List<ResultSet>> newResultsAll = new Dictionary<string, List<ResultSet>>(StringComparer.OrdinalIgnoreCase) {{"new",new List<ResultSet>() } };
 
-        private void AllNewResults(string a, ResultSet b)
+        private void AllNewResults(string resultGroup, ResultSet result)
         {
             List<ResultSet> results;
-            if (!newResultsAll.TryGetValue(a, out results))
+            if (!newResultsAll.TryGetValue(resultGroup, out results))
             {
                 results = new List<ResultSet>();
-                newResultsAll[a] = results;
+                newResultsAll[resultGroup] = results;
             }
-            results.Add(b);
+            results.Add(result);
         }
 
         /// <summary>
