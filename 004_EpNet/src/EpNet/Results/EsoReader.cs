@@ -573,13 +573,13 @@ namespace EpNet.Results
         {
             // Only groups named in resultName are moved into the "new" list before saving; the
             // "new" group is already there. Calling this twice adds those results again.
-            foreach(var kk in newResultsAll)
+            foreach(var group in newResultsAll)
             {
-                if (resultName.Contains(kk.Key) && !string.Equals(kk.Key, "new", StringComparison.OrdinalIgnoreCase))
+                if (resultName.Contains(group.Key) && !string.Equals(group.Key, "new", StringComparison.OrdinalIgnoreCase))
                 {
-                    foreach(var k2 in kk.Value)
+                    foreach(var result in group.Value)
                     {
-                        NewResults(k2);
+                        NewResults(result);
                     }
                 }
             }
