@@ -382,8 +382,8 @@ namespace EpNet.Results
                                 // Fields 6 and 7 hold the start and end minute of the interval.
                                 // Their difference is the step, for example 0 and 15 give 15
                                 // minutes, or 0 and 60 give hourly.
-                                double tempD = double.Parse(envParams[6], CultureInfo.InvariantCulture);
-                                timeStep = double.Parse(envParams[7], CultureInfo.InvariantCulture) - tempD;
+                                double startMinute = double.Parse(envParams[6], CultureInfo.InvariantCulture);
+                                timeStep = double.Parse(envParams[7], CultureInfo.InvariantCulture) - startMinute;
                                 // The year 2002 is fixed for every record. The hour field counts 1
                                 // to 24, so 1 is subtracted to get a valid DateTime hour.
                                 startDate = new DateTime(2002,
