@@ -441,15 +441,15 @@ namespace EpNet
         {
             get
             {
-                var dsbPath = "";
+                var dsbFileName = "";
                 foreach (var preComment in this.First().PreComments)
                 {
                     if (preComment.Contains("! Source file: "))
                     {
-                        dsbPath = Path.GetFileName(preComment.Replace("! Source file: ", ""));
+                        dsbFileName = Path.GetFileName(preComment.Replace("! Source file: ", ""));
                     }
                 }
-                return dsbPath;
+                return dsbFileName;
             }
         }
 
