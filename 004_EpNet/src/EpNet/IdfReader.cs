@@ -101,9 +101,8 @@ namespace EpNet
 
         public IdfReader(string idfFile)
         {
-            var iddPath = EnergyPlusPath;
             // Throws when Energy+.idd is missing, even if idfFile exists.
-            if (!File.Exists(iddPath + "Energy+.idd"))
+            if (!File.Exists(EnergyPlusPath + "Energy+.idd"))
                 throw new FileNotFoundException();
 
             Load(idfFile);
@@ -371,8 +370,7 @@ namespace EpNet
             get
             {
                 // Class names must match exactly, including case.
-                var result = this.Where(o => o.IdfClass == idfClass).ToList();
-                return result;
+                return this.Where(o => o.IdfClass == idfClass).ToList();
             }
         }
 
@@ -383,8 +381,7 @@ namespace EpNet
                 // Repeated class names in the request are harmless.
                 var idfClassesSet = new HashSet<string>(idfClasses);
 
-                var result = this.Where(o => idfClassesSet.Contains(o.IdfClass)).ToList();
-                return result;
+                return this.Where(o => idfClassesSet.Contains(o.IdfClass)).ToList();
             }
         }
 
