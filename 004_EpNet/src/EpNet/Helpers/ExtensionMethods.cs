@@ -782,7 +782,7 @@ namespace EpNet.Helpers
         [EqualityMember]
         public static Geometry CreateGeometry(this IdfObject idfObject)
         {
-            // Both arrays are matched by position with each other and with the loop bound of 8.
+            // Both arrays are matched by position with each other.
             string[] idfClasses = {"BuildingSurface:Detailed", "Wall:Detailed", "RoofCeiling:Detailed", "Floor:Detailed", "FenestrationSurface:Detailed", "Shading:Site:Detailed", "Shading:Building:Detailed", "Shading:Zone:Detailed" };
 
             // The field index where the first vertex X sits for each class. For
@@ -790,7 +790,7 @@ namespace EpNet.Helpers
             int[] fieldsToSkip = {10, 9, 9, 9, 9, 3, 3, 4 };
             var fieldsToSkipCount = 0;
             var found = false;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < idfClasses.Length; i++)
             {
                 if (string.Equals(idfObject.IdfClass, idfClasses[i], StringComparison.OrdinalIgnoreCase))
                 {
