@@ -111,7 +111,7 @@ namespace EpNet.Results
 
         private string UnitDefinitions { get; set; } = "";
 
-        private string OldDefinitions { get; set; } = "";
+        private string EsoPath { get; set; } = "";
         #endregion
 
         #region Constructors
@@ -122,7 +122,7 @@ namespace EpNet.Results
         /// <param name="eso">The path to an eso file.</param>
         public EsoReader(string eso)
         {
-            OldDefinitions = eso;
+            EsoPath = eso;
             envStats_ = new Dictionary<string, FrequencyTally>();
             newEnvironmentStats_ = new Dictionary<string, FrequencyTally>();
             AddEsoFile(eso);
@@ -560,7 +560,7 @@ namespace EpNet.Results
         /// <param name="newResultsOnly">Save the new results only, used to save memory when creataing large result files</param>
         public void Save(bool newResultsOnly=false)
         {
-            Save(OldDefinitions, newResultsOnly, true);
+            Save(EsoPath, newResultsOnly, true);
             
         }
 
@@ -599,7 +599,7 @@ namespace EpNet.Results
             // A relative path resolves against the folder of the first file read.
             if (!Path.IsPathRooted(esoFilePath))
             {
-                esoFilePath = Path.Combine(Path.GetDirectoryName(OldDefinitions), esoFilePath);
+                esoFilePath = Path.Combine(Path.GetDirectoryName(EsoPath), esoFilePath);
             }
 
             if (EsoProcessorLines.Count > 0)
@@ -1199,7 +1199,7 @@ namespace EpNet.Results
         {
             // Processing needs an in.idf next to the first file read. Without it, the queued lines
             // are silently skipped.
-            string idf = Path.Combine(Path.GetDirectoryName(OldDefinitions), "in.idf");
+            string idf = Path.Combine(Path.GetDirectoryName(EsoPath), "in.idf");
             if (!File.Exists(idf))
             {
                 return;
