@@ -506,23 +506,23 @@ namespace EpNet.Results
                     string[] parts = definition.Split(',');
                     string code = parts[0];
                     string item = parts[2];
-                    int lastComa = definition.LastIndexOf(',');
+                    int lastComma = definition.LastIndexOf(',');
                     int leftSquare = definition.IndexOf('[');
-                    string pre = definition.Substring(lastComa + 1, leftSquare - lastComa - 1).Trim();
+                    string reportType = definition.Substring(lastComma + 1, leftSquare - lastComma - 1).Trim();
                     string unit;
                     // With exactly three fields there is no separate key field, so the item is
                     // taken from the name itself. If the name has two '#' signs the middle part is
                     // used; otherwise the whole name is the item.
                     if (parts.Length == 3)
                     {
-                        string[] deets = pre.Split('#');
-                        if (deets.Length == 3)
+                        string[] reportTypeParts = reportType.Split('#');
+                        if (reportTypeParts.Length == 3)
                         {
-                            item = deets[1];
+                            item = reportTypeParts[1];
                         }
                         else
                         {
-                            item = pre;
+                            item = reportType;
                         }
                     }
 
@@ -530,7 +530,7 @@ namespace EpNet.Results
                     int resultId = int.Parse(code.Trim(), CultureInfo.InvariantCulture);
                     // resultDefinitions_ is never reset between files, so a second file that
                     // repeats an id replaces its definition for the data that follows.
-                    resultDefinitions_[resultId] = new ResultDescriptor(pre.Trim(), item.Trim(), unit.Trim(), this);
+                    resultDefinitions_[resultId] = new ResultDescriptor(reportType.Trim(), item.Trim(), unit.Trim(), this);
                 }
             }
 
