@@ -622,18 +622,18 @@ namespace EpNet.Results
                     nr.ReportType = nr.ReportType.TrimStart();
                 }
             }
-            IEnumerable<ResultSet> files;
+            IEnumerable<ResultSet> resultsToSave;
             if (newResultsOnly)
             {
-                files = newResults;
+                resultsToSave = newResults;
             }
             else
             {
-                files = this.OldResults.Concat(newResults);
+                resultsToSave = this.OldResults.Concat(newResults);
             }
             
             // Returns before the output file is opened, so an existing file is left as it was.
-            if (files.Count() == 0)
+            if (resultsToSave.Count() == 0)
             {
                 return;
             }
@@ -665,7 +665,7 @@ namespace EpNet.Results
             {
                 environmentStats = newEnvironmentStats_;
             }
-            int result_count = 0;
+            int recordsWritten = 0;
             TextWriter esoFile = new StreamWriter(esoFilePath, false, Encoding.UTF8);
             var startDates = new Dictionary<string, DateTime>();
             var endDates = new Dictionary<string, DateTime>();
@@ -680,7 +680,7 @@ namespace EpNet.Results
 
             foreach (string environment in Environments)
             {
-                var rs = files.FirstOrDefault(cp => string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase));
+                var rs = resultsToSave.FirstOrDefault(cp => string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase));
                 if (rs == null)
                 {
                     continue;
@@ -689,11 +689,11 @@ namespace EpNet.Results
                 DateTime start = rs.ResultDescriptor.StartTime;
                 startDates.Add(environment, start);
 
-                var files_cp = files.Where(cp => string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase));
+                var environmentResults = resultsToSave.Where(cp => string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase));
                 ResultSet resultSet=null;
                 foreach (var freq in new[] { Frequencies.Timestep, Frequencies.Hourly, Frequencies.Daily, Frequencies.Monthly, Frequencies.RunPeriod })
                 {
-                    resultSet = files_cp.FirstOrDefault(cp => cp.Frequency == freq);
+                    resultSet = environmentResults.FirstOrDefault(cp => cp.Frequency == freq);
                     if (resultSet != null)
                     {
                         break;
@@ -713,28 +713,28 @@ namespace EpNet.Results
                 var defTimeStep = 60.0;
                 if (environmentStats[environment].TimestepCount > 0)
                 {
-                    defTimeStep = files.First(cp => string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase) && cp.Frequency == Frequencies.Timestep).ResultDescriptor.TimeStep;
-                    timeStepResults.Add(environment, files.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Timestep && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
+                    defTimeStep = resultsToSave.First(cp => string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase) && cp.Frequency == Frequencies.Timestep).ResultDescriptor.TimeStep;
+                    timeStepResults.Add(environment, resultsToSave.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Timestep && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
                 }
 
                 if (environmentStats[environment].HourlyCount > 0)
                 {
-                    hourResults.Add(environment, files.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Hourly && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
+                    hourResults.Add(environment, resultsToSave.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Hourly && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
                 }
 
                 if (environmentStats[environment].DailyCount > 0)
                 {
-                    dayResults.Add(environment, files.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Daily && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
+                    dayResults.Add(environment, resultsToSave.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Daily && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
                 }
 
                 if (environmentStats[environment].MonthlyCount > 0)
                 {
-                    monthResults.Add(environment, files.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Monthly && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
+                    monthResults.Add(environment, resultsToSave.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.Monthly && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
                 }
 
                 if (environmentStats[environment].RunPeriodCount > 0)
                 {
-                    runResults.Add(environment, files.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.RunPeriod && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
+                    runResults.Add(environment, resultsToSave.Where(cp => cp.ResultDescriptor.Frequency == Frequencies.RunPeriod && string.Equals(cp.ResultDescriptor.Environment, environment, StringComparison.OrdinalIgnoreCase)).ToList());
                 }
                 
 
@@ -751,7 +751,7 @@ namespace EpNet.Results
 
             var resultIDs = new List<int>();
             // Get the unique results
-            foreach (ResultSet result in files)
+            foreach (ResultSet result in resultsToSave)
             {
                 // A dictionary line is written once per id, even when the id occurs in several
                 // environments.
@@ -798,7 +798,7 @@ namespace EpNet.Results
                             foreach (ResultSet result in timeStepResults[environment])
                             {
                                 esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[timeStepCount].ToString(CultureInfo.InvariantCulture));
-                                result_count++;
+                                recordsWritten++;
                             }
                             timeStepCount++;
                         }
@@ -810,7 +810,7 @@ namespace EpNet.Results
                             foreach (ResultSet result in hourResults[environment])
                             {
                                 esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[hourCount].ToString(CultureInfo.InvariantCulture));
-                                result_count++;
+                                recordsWritten++;
                             }
                             hourCount++;
                         }
@@ -821,7 +821,7 @@ namespace EpNet.Results
                             foreach (ResultSet result in dayResults[environment])
                             {
                                 esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[dayCount].ToString(CultureInfo.InvariantCulture));
-                                result_count++;
+                                recordsWritten++;
                             }
                             dayCount++;
                         }
@@ -843,7 +843,7 @@ namespace EpNet.Results
                             foreach (ResultSet result in monthResults[environment])
                             {
                                 esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[monthCount].ToString(CultureInfo.InvariantCulture));
-                                result_count++;
+                                recordsWritten++;
                             }
                             monthCount++;
                         }
@@ -856,14 +856,14 @@ namespace EpNet.Results
                         foreach (ResultSet result in runResults[environment])
                         {
                             esoFile.WriteLine(result.ResultDescriptor.Id + "," + result[0].ToString(CultureInfo.InvariantCulture));
-                            result_count++;
+                            recordsWritten++;
                         }
                     }
                 }
             }
             esoFile.WriteLine("End of Data");
             // The total counts value lines only, not the header and period records.
-            esoFile.Write(" Number of Records Written=         " + result_count);
+            esoFile.Write(" Number of Records Written=         " + recordsWritten);
             esoFile.Close();
         }
 
