@@ -77,12 +77,12 @@ namespace EpNet.Results
             // list are lost.
             get
             {
-                List<ResultSet> a;
-                if (!newResultsAll.TryGetValue("new",out a))
+                List<ResultSet> results;
+                if (!newResultsAll.TryGetValue("new",out results))
                 {
                     return new List<ResultSet>();
                 }
-                return a;
+                return results;
             }
         }
 
@@ -876,10 +876,10 @@ namespace EpNet.Results
         public bool TryGet(string component, string reportType, out ResultSet result)
         {
             result = null;
-            var a = Results.FirstOrDefault(cp => cp.Match(component, reportType));
-            if (a != null)
+            var found = Results.FirstOrDefault(cp => cp.Match(component, reportType));
+            if (found != null)
             {
-                result = a;
+                result = found;
                 return true;
             }
             return false;
@@ -888,10 +888,10 @@ namespace EpNet.Results
         public bool TryGet(string component, string reportType, Frequencies frequency, out ResultSet result)
         {
             result = null;
-            var a = Results.FirstOrDefault(cp => cp.Match(component, reportType, frequency));
-            if (a != null)
+            var found = Results.FirstOrDefault(cp => cp.Match(component, reportType, frequency));
+            if (found != null)
             {
-                result = a;
+                result = found;
                 return true;
             }
             return false;
@@ -900,10 +900,10 @@ namespace EpNet.Results
         public bool TryGet(Func<ResultSet, bool> conditions, out ResultSet result)
         {
             result = null;
-            var a = Results.FirstOrDefault(cp => conditions(cp));
-            if (a != null)
+            var found = Results.FirstOrDefault(cp => conditions(cp));
+            if (found != null)
             {
-                result = a;
+                result = found;
                 return true;
             }
             return false;
@@ -1011,15 +1011,15 @@ namespace EpNet.Results
             );
         }
         
-        private static bool MatchItem(string rs, HashSet<string> include, HashSet<string> exclude,HashSet<string> anyMatch, List<Regex> includeWc, List<Regex> excludeWc,List<Regex> anyMatchWc)
+        private static bool MatchItem(string reportType, HashSet<string> include, HashSet<string> exclude,HashSet<string> anyMatch, List<Regex> includeWc, List<Regex> excludeWc,List<Regex> anyMatchWc)
         {
             // Exclusion overrides everything
-            if (exclude.Contains(rs))
+            if (exclude.Contains(reportType))
             {
                 return false;
             }
 
-            if (excludeWc.Any(cp => cp.IsMatch(rs)))
+            if (excludeWc.Any(cp => cp.IsMatch(reportType)))
             {
                 return false;
             }
@@ -1038,13 +1038,13 @@ namespace EpNet.Results
             // Test exact match
             if (hasIncludeFilters)
             {
-                if (include.Count > 0 && !include.Contains(rs))
+                if (include.Count > 0 && !include.Contains(reportType))
                 {
                     includeResult = false;
                 }
 
                 // Text wildcard match
-                if (includeWc.Count > 0 && !includeWc.All(r => r.IsMatch(rs)))
+                if (includeWc.Count > 0 && !includeWc.All(r => r.IsMatch(reportType)))
                 {
                     includeResult = false;
                 }
@@ -1055,13 +1055,13 @@ namespace EpNet.Results
             if (hasAnyFilters)
             {
                 // Test exact match
-                if (anyMatch.Count > 0 && anyMatch.Contains(rs))
+                if (anyMatch.Count > 0 && anyMatch.Contains(reportType))
                 {
                     anyMatchResult = true;
                 }
 
                 // Text wildcard match
-                if (!anyMatchResult && anyMatchWc.Count > 0 && anyMatchWc.Any(r => r.IsMatch(rs)))
+                if (!anyMatchResult && anyMatchWc.Count > 0 && anyMatchWc.Any(r => r.IsMatch(reportType)))
                 {
                     anyMatchResult = true;
                 }
