@@ -37,42 +37,42 @@ namespace EpNet.Results {
 		public ResultTable GetTable(string title, string subtitle = null, string stopTitle = "") {
 			if (this._file == null) { throw new FileNotFoundException(); }
 
-			var Data = new ResultTable { }; // strings to return
+			var table = new ResultTable { }; // strings to return
 			bool started = false;
 			bool recording = false;
 			if (subtitle == null) {
 				subtitle = title;
 			}
 
-			foreach (var aline in File.ReadLines(_file)) {
+			foreach (var line in File.ReadLines(_file)) {
 				// Every later header matching title replaces Header, so when no stop line ends the
 				// scan, rows from several same-titled tables collect under the last header.
-				if (aline.Trim().StartsWith("! <" + title, StringComparison.OrdinalIgnoreCase)) {
+				if (line.Trim().StartsWith("! <" + title, StringComparison.OrdinalIgnoreCase)) {
 					// get the header row
-					Data.Header = aline.Split(',').Select(a => a.Trim()).Skip(1).ToList();
+					table.Header = line.Split(',').Select(a => a.Trim()).Skip(1).ToList();
 					started = true;
 				}
 				if (started) {
 					// Before started is set no line is tested, so data rows that precede the
 					// header are ignored. The header line itself is also tested, which matters
 					// when subtitle begins with "! <".
-					if (aline.Trim().StartsWith(subtitle ?? "", StringComparison.OrdinalIgnoreCase)) {
+					if (line.Trim().StartsWith(subtitle ?? "", StringComparison.OrdinalIgnoreCase)) {
 						// get the data row
-						Data.Rows.Add(aline.Split(',').Select(a => a.Trim()).Skip(1).ToList());
+						table.Rows.Add(line.Split(',').Select(a => a.Trim()).Skip(1).ToList());
 						recording = true;
 					}
 					// With the default empty stopTitle, any line starting with "! <" after the
 					// first data row ends the scan, the next table's header included; nothing
 					// stops before any row has been recorded.
-					if (recording && aline.Trim().StartsWith("! <" + stopTitle, StringComparison.OrdinalIgnoreCase)) {
+					if (recording && line.Trim().StartsWith("! <" + stopTitle, StringComparison.OrdinalIgnoreCase)) {
 						// Found the end
-						return Data;
+						return table;
 					}
 				}
 			}
 			// A header with no data rows is reported as null, not as an empty table.
-			if (Data.Rows.Count <= 0) { return null; } // Data is empty - return null
-			return Data;
+			if (table.Rows.Count <= 0) { return null; } // table is empty - return null
+			return table;
 		}
 	}
 }
