@@ -113,31 +113,31 @@ namespace EpNet.Results
         public override string ToString()
         {
             string format = string.Empty;
-            string DictItems = string.Empty;
-            // DictItems is the number of values each record has at this frequency; a frequency
-            // with no case here leaves format and DictItems empty, giving lines such as "7,,Name
+            string itemCount = string.Empty;
+            // itemCount is the number of values each record has at this frequency; a frequency
+            // with no case here leaves format and itemCount empty, giving lines such as "7,,Name
             // [J] !".
             switch (this.Frequency)
             {
                 case Frequencies.Monthly:
                     format = "Monthly [Value,Min,Day,Hour,Minute,Max,Day,Hour,Minute]";
-                    DictItems = "9";
+                    itemCount = "9";
                     break;
                 case Frequencies.Daily:
                     format = "Daily [Value,Min,Hour,Minute,Max,Hour,Minute]";
-                    DictItems = "7";
+                    itemCount = "7";
                     break;
                 case Frequencies.Hourly:
                     format = "Hourly";
-                    DictItems = "1";
+                    itemCount = "1";
                     break;
                 case Frequencies.Timestep:
                     format = "TimeStep";
-                    DictItems = "1";
+                    itemCount = "1";
                     break;
                 case Frequencies.RunPeriod:
                     format = "RunPeriod [Value,Min,Month,Day,Hour,Minute,Max,Month,Day,Hour,Minute]";
-                    DictItems = "11";
+                    itemCount = "11";
                     break;
             }
 
@@ -148,12 +148,12 @@ namespace EpNet.Results
             {
                 // Layout is Id, item count, report name, units in brackets, then the frequency
                 // text after "!".
-                return string.Format("{0},{1},{2} [{3}] !{4}", new object[] { this.Id,DictItems, this.ReportType, this.Units, format });
+                return string.Format("{0},{1},{2} [{3}] !{4}", new object[] { this.Id,itemCount, this.ReportType, this.Units, format });
 
             }
             else
             {
-                return string.Format("{0},{1},{2},{3} [{4}] !{5}", new object[] { this.Id,DictItems, this.Component, this.ReportType, this.Units, format });
+                return string.Format("{0},{1},{2},{3} [{4}] !{5}", new object[] { this.Id,itemCount, this.Component, this.ReportType, this.Units, format });
             }
         }
     }
