@@ -27,21 +27,21 @@ namespace EsoProcessor
 				return false;
 			}
 
-			var arr = line.Split(new char[]{','}).Select(a => a.Trim()).ToArray();
-			if(!ValidCalculationTypes.ContainsIgnoreCase(arr[0]) || !ValidNormalizations.ContainsIgnoreCase(arr[1]))
+			var columns = line.Split(new char[]{','}).Select(a => a.Trim()).ToArray();
+			if(!ValidCalculationTypes.ContainsIgnoreCase(columns[0]) || !ValidNormalizations.ContainsIgnoreCase(columns[1]))
 			{
 				return false;
 			}
 
 			double multiplier;
-			if(!Double.TryParse(arr[8], CultureInfo.InvariantCulture, out multiplier))
+			if(!Double.TryParse(columns[8], CultureInfo.InvariantCulture, out multiplier))
 			{
 				// A blank or unparsable multiplier leaves values unscaled.
 				multiplier = 1;
 			}
 
 			double greaterThan;
-			if(!Double.TryParse(arr[6], CultureInfo.InvariantCulture, out greaterThan))
+			if(!Double.TryParse(columns[6], CultureInfo.InvariantCulture, out greaterThan))
 			{
 				// A blank or unparsable lower limit becomes the widest bound, so it filters
 				// nothing.
@@ -49,14 +49,14 @@ namespace EsoProcessor
 			}
 
 			double lowerThan;
-			if(!Double.TryParse(arr[7], CultureInfo.InvariantCulture, out lowerThan))
+			if(!Double.TryParse(columns[7], CultureInfo.InvariantCulture, out lowerThan))
 			{
 				// A blank or unparsable upper limit becomes the widest bound, so it filters
 				// nothing.
 				lowerThan = Double.MaxValue;
 			}
 
-			if(!ValidFrequencies.ContainsIgnoreCase(arr[9]))
+			if(!ValidFrequencies.ContainsIgnoreCase(columns[9]))
 				return false;
 
 			// Columns are calculation, normalization, contains, not-contains, new report type, new
@@ -65,18 +65,18 @@ namespace EsoProcessor
 			// is never empty.
 			result = new Transform
 			{
-				CalculationType = arr[0],
-				NormalizeBy = arr[1],
-				ReportTypes = arr.Skip(11).Where(a => !String.IsNullOrWhiteSpace(a)),
-				Contains = arr[2],
-				NotContains = !"".Equals(arr[3], StringComparison.OrdinalIgnoreCase) ? arr[3] : "ñ&ñ",
-				NewAreaName = arr[5],
-				NewReportType = arr[4],
+				CalculationType = columns[0],
+				NormalizeBy = columns[1],
+				ReportTypes = columns.Skip(11).Where(a => !String.IsNullOrWhiteSpace(a)),
+				Contains = columns[2],
+				NotContains = !"".Equals(columns[3], StringComparison.OrdinalIgnoreCase) ? columns[3] : "ñ&ñ",
+				NewAreaName = columns[5],
+				NewReportType = columns[4],
 				GreaterOrEqual = greaterThan,
 				LowerOrEqual = lowerThan,
 				Multiplier = multiplier,
-				Frequency = arr[9],
-				Units = arr[10]
+				Frequency = columns[9],
+				Units = columns[10]
 			};
 
 			return true;
