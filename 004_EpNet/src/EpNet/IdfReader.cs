@@ -186,7 +186,7 @@ namespace EpNet
         {
             using (tr)
             {
-                bool multiLine = true;
+                bool objectClosed = true;
 
                 var idf = new IdfObject();
                 var comments = new List<string>();
@@ -201,9 +201,9 @@ namespace EpNet
                         continue;
                     }
 
-                    // multiLine is true between objects. Only there do '!' lines collect as
+                    // objectClosed is true between objects. Only there do '!' lines collect as
                     // pre-comments. Inside an object they go through ProcessObject.
-                    if (multiLine)
+                    if (objectClosed)
                     {
                         if (line.StartsWith("!"))
                         {
@@ -213,16 +213,16 @@ namespace EpNet
 
                         // An object's pre-comments are the '!' lines read since the previous
                         // object closed.
-                        multiLine = ProcessObject(line, idf);
+                        objectClosed = ProcessObject(line, idf);
                         idf.PreComments = comments;
                         comments = new List<string>();
                     }
                     else
                     {
-                        multiLine = ProcessObject(line, idf);
+                        objectClosed = ProcessObject(line, idf);
                     }
 
-                    if (multiLine)
+                    if (objectClosed)
                     {
                         Add(idf);
                         idf = new IdfObject();
