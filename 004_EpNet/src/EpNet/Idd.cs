@@ -54,63 +54,63 @@ namespace EpNet
             // Object names are matched case-insensitively in every lookup below.
             Index = new Dictionary<string, List<IddField>>(StringComparer.OrdinalIgnoreCase);
 
-            using (TextReader IddReader = new StreamReader(IddPath, Encoding.UTF8))
+            using (TextReader reader = new StreamReader(IddPath, Encoding.UTF8))
             {
-                List<IddField> TempList = null;
-                string TempKey = string.Empty;
-                while (IddReader.Peek() != -1)
+                List<IddField> classFields = null;
+                string className = string.Empty;
+                while (reader.Peek() != -1)
                 {
                     // Trimmed first so that comment and property lines indented in the file are
                     // recognised by their leading character.
-                    string IddLine = IddReader.ReadLine()?.Trim();
-                    if (IddLine.StartsWith("!", StringComparison.OrdinalIgnoreCase) || IddLine.StartsWith("\\", StringComparison.OrdinalIgnoreCase) || IddLine.Length < 1)
+                    string line = reader.ReadLine()?.Trim();
+                    if (line.StartsWith("!", StringComparison.OrdinalIgnoreCase) || line.StartsWith("\\", StringComparison.OrdinalIgnoreCase) || line.Length < 1)
                         continue;
                     // Drops a trailing comment so the anchored class-name pattern can match, e.g.
                     // "Version, ! note" becomes "Version,".
-                    if (IddLine.Contains('!'))
-                        IddLine = IddLine.Split('!')[0].Trim();
-                    Match mtch = ClassNameRegex.Match(IddLine);
-                    if (mtch.Success)
+                    if (line.Contains('!'))
+                        line = line.Split('!')[0].Trim();
+                    Match match = ClassNameRegex.Match(line);
+                    if (match.Success)
                     {
                         // Every field line that follows is added to this list until the next
                         // object name line.
-                        TempKey = mtch.Groups[1].Value;
-                        TempList = new List<IddField>();
+                        className = match.Groups[1].Value;
+                        classFields = new List<IddField>();
                         // An object is indexed only when its terminating ";" is seen; Add throws
                         // on a second object with the same name.
-                        if (string.Equals(mtch.Groups[2].Value, ";", StringComparison.OrdinalIgnoreCase))
-                            Index.Add(TempKey, TempList);
+                        if (string.Equals(match.Groups[2].Value, ";", StringComparison.OrdinalIgnoreCase))
+                            Index.Add(className, classFields);
                         continue;
                     }
 
-                    mtch = FieldRegex.Match(IddLine);
-                    if (!mtch.Success)
+                    match = FieldRegex.Match(line);
+                    if (!match.Success)
                     {
                         // Rewrites this note so the extra-fields pattern below also picks up lines
                         // carrying it.
-                        IddLine = IddLine.Replace("note For Week", "note fields as indicated");
+                        line = line.Replace("note For Week", "note fields as indicated");
 
-                        mtch = ExtraFieldsRegex.Match(IddLine);
-                        if (!mtch.Success)
+                        match = ExtraFieldsRegex.Match(line);
+                        if (!match.Success)
                             continue;
                         // Each trimmed entry keeps its leading letter; Substring(1) drops it, so "A5"
                         // yields "ExtraFields 5" and a leading "A" marks it alphanumeric.
-                        var fields = mtch.Groups[1].Value.Split(',', StringSplitOptions.TrimEntries);
+                        var fields = match.Groups[1].Value.Split(',', StringSplitOptions.TrimEntries);
                         foreach (var field in fields)
-                            TempList?.Add(new IddField("ExtraFields " + field.Substring(1),
+                            classFields?.Add(new IddField("ExtraFields " + field.Substring(1),
                                 field.StartsWith("A",
                                     StringComparison.OrdinalIgnoreCase)));
-                        if (string.Equals(mtch.Groups[2].Value, ";", StringComparison.OrdinalIgnoreCase))
-                            Index.Add(TempKey, TempList);
+                        if (string.Equals(match.Groups[2].Value, ";", StringComparison.OrdinalIgnoreCase))
+                            Index.Add(className, classFields);
                         continue;
                     }
                     // The second argument is true for alphanumeric ("A") fields and false for
                     // numeric ("N") ones.
-                    TempList?.Add(new IddField(mtch.Groups[3].Value,
-                        string.Equals(mtch.Groups[1].Value, "A", StringComparison.OrdinalIgnoreCase)));
+                    classFields?.Add(new IddField(match.Groups[3].Value,
+                        string.Equals(match.Groups[1].Value, "A", StringComparison.OrdinalIgnoreCase)));
 
-                    if (string.Equals(mtch.Groups[2].Value, ";", StringComparison.OrdinalIgnoreCase))
-                        Index.Add(TempKey, TempList);
+                    if (string.Equals(match.Groups[2].Value, ";", StringComparison.OrdinalIgnoreCase))
+                        Index.Add(className, classFields);
                 }
             }
             isLoaded = true;
