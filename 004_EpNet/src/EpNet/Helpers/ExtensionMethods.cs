@@ -208,23 +208,23 @@ namespace EpNet.Helpers
                 var nodeName = airloop[7].Value;
                 // Links the loop to its return path by matching AirLoopHVAC field 7 against
                 // ReturnPath field 1.
-                var returnNodes = returnPaths.FirstOrDefault(a => string.Equals(a[1].Value, nodeName, StringComparison.OrdinalIgnoreCase));
-                if (returnNodes != null)
+                var returnPath = returnPaths.FirstOrDefault(a => string.Equals(a[1].Value, nodeName, StringComparison.OrdinalIgnoreCase));
+                if (returnPath != null)
                 {
                     // The return path lists component type and name pairs, so the name is read at
                     // i + 1.
-                    for (int i = 0; i < returnNodes.Count; i++)
+                    for (int i = 0; i < returnPath.Count; i++)
                     {
-                        if (string.Equals(returnNodes[i].Value, "AirLoopHVAC:ReturnPlenum", StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(returnPath[i].Value, "AirLoopHVAC:ReturnPlenum", StringComparison.OrdinalIgnoreCase))
                         {
-                            var returnPlenum = idf["AirLoopHVAC:ReturnPlenum"].GetByName(returnNodes[i + 1].Value);
+                            var returnPlenum = idf["AirLoopHVAC:ReturnPlenum"].GetByName(returnPath[i + 1].Value);
                             // The plenum's induced node names start at field 5 and the mixer's at
                             // field 2. These are zone return nodes, not zone names.
                             result.Add(airloop.Name, returnPlenum.Fields.Skip(5).Select(a => a.Value).ToList());
                         }
-                        else if (returnNodes[i] == "AirLoopHVAC:ZoneMixer")
+                        else if (returnPath[i] == "AirLoopHVAC:ZoneMixer")
                         {
-                            var mixer = idf["AirLoopHVAC:ZoneMixer"].GetByName(returnNodes[i + 1].Value);
+                            var mixer = idf["AirLoopHVAC:ZoneMixer"].GetByName(returnPath[i + 1].Value);
                             result.Add(airloop.Name, mixer.Fields.Skip(2).Select(a => a.Value).ToList());
                         }
                     }
@@ -236,11 +236,11 @@ namespace EpNet.Helpers
             foreach (var airLoop in result)
             {
                 var zones = new List<string>();
-                foreach (var zone in airLoop.Value)
+                foreach (var returnNode in airLoop.Value)
                 {
                     // Turns each return node into a zone name through the EquipmentConnections
                     // object whose field 5 holds that node. First throws if no connection matches.
-                    zones.Add(zoneEquipmentConnections.First(a => string.Equals(a[5].Value, zone, StringComparison.OrdinalIgnoreCase))[0].Value);
+                    zones.Add(zoneEquipmentConnections.First(a => string.Equals(a[5].Value, returnNode, StringComparison.OrdinalIgnoreCase))[0].Value);
                 }
                 zoneResult.Add(airLoop.Key, zones);
             }
