@@ -175,18 +175,18 @@ namespace EpNet.Psychrometrics {
 				TWB = TDB;
 			}
 
-			const double minHumRatio = 0.0001;
+			const double minRelativeHumidity = 0.0001;
 			double pSatWB = PsatFnTemp(TWB);
 			double HumRatioSat = 0.62198 * pSatWB / (PB - pSatWB);
 
 			// sign on the xterm looks weird but is correct
-			double _Result = ((2501.0 - 2.381 * TWB) * HumRatioSat - (TDB - TWB)) / (2501.0 + 1.805 * TDB - 4.186 * TWB);
+			double humRatio = ((2501.0 - 2.381 * TWB) * HumRatioSat - (TDB - TWB)) / (2501.0 + 1.805 * TDB - 4.186 * TWB);
 			// A negative result falls back to WFnTdbRhPb with 0.0001 as its RH argument.
-			if (_Result < 0.0) {
-				return WFnTdbRhPb(TDB, minHumRatio, PB);
+			if (humRatio < 0.0) {
+				return WFnTdbRhPb(TDB, minRelativeHumidity, PB);
 			}
 
-			return _Result;
+			return humRatio;
 		}
 
         /// -------------------------------------------
@@ -284,8 +284,8 @@ namespace EpNet.Psychrometrics {
 			const double PSatLimitMin = -100.0;
 			const double PSatLimit32 = 0.0;
 
-			// inital conditions for saturated vapor pressure, temp and flag (ENUM2) for iterative method
-			double _Temp = 100.0;
+			// inital conditions for saturated vapor pressure, temp and flag (converged) for iterative method
+			double temperature = 100.0;
 
 			// want saturation press to converge to previous value of saturation press in iterative method
 			 
@@ -293,13 +293,13 @@ namespace EpNet.Psychrometrics {
 			// limit barometric correction of the dew-point temperature to -100C
 
 			if (PB >= PSatMax) {
-				_Temp = PSatLimitMax;
+				temperature = PSatLimitMax;
 			}
 			else if (PB <= PSatMin) {
-				_Temp = PSatLimitMin;
+				temperature = PSatLimitMin;
 			}
 			else if (PB > 611.0 && PB < 611.25) {
-				_Temp = PSatLimit32;
+				temperature = PSatLimit32;
 			}
 			else {
 
@@ -308,25 +308,25 @@ namespace EpNet.Psychrometrics {
 				double PartB = 0.0;
 				double SatPB = 0.0;
 
-				int _Enum2 = 0;
+				int converged = 0;
 				double dTemp = 0.0;
 				double Press = 0.0;
 
 				// Starts at 100 °C and solves PsatFnTemp(T) = PB in at most 50 steps, returning
 				// the last estimate if unconverged.
 				for (int HRLoop = 1; HRLoop <= loopLimit; HRLoop++) {
-					Press = PsatFnTemp(_Temp);
+					Press = PsatFnTemp(temperature);
 					SatPB = PB - Press;
 
-					IterateMethodSecant(ref dTemp, 0.0001, _Temp, SatPB, ref PartB, ref PartA, HRLoop, ref _Enum2);
+					IterateMethodSecant(ref dTemp, 0.0001, temperature, SatPB, ref PartB, ref PartA, HRLoop, ref converged);
 
-					_Temp = dTemp;
-					if (_Enum2 == 1) {
+					temperature = dTemp;
+					if (converged == 1) {
 						break;
 					}
 				}
 			}
-			return _Temp;
+			return temperature;
 		}
 
 		/// -------------------------------------------
