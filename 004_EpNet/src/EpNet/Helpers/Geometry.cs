@@ -88,10 +88,10 @@ namespace EpNet.Helpers
             // collinear the normal stays (0,0,1).
             for (int n = 0; n < ptsList.Count - 2; n++)
             {
-                Vector3D temp = Vector3D.CreateFromPerpendicularTo3Points(ptsList[n], ptsList[n + 1], ptsList[n + 2]);
-                if (temp != null)
+                Vector3D triangleNormal = Vector3D.CreateFromPerpendicularTo3Points(ptsList[n], ptsList[n + 1], ptsList[n + 2]);
+                if (triangleNormal != null)
                 {
-                    normalTriangulo = temp;
+                    normalTriangulo = triangleNormal;
                     break;
                 }
             }
