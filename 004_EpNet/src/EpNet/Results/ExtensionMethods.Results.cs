@@ -653,13 +653,13 @@ namespace EpNet.Results
 
         public static IdfObject GetZone(this ResultSet result, IdfReader idf)
         {
-            IdfObject ret = null;
-            int chars = 0;
+            IdfObject bestZone = null;
+            int bestLength = 0;
             // This assumes the indexer returns an enumerable for "Zone". A null idf is not guarded
             // here; callers check for it first.
-            foreach (var a in idf["Zone"])
+            foreach (var zone in idf["Zone"])
             {
-                var name = a.Name;
+                var name = zone.Name;
                 // This is a case-insensitive substring test. A zone named "Core" matches any
                 // component that contains "Core", including one that belongs to a longer zone
                 // name.
@@ -670,18 +670,18 @@ namespace EpNet.Results
                     // over any partial match.
                     if (result.Component.Length == name.Length)
                     {
-                        return a;
+                        return zone;
                     }
-                    else if (ret == null || name.Length > chars)
+                    else if (bestZone == null || name.Length > bestLength)
                     {
-                        ret = a;
-                        chars = name.Length;
+                        bestZone = zone;
+                        bestLength = name.Length;
                     }
                 }
             }
             // This returns null when no zone name occurs in the component. The area and volume
             // helpers treat null as 0.
-            return ret;
+            return bestZone;
         }
 
         /// <summary>
@@ -728,13 +728,13 @@ namespace EpNet.Results
             // The set records results already claimed by a longer substring, so no result is
             // placed in two groups. It is filled as a side effect during the query below.
             // Enumerating the query again would see it already full and yield nothing new.
-            var temp = new HashSet<ResultSet>();
+            var claimed = new HashSet<ResultSet>();
             // The groups keep the order of componentSubstrings, longest first. A substring that
             // matches no result gets no key at all, rather than an empty group. Keys compare
             // ignoring case, so two substrings differing only by case would collide in
             // ToDictionary and throw.
             return componentSubstrings
-                .SelectMany(a => results.Where(x => !temp.Contains(x) && x.Component.IndexOf(a, StringComparison.OrdinalIgnoreCase) >= 0).Select(e => { temp.Add(e); return new { r = e, s = a }; }))
+                .SelectMany(a => results.Where(x => !claimed.Contains(x) && x.Component.IndexOf(a, StringComparison.OrdinalIgnoreCase) >= 0).Select(e => { claimed.Add(e); return new { r = e, s = a }; }))
                 .GroupBy(a => a.s, a => a.r).ToDictionary(a => a.Key, a => a.Select(e => e), StringComparer.OrdinalIgnoreCase);
         }
 
