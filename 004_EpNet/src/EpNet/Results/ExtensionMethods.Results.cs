@@ -688,27 +688,27 @@ namespace EpNet.Results
         /// Groups a list of results by the group of components, unbeknownst to any zone muliplier.
         /// </summary>
         /// <param name="results"></param>
-        /// <param name="Idf"></param>
+        /// <param name="idf"></param>
         /// <returns></returns>
-        public static Dictionary<string, IEnumerable<ResultSet>> GroupByBlock(this IEnumerable<ResultSet> results, IEnumerable<IdfObject> Idf)
+        public static Dictionary<string, IEnumerable<ResultSet>> GroupByBlock(this IEnumerable<ResultSet> results, IEnumerable<IdfObject> idf)
         {
             // The block name is the part of a zone name before the first ':'. For example,
             // "Block1:Zone2" and "Block1:Zone3" both map to "Block1". Distinct removes the repeats
             // before grouping.
-            return results.GroupByComponent(Idf.Where(i => string.Equals(i.IdfClass, "Zone", StringComparison.OrdinalIgnoreCase)).Select(a => a.Name.Split(':')[0]).Distinct());
+            return results.GroupByComponent(idf.Where(i => string.Equals(i.IdfClass, "Zone", StringComparison.OrdinalIgnoreCase)).Select(a => a.Name.Split(':')[0]).Distinct());
         }
 
         /// <summary>
         /// Groups a list of results by their zone components, unbeknownst to any block multiplier.
         /// </summary>
         /// <param name="results"></param>
-        /// <param name="Idf"></param>
+        /// <param name="idf"></param>
         /// <returns></returns>
-        public static Dictionary<string, IEnumerable<ResultSet>> GroupByZone(this IEnumerable<ResultSet> results, IEnumerable<IdfObject> Idf)
+        public static Dictionary<string, IEnumerable<ResultSet>> GroupByZone(this IEnumerable<ResultSet> results, IEnumerable<IdfObject> idf)
         {
             // The class name is compared ignoring case. Full zone names are then grouped longest
             // first, so nested names resolve to the most specific zone.
-            var list = Idf.Where(i => string.Equals(i.IdfClass, "Zone", StringComparison.OrdinalIgnoreCase)).Select(a => a.Name);
+            var list = idf.Where(i => string.Equals(i.IdfClass, "Zone", StringComparison.OrdinalIgnoreCase)).Select(a => a.Name);
             return results.GroupByComponent(list);
         }
 
