@@ -191,8 +191,7 @@ namespace EpNet.Results {
 					// The current culture's list separator is written in full, but the readers
 					// split on a single character, so a round trip only works when the separators
 					// match.
-					string s = c.Key + CultureInfo.CurrentCulture.TextInfo.ListSeparator + c.Value.ToString(CultureInfo.CurrentCulture);
-					sw.WriteLine(s);
+					sw.WriteLine(c.Key + CultureInfo.CurrentCulture.TextInfo.ListSeparator + c.Value.ToString(CultureInfo.CurrentCulture));
 				}
 			}
 		}
@@ -237,28 +236,28 @@ namespace EpNet.Results {
 		/// makes Max throw.
 		/// </summary>
 		private static void Save_i<T>(string file, params IEnumerable<T>[] data) {
-			List<List<string>> temp = new List<List<string>>();
+			List<List<string>> columnTexts = new List<List<string>>();
 			// Each column is enumerated here and again by ToList, so sources that are lazy or
 			// one-shot must yield the same items twice.
 			int max = data.Max(n => n.Count());
-			foreach (var dz in data) {
-				temp.Add(new List<string>());
-				var dy = dz.ToList(); int dy_count = dy.Count;
+			foreach (var column in data) {
+				columnTexts.Add(new List<string>());
+				var values = column.ToList(); int valueCount = values.Count;
 				for (int i = 0; i < max; i++) {
-					if (i >= dy_count) {
-						temp[temp.Count - 1].Add("");
+					if (i >= valueCount) {
+						columnTexts[columnTexts.Count - 1].Add("");
 					} else {
-						temp[temp.Count - 1].Add(Convert.ToString(dy[i], CultureInfo.CurrentCulture));
+						columnTexts[columnTexts.Count - 1].Add(Convert.ToString(values[i], CultureInfo.CurrentCulture));
 					}
 				}
 			}
 			using (StreamWriter sw = new StreamWriter(file, false, Encoding.UTF8)) {
 				for (int i = 0; i < max; i++) {
-					List<string> rstr = new List<string>();
-					foreach (List<string> myrow in temp) { rstr.Add(myrow[i]); }
+					List<string> rowCells = new List<string>();
+					foreach (List<string> columnText in columnTexts) { rowCells.Add(columnText[i]); }
 					// Cells are joined with the culture's list separator, which its numbers do not
 					// use; cell text is not quoted, so text containing it shifts later columns.
-					sw.WriteLine(String.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, rstr));
+					sw.WriteLine(String.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, rowCells));
 				}
 			}
 		}
