@@ -531,14 +531,14 @@ namespace EpNet.Helpers
             if (useDictionaries)
             {
                 //All these assume construction name given is a resistance name, but for constructions with layers there is no solution for example. Something would have to be done for it
-                var keyForDicitonary = idf.Name;
+                var keyForDictionary = idf.Name;
                 if (string.Equals(idf.IdfClass, "BuildingSurface:Detailed", StringComparison.OrdinalIgnoreCase))
                 {
-                    keyForDicitonary = idf[2].Value;
+                    keyForDictionary = idf[2].Value;
                 }
-                if (dictionaries.ConstructionResistance.TryGetValue(keyForDicitonary, out var resis))
+                if (dictionaries.ConstructionResistance.TryGetValue(keyForDictionary, out var resistance))
                 {
-                    return resis;
+                    return resistance;
                 }
             }
 
@@ -637,14 +637,14 @@ namespace EpNet.Helpers
             if (useDictionaries)
             {
                 //All these assume construction name given is a resistance name, but for constructions with layers there is no solution for example. Something would have to be done for it
-                var keyForDicitonary = idf.Name;
+                var keyForDictionary = idf.Name;
                 if (string.Equals(idf.IdfClass, "BuildingSurface:Detailed", StringComparison.OrdinalIgnoreCase))
                 {
-                    keyForDicitonary = idf[2].Value;
+                    keyForDictionary = idf[2].Value;
                 }
-                if (dictionaries.ConstructionInsulationResistance.TryGetValue(keyForDicitonary, out var resis))
+                if (dictionaries.ConstructionInsulationResistance.TryGetValue(keyForDictionary, out var resistance))
                 {
-                    return resis;
+                    return resistance;
                 }
             }
 
