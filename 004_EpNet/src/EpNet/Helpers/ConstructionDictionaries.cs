@@ -159,10 +159,10 @@ namespace EpNet.Helpers
             foreach (var constructionObject in groundFConstructionObjectList)
             {
                 double resistance;
-                double coef = constructionObject[1].Number;
+                double fFactor = constructionObject[1].Number;
                 double area = constructionObject[2].Number;
-                double perm = constructionObject[3].Number;
-                if (perm == 0)
+                double perimeter = constructionObject[3].Number;
+                if (perimeter == 0)
                 {
                     // A zero value in field 3 would divide by zero, so a fixed resistance of 177
                     // is used instead.
@@ -172,7 +172,7 @@ namespace EpNet.Helpers
                 {
                     // R = field 2 / (field 1 * field 3); for example, 100 / (0.5 * 40) = 5. The
                     // same value is stored as the insulation resistance.
-                    resistance = area / (coef * perm);
+                    resistance = area / (fFactor * perimeter);
                 }
 
                 resistanceMap[constructionObject.Name] = resistance;

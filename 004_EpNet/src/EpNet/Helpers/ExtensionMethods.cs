@@ -575,19 +575,19 @@ namespace EpNet.Helpers
 
         private static double GetResistanceForFfactorGroundFloor(IdfObject construction)
         {
-            var ffloor = construction[2].Number; //ft2
+            var area = construction[2].Number; //ft2
 
-            var perim = construction[3].Number; //ft
-            var FFactor = construction[1].Number; //ufactor
+            var perimeter = construction[3].Number; //ft
+            var fFactor = construction[1].Number; //ufactor
             // A perimeter of zero returns the fixed 177 instead of dividing by zero.
-            if (perim == 0)
+            if (perimeter == 0)
             {
                 return 177;
             }
 
             // R = area / (F * exposed perimeter). For example, area 100, F 0.5 and perimeter 40
             // give 100 / 20 = 5.
-            return ffloor / (FFactor * perim);
+            return area / (fFactor * perimeter);
         }
 
         private static double GetResistanceForConstructionObject(IdfObject construction)
