@@ -461,16 +461,14 @@ namespace EpNet.Helpers
 
             foreach (var schedule in allSchedules)
             {
-                string displayedScheduleName = schedule[0].Value;
-
-                var scheduleName = displayedScheduleName;
+                var scheduleName = schedule[0].Value;
 
                 if (schedules.Length == 0 || schedules.Contains(scheduleName))
                 {
                     // Each schedule drives a 1 W OtherEquipment, so the equipment power output in
                     // watts equals the schedule value at every timestep.
                     const int powerWatts = 1;
-                    string idfString = $"OtherEquipment,{displayedScheduleName},Electricity,Zone,{displayedScheduleName},EquipmentLevel,{powerWatts},,,0,0,1,0,{scheduleName};";
+                    string idfString = $"OtherEquipment,{scheduleName},Electricity,Zone,{scheduleName},EquipmentLevel,{powerWatts},,,0,0,1,0,{scheduleName};";
                     scheduleViewIdf.Load(idfString);
                     scheduleViewIdf.Add(schedule);
                 }
