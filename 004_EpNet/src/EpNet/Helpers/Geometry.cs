@@ -67,7 +67,7 @@ namespace EpNet.Helpers
         {
             // Dot products with the in-plane unit axes i and j give the point's coordinates within
             // the face plane.
-            return new Point3D(point * i, point * j, 0); ;
+            return new Point3D(point * i, point * j, 0);
         }
 
         //Calculates the Azimuth and Tilt of the geometry and calculates the equivalente 2D-coordinates points in the plane

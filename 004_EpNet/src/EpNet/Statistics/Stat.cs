@@ -38,8 +38,7 @@ namespace EpNet.Statistics
             }
 
             // Cálculo directo de Mean Absolute Error
-            double MAE = sumDiffs / N;
-            return MAE;
+            return sumDiffs / N;
         }
 
         /// <summary>
