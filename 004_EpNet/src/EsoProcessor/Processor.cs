@@ -150,9 +150,7 @@ namespace EsoProcessor
                           select r;
             }
 
-            // MinValue and MaxValue mark unset bounds, so the range filter runs only when at least
-            // one bound was given.
-            if (transformation.GreaterOrEqual != double.MinValue || transformation.LowerOrEqual != double.MaxValue)
+            if (transformation.HasRange)
             {
                 // For "filtered" the multiplier is passed into FilterData, and
                 // ProcessOtherTransformation then skips its own scaling to avoid applying it
@@ -327,7 +325,7 @@ namespace EsoProcessor
                 foreach(ResultSet result in results)
                 {                
                     // For "filtered" with a range the multiplier was already applied in FilterRawResults.
-                    ResultSet new_result = transformation.CalculationType.EqualsIgnoreCase("filtered") && (transformation.GreaterOrEqual != double.MinValue || transformation.LowerOrEqual != double.MaxValue) ? result : result * transformation.Multiplier ;
+                    ResultSet new_result = transformation.CalculationType.EqualsIgnoreCase("filtered") && transformation.HasRange ? result : result * transformation.Multiplier ;
                     new_result.SetComponent(transformation.NewAreaName.Replace("*", result.Component)).SetReportType(transformation.NewReportType);
                 
                     if(!string.Equals(transformation.Units, "", StringComparison.OrdinalIgnoreCase))

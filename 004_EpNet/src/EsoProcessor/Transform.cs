@@ -111,6 +111,9 @@ namespace EsoProcessor
 
 		public double LowerOrEqual { get; set; }
 
+		// MinValue and MaxValue mark unset bounds, so a range is given when at least one bound was.
+		public bool HasRange => GreaterOrEqual != double.MinValue || LowerOrEqual != double.MaxValue;
+
 		public string Frequency { get; set; }
 
 		public string Units { get; set; }
